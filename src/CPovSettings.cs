@@ -8,6 +8,7 @@ using Welvidor.Revit;
 using System.Windows;
 using System.Windows.Interop;
 using WinForms = System.Windows.Forms;
+using View = Autodesk.Revit.DB.View;
 
 namespace RevitPOVPlugIn
 {

@@ -10,7 +10,44 @@ namespace RevitPOVPlugIn
         version1 = 1,
         version2 = 2,
         version3 = 3,
-        version4 = 4
+        version4 = 4,
+        GeneralModel = version1,
+        BelviLix2 = version2,
+        BelviLix3 = version3
+    }
+
+    /// <summary>
+    /// Provision versions that are joined to a pipe: pipe collars are version 3 families.
+    /// </summary>
+    enum POVJointsVersions
+    {
+        PipeCollar = POVVersion.version3
+    }
+
+    /// <summary>
+    /// How a settings column finds its value: fixed table data, a built-in, project or shared
+    /// parameter (the Id of a column's item).
+    /// </summary>
+    /// <summary>
+    /// Status ids of the .xsr STATUS column; the valid ones lie between StatusNone and StatusDummy.
+    /// </summary>
+    enum EPOVStatus
+    {
+        StatusNone = 0,
+        StatusOk = 1,
+        StatusToTransfer = 2,
+        StatusCreated = 3,
+        StatusModified = 4,
+        StatusToDelete = 5,
+        StatusDummy = 6
+    }
+
+    enum EnumParamterType
+    {
+        byData = 0,
+        byBuiltIn = 1,
+        byProject = 2,
+        bySharedGuid = 3
     }
     enum ParameterDefType
     {

@@ -15,9 +15,9 @@ using Welvidor.BelviLix.Trace;
 using System.Reflection;
 using System.Windows.Forms;
 using Welvidor.WPFAPI.Message;
-using Welvidor.WPFAPI.Extensions;
 using UnitUtils = RevitPOVPlugIn.Utils.UnitUtils;
 using ParameterUtils = RevitPOVPlugIn.Utils.ParameterUtils;
+using PFVFamilyType = RevitPOVPlugIn.Data.PFVFamilySettings.FamilyTypes;
 
 namespace RevitPOVPlugIn
 {
@@ -96,9 +96,9 @@ namespace RevitPOVPlugIn
             dTable.Columns.Add(PovTableColumns.VoidDocName.ToString(), typeof(String));
             dTable.Columns.Add(PovTableColumns.POV_AdditionalLength.ToString(), typeof(Double));
             dTable.Columns.Add(PovTableColumns.IsVoidEditable.ToString(), typeof(bool));
-            dTable.Columns.Add(PovTableColumns.MC_Fire_Rating.ToString(), typeof(String));
             dTable.Columns.Add(PovTableColumns.MC_Provision_Type.ToString(), typeof(String));
             dTable.Columns.Add(PovTableColumns.MC_Provision_Host.ToString(), typeof(String));
+            dTable.Columns.Add(PovTableColumns.MC_Fire_Rating.ToString(), typeof(String));
 
             //PFV Revit settings
             foreach (ParameterDef apara in POVPlugInSettings.Default.readParameters())
@@ -2133,7 +2133,7 @@ namespace RevitPOVPlugIn
                     isEdited = true;
                     break;
                     
-                case OperationMessage.CreateVoidFromDialog:
+                case OperationMessage.CreateOpening:
                     dataRow[(int)PovTableColumns.Status] = statusOut = status;
                     dataRow[(int)PovTableColumns.Comments] = commentOut = comment;
 

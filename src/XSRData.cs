@@ -96,12 +96,12 @@ namespace RevitPOVPlugIn
                 // kept as text.
                 if (!string.IsNullOrEmpty(elem.Name) && elem.Id != 0 && !dataTable.Columns.Contains(elem.Name))
                 {
-                    if (elem.StorageType == StorageType.String)
+                    if (elem.StorageType == (int)StorageType.String)
                     {
                         DataColumn column = new DataColumn(elem.Name, typeof(string));
                         dataTable.Columns.Add(column);
                     }
-                    else if (elem.StorageType == StorageType.Double)
+                    else if (elem.StorageType == (int)StorageType.Double)
                     {
                         DataColumn column = new DataColumn(elem.Name, typeof(string));
                         dataTable.Columns.Add(column);
@@ -134,23 +134,23 @@ namespace RevitPOVPlugIn
             switch (id)
             {
                 case (int)EPOVStatus.StatusOk:
-                    return Properties.Resources.POVPlugin_086;
+                    return Resources.POVPlugin_086;
 
                 case (int)EPOVStatus.StatusToTransfer:
-                    return Properties.Resources.POVPlugin_087;
+                    return Resources.POVPlugin_087;
 
 
                 case (int)EPOVStatus.StatusCreated:
-                    return Properties.Resources.POVPlugin_094;
+                    return Resources.POVPlugin_094;
 
                 case (int)EPOVStatus.StatusModified:
-                    return Properties.Resources.POVPlugin_095;
+                    return Resources.POVPlugin_095;
 
                 case (int)EPOVStatus.StatusToDelete:
-                    return Properties.Resources.POVPlugin_096;
+                    return Resources.POVPlugin_096;
 
                 default:
-                    return Properties.Resources.POVPlugin_102;
+                    return Resources.POVPlugin_102;
             }
         }
 
@@ -216,7 +216,7 @@ namespace RevitPOVPlugIn
                 // The UId column is recorded and then skipped with continue. It is never checked
                 // as STATUS or COMMENT and never looked up in the mapping file, so its value only
                 // becomes the row key.
-                if (strTekla == Properties.Resources.POVPlugin_132) //UId
+                if (strTekla == Resources.POVPlugin_132) //UId
                 {
                     //found use as the main key
                     colNum_UId = index;
@@ -288,7 +288,7 @@ namespace RevitPOVPlugIn
                                 // never cleared.
                                 SelectedMappedParamDef.Add(elem);
                             }
-                            else if (elem.StorageType == StorageType.String)
+                            else if (elem.StorageType == (int)StorageType.String)
                             {
                                 xsrMapTableColumnMap.Add(elem.Name, _iVal);
                                 SelectedMappedParamDef.Add(elem);
@@ -358,7 +358,7 @@ namespace RevitPOVPlugIn
                             // Every row read from the file starts with this message. readPOV
                             // replaces it once a matching model element is found, so rows that
                             // keep it had no element in the model.
-                            dr[XsrTableColumns.POV_ErrorOrWarnings.ToString()] = Properties.Resources.POVPlugin_090;
+                            dr[XsrTableColumns.POV_ErrorOrWarnings.ToString()] = Resources.POVPlugin_090;
                             m_dataTable.Rows.Add(dr);
                         }
                     }
@@ -468,7 +468,7 @@ namespace RevitPOVPlugIn
             }
             else
             {
-                dRow[XsrTableColumns.POV_ErrorOrWarnings.ToString()] = Properties.Resources.POVPlugin_134;
+                dRow[XsrTableColumns.POV_ErrorOrWarnings.ToString()] = Resources.POVPlugin_134;
             }
 
             bool 
@@ -611,7 +611,7 @@ namespace RevitPOVPlugIn
                                 // read for it.
                                 if (dRow[elemName].ToString().Length <= 0)
                                 {
-                                    if (param.StorageType == StorageType.Double)
+                                    if (param.StorageType == (int)StorageType.Double)
                                     {
                                         dRow[param.Name] = inst.getParameterAsDouble(param);
                                     }
@@ -776,7 +776,7 @@ namespace RevitPOVPlugIn
                 // The full exception goes to the journal, and the user sees only a short message.
                 // Returning false tells the caller that some rows may not have been written.
                 Doc.Application.WriteJournalComment("RevitPOVPlugin/XSRData/Write exception:\n" + e.ToString(), false);
-                System.Windows.Forms.MessageBox.Show(Properties.Resources.POVPlugin_017, Properties.Resources.POVPlugin_018, System.Windows.Forms.MessageBoxButtons.OK);
+                System.Windows.Forms.MessageBox.Show(Resources.POVPlugin_017, Resources.POVPlugin_018, System.Windows.Forms.MessageBoxButtons.OK);
             }
             return false;
         }
@@ -844,7 +844,7 @@ namespace RevitPOVPlugIn
                                 }
                                 else
                                 {
-                                    System.Windows.Forms.MessageBox.Show(Properties.Resources.POVPlugin_076, Properties.Resources.POVPlugin_016, System.Windows.Forms.MessageBoxButtons.OK);
+                                    System.Windows.Forms.MessageBox.Show(Resources.POVPlugin_076, Resources.POVPlugin_016, System.Windows.Forms.MessageBoxButtons.OK);
                                 }
                             }
 
@@ -863,7 +863,7 @@ namespace RevitPOVPlugIn
             catch (Exception e)
             {
                 Doc.Application.WriteJournalComment("RevitPOVPlugin/POVData/Show exception:\n" + e.ToString(), false);
-                System.Windows.Forms.MessageBox.Show(Properties.Resources.POVPlugin_015, Properties.Resources.POVPlugin_016, System.Windows.Forms.MessageBoxButtons.OK);
+                System.Windows.Forms.MessageBox.Show(Resources.POVPlugin_015, Resources.POVPlugin_016, System.Windows.Forms.MessageBoxButtons.OK);
             }
         }
         #endregion

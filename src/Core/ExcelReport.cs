@@ -58,11 +58,11 @@ namespace RevitPOVPlugIn.Core
                             string title = "Save Report PFV Manager";
                             string message = path + " alredy exists. \n Do you want to replace it?";
 
-                            title = Properties.Resources.POVPlugin_079;
+                            title = Resources.POVPlugin_079;
                             message = path + " "
-                                + Properties.Resources.POVPlugin_077 // "alredy exists."
+                                + Resources.POVPlugin_077 // "alredy exists."
                                 + "\n"
-                                + Properties.Resources.POVPlugin_078; //"Do you want to replace it?"
+                                + Resources.POVPlugin_078; //"Do you want to replace it?"
 
                             DialogResult Result = MessageBox.Show(
                                 message,
@@ -111,7 +111,7 @@ namespace RevitPOVPlugIn.Core
             DataTable dt = PurgeData(gridView);
 
             // add one worksheet to the workbook
-            m_workSheet = m_workbook.Worksheets.Add(Properties.Resources.POVPlugin_025);
+            m_workSheet = m_workbook.Worksheets.Add(Resources.POVPlugin_025);
 
             // Columns Titles - First Row Of The Worksheet
             // Please notice that we are traversing the data table not the datasource of the gridView

@@ -25,12 +25,24 @@ namespace RevitPOVPlugIn.Data
         }
 
         /// <summary>
+        /// Constructor with the schema to store under instead of the element settings schema
+        /// </summary>
+        public ElementSettings(Element elem, Schema schema)
+            : base(elem, schema)
+        {
+        }
+
+        /// <summary>
         /// Schema
         /// </summary>
         public override Schema Schema
         {
             get
             {
+                if (GivenSchema != null)
+                {
+                    return GivenSchema;
+                }
                 // Built on first use and cached in a static field for the whole session.
                 if (schema == null)
                 {

@@ -33,6 +33,16 @@ namespace RevitPOVPlugIn.Data
         }
 
         /// <summary>
+        /// Constructor with the schema the values are stored under
+        /// </summary>
+        public ElementSettingsBase(Element element, Schema schema)
+            : base(element, schema)
+        {
+            this.values = new Dictionary<String, String>();
+            ReadData();
+        }
+
+        /// <summary>
         /// The data values
         /// Data those values are not saved until SaveSettings is called!
         /// </summary>

@@ -43,6 +43,8 @@ namespace RevitPOVPlugIn.Data
 
             RectHorizontalRecess = (Flag_Rect | Flag_Horizontal | Flag_Recess),
             RectVerticalRecess = (Flag_Rect | Flag_Vertical | Flag_Recess),
+
+            Sleeve = (1 << 5),
         }
 
         public PFVFamilySettings(Element family)
@@ -129,6 +131,11 @@ namespace RevitPOVPlugIn.Data
                 typeList.Add("recess");
             }
 
+            if ((familyType & FamilyTypes.Sleeve) == FamilyTypes.Sleeve)
+            {
+                typeList.Add("sleeve");
+            }
+
             return (string.Join("|", typeList));
         }
 
@@ -180,6 +187,11 @@ namespace RevitPOVPlugIn.Data
             if (typeList.Contains("recess"))
             {
                 familyType |= FamilyTypes.Mask_Recess;
+            }
+
+            if (typeList.Contains("sleeve"))
+            {
+                familyType |= FamilyTypes.Sleeve;
             }
 
             return familyType;

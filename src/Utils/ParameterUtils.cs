@@ -8,7 +8,7 @@ using System.Data;
 using Welvidor.RevitAPI.Element;
 namespace RevitPOVPlugIn.Utils
 {
-    class ParameterUtils
+    static class ParameterUtils
     {
 
         #region POV parameters
@@ -258,7 +258,7 @@ namespace RevitPOVPlugIn.Utils
         /// to an element returns that element's name; otherwise the formatted value string is
         /// returned.
         /// </summary>
-        public static string getParameterAsString(FamilyInstance _elem, string _name, out bool isExist)
+        public static string getParameterAsString(this FamilyInstance _elem, string _name, out bool isExist)
         {
             Parameter LevelParam = _elem.LookupParameter(_name);
             if (LevelParam != null)
@@ -288,7 +288,7 @@ namespace RevitPOVPlugIn.Utils
             }
 
         }
-        public static string getParameterAsString(FamilyInstance _elem, Guid guid, out bool isExist)
+        public static string getParameterAsString(this FamilyInstance _elem, Guid guid, out bool isExist)
         {
             Parameter LevelParam = _elem.get_Parameter(guid);
             if (LevelParam != null)
@@ -338,7 +338,7 @@ namespace RevitPOVPlugIn.Utils
 
 
         #region getParameterAsString
-        public static string getParameterAsString(FamilyInstance _familyIns, BuiltInParameter _buildPram, out bool isExist)
+        public static string getParameterAsString(this FamilyInstance _familyIns, BuiltInParameter _buildPram, out bool isExist)
         {
 
 
@@ -377,7 +377,7 @@ namespace RevitPOVPlugIn.Utils
         /// ParameterDef.Id selects the lookup: 3 uses UId as a shared guid, 1 parses UId as a
         /// BuiltInParameter name ignoring case, and any other value looks the parameter up by name.
         /// </summary>
-        public static string getParameterAsString(FamilyInstance _familyIns, ParameterDef _pram, out bool isExist)
+        public static string getParameterAsString(this FamilyInstance _familyIns, ParameterDef _pram, out bool isExist)
         {
             Parameter param;
             if (_pram.Id == 3)//3 shared
@@ -434,7 +434,7 @@ namespace RevitPOVPlugIn.Utils
         /// units to the parameter's display unit. A missing or non-double parameter gives 0, which
         /// callers cannot tell apart from a real zero.
         /// </summary>
-        public static double getParameterAsDouble(FamilyInstance _familyIns, ParameterDef _pram)
+        public static double getParameterAsDouble(this FamilyInstance _familyIns, ParameterDef _pram)
         {
             Parameter param;
             if (_pram.Id == 3)
@@ -469,7 +469,7 @@ namespace RevitPOVPlugIn.Utils
         /// <summary>
         /// Returns the raw internal value, with no unit conversion.
         /// </summary>
-        public static double getParameterAsDouble(FamilyInstance _familyIns, string _name)
+        public static double getParameterAsDouble(this FamilyInstance _familyIns, string _name)
         {
             Parameter param = _familyIns.LookupParameter(_name);
             if (param != null)
@@ -478,7 +478,7 @@ namespace RevitPOVPlugIn.Utils
             }
             return 0;
         }
-        public static double getParameterAsDouble(FamilyInstance _familyIns, Guid _guid)
+        public static double getParameterAsDouble(this FamilyInstance _familyIns, Guid _guid)
         {
             Parameter param = _familyIns.get_Parameter(_guid);
             if (param != null)
@@ -487,7 +487,7 @@ namespace RevitPOVPlugIn.Utils
             }
             return 0;
         }
-        public static int getParameterAsInteger(FamilyInstance _familyIns, string _name)
+        public static int getParameterAsInteger(this FamilyInstance _familyIns, string _name)
         {
             Parameter param = _familyIns.LookupParameter(_name);
             if (param != null)
@@ -544,7 +544,7 @@ namespace RevitPOVPlugIn.Utils
             return false;
         }
 
-        public static bool isParameterExist(FamilyInstance _familyIns, string _name)
+        public static bool isParameterExist(this FamilyInstance _familyIns, string _name)
         {
             Parameter pram = _familyIns.LookupParameter(_name);
             if (pram != null)
@@ -553,7 +553,7 @@ namespace RevitPOVPlugIn.Utils
             }
             return false;
         }
-        public static bool isParameterExist(FamilyInstance _familyIns, Guid _guid)
+        public static bool isParameterExist(this FamilyInstance _familyIns, Guid _guid)
         {
             Parameter pram = _familyIns.get_Parameter(_guid);
             if (pram != null)
@@ -562,7 +562,7 @@ namespace RevitPOVPlugIn.Utils
             }
             return false;
         }
-        public static Parameter getParameter(FamilyInstance _familyIns, ParameterDef _pram)
+        public static Parameter getParameter(this FamilyInstance _familyIns, ParameterDef _pram)
         {
             Parameter param;
             if (_pram.Id == 3)

@@ -13,7 +13,6 @@ using System;
 using System.IO;
 using Autodesk.Revit.ApplicationServices;
 using RevitPOVPlugIn.ViewModels;
-using Trace;
 using RevitPOVPlugIn;
 
 
@@ -54,13 +53,13 @@ namespace RevitPOVPlugIn.ViewModel
         public override void OnWindowLoaded()
         {
             base.OnWindowLoaded();
-            DisabledText = Properties.Resources.POVPlugin_112;
+            DisabledText = Resources.POVPlugin_112;
 
             // Existing browse view models and non-empty paths are kept, so a reload does not
             // overwrite a path the user already set.
             if (settingsConfBrowse == null)
             {
-                SetPropertyValue(() => settingsConfBrowse, new CRevBrowseEditAndButtonVM(Properties.Resources.POVPlugin_111));
+                SetPropertyValue(() => settingsConfBrowse, new CRevBrowseEditAndButtonVM(Resources.POVPlugin_111));
             }
             if (String.IsNullOrEmpty(settingsConfBrowse.TextField))
             {
@@ -69,7 +68,7 @@ namespace RevitPOVPlugIn.ViewModel
             settingsConfBrowse.BrowseAccepted += onsettingsConfBrowsePathTextFieldModified;
             if (settingsConfProjectBrowse == null)
             {
-                SetPropertyValue(() => settingsConfProjectBrowse, new CRevBrowseEditAndButtonVM(Properties.Resources.POVPlugin_111));
+                SetPropertyValue(() => settingsConfProjectBrowse, new CRevBrowseEditAndButtonVM(Resources.POVPlugin_111));
             }
             if (String.IsNullOrEmpty(settingsConfProjectBrowse.TextField))
             {

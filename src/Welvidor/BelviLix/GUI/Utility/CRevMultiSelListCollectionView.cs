@@ -1,4 +1,3 @@
-using Welvidor.WPFAPI.Data;
 using Welvidor.WPFAPI.ViewModels;
 using Welvidor.WPFAPI.ViewModels.Interfaces;
 using System;

@@ -1,0 +1,159 @@
+// Stand-in for the CAD host's API (Autodesk.Revit.DB collectors and filters): plain, in-memory; not the host itself.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public abstract class ElementFilter
+    {
+        protected ElementFilter(bool inverted) { Inverted = inverted; }
+        public bool Inverted { get; }
+        internal abstract bool Matches(Element e);
+        public bool PassesFilter(Element element) => Matches(element) != Inverted;
+        public bool PassesFilter(Document document, ElementId id) { var e = document.GetElement(id); return e != null && PassesFilter(e); }
+    }
+
+    public class ElementClassFilter : ElementFilter
+    {
+        readonly Type type;
+        public ElementClassFilter(Type type, bool inverted = false) : base(inverted)
+        {
+            if (type == null || !typeof(Element).IsAssignableFrom(type)) throw new Exceptions.ArgumentException("The type must be an Element type.");
+            this.type = type;
+        }
+        internal override bool Matches(Element e) => type.IsInstanceOfType(e);
+    }
+
+    public class ElementCategoryFilter : ElementFilter
+    {
+        readonly ElementId categoryId;
+        public ElementCategoryFilter(BuiltInCategory category, bool inverted = false) : this(new ElementId(category), inverted) { }
+        public ElementCategoryFilter(ElementId categoryId, bool inverted = false) : base(inverted) { this.categoryId = categoryId; }
+        internal override bool Matches(Element e) => e.Category != null && e.Category.Id == categoryId;
+    }
+
+    public class ElementMulticategoryFilter : ElementFilter
+    {
+        readonly HashSet<long> ids;
+        public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories, bool inverted = false) : base(inverted) { ids = new HashSet<long>(categories.Select(c => (long)c)); }
+        public ElementMulticategoryFilter(ICollection<ElementId> categoryIds, bool inverted = false) : base(inverted) { ids = new HashSet<long>(categoryIds.Select(c => c.Value)); }
+        internal override bool Matches(Element e) => e.Category != null && ids.Contains(e.Category.Id.Value);
+    }
+
+    public class FamilyInstanceFilter : ElementFilter
+    {
+        readonly ElementId symbolId;
+        public FamilyInstanceFilter(Document document, ElementId familySymbolId) : base(false)
+        {
+            if (!(document.GetElement(familySymbolId) is FamilySymbol)) throw new Exceptions.ArgumentException("The id is not the id of a family symbol.");
+            symbolId = familySymbolId;
+        }
+        internal override bool Matches(Element e) => e is FamilyInstance fi && fi.GetTypeId() == symbolId;
+    }
+
+    /// <summary>Elements whose bounding box overlaps the outline (boxes touching within the tolerance count).</summary>
+    public class BoundingBoxIntersectsFilter : ElementFilter
+    {
+        readonly Outline outline; readonly double tolerance;
+        public BoundingBoxIntersectsFilter(Outline outline) : this(outline, 0, false) { }
+        public BoundingBoxIntersectsFilter(Outline outline, bool inverted) : this(outline, 0, inverted) { }
+        public BoundingBoxIntersectsFilter(Outline outline, double tolerance) : this(outline, tolerance, false) { }
+        public BoundingBoxIntersectsFilter(Outline outline, double tolerance, bool inverted) : base(inverted)
+        {
+            if (outline == null || outline.IsEmpty) throw new Exceptions.ArgumentException("The outline is empty.");
+            this.outline = outline; this.tolerance = tolerance;
+        }
+        internal override bool Matches(Element e)
+        {
+            var bb = e.get_BoundingBox(null);
+            return bb != null && outline.Intersects(new Outline(bb.Min, bb.Max), tolerance);
+        }
+    }
+
+    public class BoundingBoxIsInsideFilter : ElementFilter
+    {
+        readonly Outline outline;
+        public BoundingBoxIsInsideFilter(Outline outline, bool inverted = false) : base(inverted) { this.outline = outline; }
+        internal override bool Matches(Element e)
+        {
+            var bb = e.get_BoundingBox(null);
+            return bb != null && outline.Contains(bb.Min, 0) && outline.Contains(bb.Max, 0);
+        }
+    }
+
+    public class ElementIsElementTypeFilter : ElementFilter
+    {
+        public ElementIsElementTypeFilter(bool inverted = false) : base(inverted) { }
+        internal override bool Matches(Element e) => e is ElementType;
+    }
+
+    public class LogicalAndFilter : ElementFilter
+    {
+        readonly List<ElementFilter> filters;
+        public LogicalAndFilter(ElementFilter a, ElementFilter b) : this(new List<ElementFilter> { a, b }) { }
+        public LogicalAndFilter(IList<ElementFilter> filters, bool inverted = false) : base(inverted) { this.filters = filters.ToList(); }
+        internal override bool Matches(Element e) => filters.All(f => f.PassesFilter(e));
+    }
+
+    public class LogicalOrFilter : ElementFilter
+    {
+        readonly List<ElementFilter> filters;
+        public LogicalOrFilter(ElementFilter a, ElementFilter b) : this(new List<ElementFilter> { a, b }) { }
+        public LogicalOrFilter(IList<ElementFilter> filters, bool inverted = false) : base(inverted) { this.filters = filters.ToList(); }
+        internal override bool Matches(Element e) => filters.Any(f => f.PassesFilter(e));
+    }
+
+    /// <summary>
+    /// Filters narrow the collector itself (each call returns this); it is read when enumerated.
+    /// With a view id only elements visible in that view pass (View.IsElementVisible).
+    /// </summary>
+    public class FilteredElementCollector : IEnumerable<Element>, IDisposable
+    {
+        readonly Document doc;
+        readonly View view;
+        readonly List<ElementFilter> filters = new List<ElementFilter>();
+        readonly HashSet<ElementId> restrictTo;
+
+        public FilteredElementCollector(Document document)
+        {
+            doc = document ?? throw new Exceptions.ArgumentNullException("document");
+        }
+        public FilteredElementCollector(Document document, ElementId viewId) : this(document)
+        {
+            view = document.GetElement(viewId) as View ?? throw new Exceptions.ArgumentException("The id is not the id of a view of the document.");
+        }
+        public FilteredElementCollector(Document document, ICollection<ElementId> elementIds) : this(document)
+        {
+            restrictTo = new HashSet<ElementId>(elementIds);
+        }
+
+        public FilteredElementCollector WherePasses(ElementFilter filter) { filters.Add(filter ?? throw new Exceptions.ArgumentNullException("filter")); return this; }
+        public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
+        public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
+        public FilteredElementCollector OfCategoryId(ElementId categoryId) => WherePasses(new ElementCategoryFilter(categoryId));
+        public FilteredElementCollector WhereElementIsElementType() => WherePasses(new ElementIsElementTypeFilter());
+        public FilteredElementCollector WhereElementIsNotElementType() => WherePasses(new ElementIsElementTypeFilter(true));
+        public FilteredElementCollector Excluding(ICollection<ElementId> ids) { var s = new HashSet<ElementId>(ids); filters.Add(new PredicateFilter(e => !s.Contains(e.Id))); return this; }
+
+        IEnumerable<Element> Items() => doc.Elements.Where(e =>
+            (restrictTo == null || restrictTo.Contains(e.Id)) && (view == null || view.IsElementVisible(e)) && filters.All(f => f.PassesFilter(e))).ToList();
+
+        public IList<Element> ToElements() => Items().ToList();
+        public ICollection<ElementId> ToElementIds() => Items().Select(e => e.Id).ToList();
+        public Element FirstElement() => Items().FirstOrDefault();
+        public ElementId FirstElementId() => Items().FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
+        public int GetElementCount() => Items().Count();
+        public IEnumerator<Element> GetEnumerator() => Items().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public void Dispose() { }
+
+        sealed class PredicateFilter : ElementFilter
+        {
+            readonly Func<Element, bool> predicate;
+            public PredicateFilter(Func<Element, bool> predicate) : base(false) { this.predicate = predicate; }
+            internal override bool Matches(Element e) => predicate(e);
+        }
+    }
+}

@@ -1,0 +1,524 @@
+// Stand-in for the CAD host's API (Autodesk.Revit.DB elements): plain, in-memory; not the host itself.
+// Construction API (no transaction needed): Element.AddParameter / SetIfcGuid / SetOwner / SetWorkset,
+// FamilySymbol.AddInstanceParameter, FamilyInstance.SetOrientation / SetMirrored / SetSize / SetHost,
+// View.HideElements; elements themselves are made through Document.Add* (see Document.cs).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB.ExtensibleStorage;
+
+namespace Autodesk.Revit.DB
+{
+    public class Element
+    {
+        internal List<Parameter> parameters = new List<Parameter>();
+        internal Dictionary<Guid, Entity> entities = new Dictionary<Guid, Entity>();
+        internal bool deleted;
+        internal string name = string.Empty;
+        internal ElementId typeId = ElementId.InvalidElementId;
+        internal ElementId levelId = ElementId.InvalidElementId;
+        internal WorksetId worksetId = WorksetId.InvalidWorksetId;
+        internal string owner;
+        internal Category category;
+
+        public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
+        public string UniqueId { get; internal set; }
+        public Document Document { get; internal set; }
+        public virtual string Name
+        {
+            get => name;
+            set { Document?.EnsureModifiable(this); name = value ?? string.Empty; }
+        }
+        public Category Category => category;
+        public ElementId LevelId => levelId;
+        public WorksetId WorksetId => worksetId;
+        public bool IsValidObject => Document != null && !deleted && Document.IsValidObject;
+        public virtual Location Location => null;
+        public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
+        public ParameterSet Parameters => new ParameterSet(parameters);
+        public ElementId GetTypeId() => typeId;
+        public bool CanHaveTypeAssigned() => typeId != ElementId.InvalidElementId;
+
+        public Parameter LookupParameter(string name) => parameters.FirstOrDefault(p => p.Definition.Name == name);
+        public IList<Parameter> GetParameters(string name) => parameters.Where(p => p.Definition.Name == name).ToList();
+        public IList<Parameter> GetOrderedParameters() => parameters.Where(p => ((InternalDefinition)p.Definition).Visible).ToList();
+        public Parameter get_Parameter(Guid guid) => parameters.FirstOrDefault(p => p.IsShared && p.GUID == guid);
+        public Parameter get_Parameter(BuiltInParameter bip) =>
+            bip == BuiltInParameter.INVALID ? null : parameters.FirstOrDefault(p => ((InternalDefinition)p.Definition).BuiltInParameter == bip);
+        public Parameter get_Parameter(Definition definition) => parameters.FirstOrDefault(p => p.Definition == definition)
+            ?? (definition == null ? null : LookupParameter(definition.Name));
+
+        public GeometryElement get_Geometry(Options options)
+        {
+            var objects = BuildGeometry();
+            return objects == null ? null : new GeometryElement(objects, true);
+        }
+        /// <summary>World-aligned box of the element's geometry; null for elements without geometry.</summary>
+        public BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            var objects = BuildGeometry();
+            if (objects == null) return null;
+            var boxes = objects.Select(GeometryObject.WorldBox).Where(b => b != null).ToList();
+            if (boxes.Count == 0) return null;
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z)),
+                Max = new XYZ(boxes.Max(b => b.Max.X), boxes.Max(b => b.Max.Y), boxes.Max(b => b.Max.Z)),
+            };
+        }
+        internal virtual List<GeometryObject> BuildGeometry() => null;
+
+        /// <summary>A copy of the stored entity of the schema, or an invalid entity (Schema null) when none is stored.</summary>
+        public Entity GetEntity(Schema schema)
+        {
+            if (schema == null) throw new Exceptions.ArgumentNullException("schema");
+            return entities.TryGetValue(schema.GUID, out Entity e) ? e.Copy() : new Entity();
+        }
+        public void SetEntity(Entity entity)
+        {
+            if (entity == null || !entity.IsValid()) throw new Exceptions.ArgumentException("The entity is not valid.");
+            Document?.EnsureModifiable(this);
+            entities[entity.Schema.GUID] = entity.Copy();
+        }
+        public bool DeleteEntity(Schema schema)
+        {
+            Document?.EnsureModifiable(this);
+            return entities.Remove(schema.GUID);
+        }
+        public IList<Guid> GetEntitySchemaGuids() => entities.Keys.ToList();
+
+        // ---- construction API (no transaction needed) ----
+        /// <summary>Adds (or replaces by name) a parameter. value: string, double (internal units: feet), int/bool, ElementId or long.</summary>
+        public Parameter AddParameter(string name, StorageType storageType, object value, Guid? sharedGuid = null,
+            BuiltInParameter builtIn = BuiltInParameter.INVALID, bool readOnly = false,
+            ForgeTypeId spec = null, ForgeTypeId unit = null, ForgeTypeId group = null, bool visible = true)
+        {
+            var p = new Parameter(this, name, storageType, value, sharedGuid ?? Guid.Empty, builtIn, readOnly, spec, unit, group, visible);
+            int i = parameters.FindIndex(x => x.Definition.Name == name);
+            if (i >= 0) parameters[i] = p; else parameters.Add(p);
+            return p;
+        }
+        public bool RemoveParameter(string name) => parameters.RemoveAll(p => p.Definition.Name == name) > 0;
+        /// <summary>Sets the IFC GUID built-in parameter ("IfcGUID", string).</summary>
+        public Parameter SetIfcGuid(string ifcGuid) =>
+            AddParameter("IfcGUID", StorageType.String, ifcGuid, builtIn: BuiltInParameter.IFC_GUID, group: GroupTypeId.Ifc);
+        /// <summary>Owner user name for worksharing (null/empty = not owned).</summary>
+        public string Owner { get => owner; set => owner = value; }
+        public void SetWorkset(WorksetId id) { worksetId = id ?? WorksetId.InvalidWorksetId; }
+        public void SetLevel(Level level) { levelId = level?.Id ?? ElementId.InvalidElementId; }
+        public void SetCategory(BuiltInCategory bic) { category = Document?.Settings.Categories.get_Item(bic); }
+        public override string ToString() => GetType().Name + " " + Id + " \"" + Name + "\"";
+    }
+
+    public class Category
+    {
+        internal Category(Document doc, BuiltInCategory bic, string name)
+        {
+            Id = new ElementId(bic); BuiltInCategory = bic; Name = name;
+        }
+        public ElementId Id { get; }
+        public string Name { get; }
+        public BuiltInCategory BuiltInCategory { get; }
+        public CategoryType CategoryType => BuiltInCategory == BuiltInCategory.OST_Views || BuiltInCategory == BuiltInCategory.OST_ProjectInformation ? CategoryType.Internal : CategoryType.Model;
+        public Category Parent => null;
+        public bool AllowsBoundParameters => true;
+        public static Category GetCategory(Document doc, BuiltInCategory bic) => doc.Settings.Categories.get_Item(bic);
+        public static Category GetCategory(Document doc, ElementId id) =>
+            Enum.IsDefined(typeof(BuiltInCategory), id.Value) ? doc.Settings.Categories.get_Item((BuiltInCategory)id.Value) : null;
+        public override string ToString() => Name;
+    }
+
+    public class Categories : IEnumerable<Category>
+    {
+        readonly Document doc;
+        readonly Dictionary<BuiltInCategory, Category> items = new Dictionary<BuiltInCategory, Category>();
+        internal Categories(Document doc) { this.doc = doc; }
+        /// <summary>The category of the enum value; made on first use with a name read from the enum ("OST_GenericModel" → "Generic Model").</summary>
+        public Category get_Item(BuiltInCategory bic)
+        {
+            if (bic == BuiltInCategory.INVALID) return null;
+            if (!items.TryGetValue(bic, out Category c)) items[bic] = c = new Category(doc, bic, Readable(bic.ToString()));
+            return c;
+        }
+        public Category get_Item(string name) => this.FirstOrDefault(c => c.Name == name);
+        public int Size => items.Count;
+        public IEnumerator<Category> GetEnumerator() => items.Values.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        internal static string Readable(string s)
+        {
+            if (s.StartsWith("OST_")) s = s.Substring(4);
+            var sb = new System.Text.StringBuilder();
+            for (int i = 0; i < s.Length; i++)
+            {
+                char c = s[i];
+                if (c == '_') { sb.Append(' '); continue; }
+                if (i > 0 && char.IsUpper(c) && (char.IsLower(s[i - 1]) || (i + 1 < s.Length && char.IsLower(s[i + 1]) && char.IsUpper(s[i - 1])))) sb.Append(' ');
+                sb.Append(c);
+            }
+            return sb.ToString();
+        }
+    }
+
+    public class Settings
+    {
+        internal Settings(Document doc) { Categories = new Categories(doc); }
+        public Categories Categories { get; }
+    }
+
+    public class ProjectInfo : Element
+    {
+        public string Number => LookupParameter("Project Number")?.AsString() ?? string.Empty;
+    }
+
+    /// <summary>An element with a box shape (min/max in feet): walls, floors, ceilings, roofs, framing, ...</summary>
+    public class HostObject : Element
+    {
+        internal XYZ min, max;
+        public XYZ BoxMin => min;
+        public XYZ BoxMax => max;
+        /// <summary>Construction API: replace the box.</summary>
+        public void SetBox(XYZ boxMin, XYZ boxMax)
+        {
+            min = new XYZ(Math.Min(boxMin.X, boxMax.X), Math.Min(boxMin.Y, boxMax.Y), Math.Min(boxMin.Z, boxMax.Z));
+            max = new XYZ(Math.Max(boxMin.X, boxMax.X), Math.Max(boxMin.Y, boxMax.Y), Math.Max(boxMin.Z, boxMax.Z));
+        }
+        internal override List<GeometryObject> BuildGeometry() => min == null ? null : new List<GeometryObject> { Solid.Box(min, max, Transform.Identity, this) };
+    }
+    public class Wall : HostObject { }
+    public class Floor : HostObject { }
+    public class Ceiling : HostObject { }
+    public class RoofBase : HostObject { }
+    public class SpatialElement : Element { }
+
+    public class Level : Element
+    {
+        internal double elevation;
+        public double Elevation => elevation;
+        public double ProjectElevation => elevation;
+    }
+
+    public class ElementType : Element
+    {
+        public string FamilyName => (this as FamilySymbol)?.Family?.Name ?? string.Empty;
+        /// <summary>A blank bitmap of the requested size.</summary>
+        public System.Drawing.Bitmap GetPreviewImage(System.Drawing.Size size) =>
+            size.Width <= 0 || size.Height <= 0 ? null : new System.Drawing.Bitmap(size.Width, size.Height);
+    }
+
+    public class Family : Element
+    {
+        internal List<ElementId> symbolIds = new List<ElementId>();
+        internal string filePath;
+        public Category FamilyCategory => Category;
+        public bool IsInPlace => false;
+        public bool IsEditable => true;
+        public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(symbolIds.Where(i => Document?.GetElement(i) != null));
+    }
+
+    public class FamilySymbol : ElementType
+    {
+        internal List<Parameter> instanceParameters = new List<Parameter>();
+        internal bool active = true;
+        internal XYZ defaultSize;
+        public Family Family { get; internal set; }
+        public bool IsActive => active;
+        public void Activate() { Document?.EnsureModifiable(this); active = true; }
+        /// <summary>Construction API: a parameter every new instance of this symbol gets (copied, same value).</summary>
+        public Parameter AddInstanceParameter(string name, StorageType storageType, object value, Guid? sharedGuid = null,
+            BuiltInParameter builtIn = BuiltInParameter.INVALID, bool readOnly = false,
+            ForgeTypeId spec = null, ForgeTypeId unit = null, ForgeTypeId group = null, bool visible = true)
+        {
+            var p = new Parameter(null, name, storageType, value, sharedGuid ?? Guid.Empty, builtIn, readOnly, spec, unit, group, visible);
+            int i = instanceParameters.FindIndex(x => x.Definition.Name == name);
+            if (i >= 0) instanceParameters[i] = p; else instanceParameters.Add(p);
+            return p;
+        }
+        public IList<Parameter> InstanceParameterTemplates => instanceParameters.AsReadOnly();
+        /// <summary>Construction API: box size (feet; X along hand, Y along facing, Z up) used when instances have no size parameters.</summary>
+        public void SetDefaultSize(XYZ size) { defaultSize = size; }
+    }
+
+    public abstract class Location
+    {
+        public virtual bool Move(XYZ translation) => false;
+        public virtual bool Rotate(Line axis, double angle) => false;
+    }
+
+    public class LocationPoint : Location
+    {
+        readonly FamilyInstance owner;
+        internal LocationPoint(FamilyInstance owner) { this.owner = owner; }
+        public XYZ Point
+        {
+            get => owner.point;
+            set { owner.Document?.EnsureModifiable(owner); owner.point = value; }
+        }
+        public double Rotation => owner.Rotation;
+        public override bool Move(XYZ translation) { owner.Document?.EnsureModifiable(owner); owner.MoveBy(translation); return true; }
+        public override bool Rotate(Line axis, double angle) { owner.Document?.EnsureModifiable(owner); owner.RotateAbout(axis, angle); return true; }
+    }
+
+    /// <summary>
+    /// A placed symbol: point, orientation (hand = local X, facing = local Y, up = local Z), host, mirrored flag.
+    /// Its geometry is a box in that frame sized from its size parameters (width/length/height/radius/diameter,
+    /// by name, instance first then symbol), else SetSize / the symbol's default size, else 0.5 ft per side.
+    /// Non-face-based: X and Z centred, Y from 0 to length. Face-based (up = face normal): X, Y centred, Z from -depth to 0.
+    /// </summary>
+    public class FamilyInstance : Element
+    {
+        internal XYZ point = XYZ.Zero, hand = XYZ.BasisX, facing = XYZ.BasisY, up = XYZ.BasisZ;
+        internal bool mirrored, faceBased;
+        internal ElementId hostId = ElementId.InvalidElementId;
+        internal XYZ size;
+        readonly LocationPoint location;
+        public FamilyInstance() { location = new LocationPoint(this); }
+
+        public FamilySymbol Symbol => Document?.GetElement(typeId) as FamilySymbol;
+        public Element Host => hostId == ElementId.InvalidElementId ? null : Document?.GetElement(hostId);
+        public override Location Location => location;
+        public XYZ FacingOrientation => facing;
+        public XYZ HandOrientation => hand;
+        public XYZ UpOrientation => up;
+        public bool Mirrored => mirrored;
+        public bool IsFaceBased => faceBased;
+        public double Rotation
+        {
+            get { double a = Math.Atan2(hand.Y, hand.X); return a < 0 ? a + 2 * Math.PI : a; }
+        }
+        public Transform GetTransform()
+        {
+            var t = Transform.Identity; t.Origin = point; t.BasisX = hand; t.BasisY = facing; t.BasisZ = up; return t;
+        }
+        public Transform GetTotalTransform() => GetTransform();
+
+        // ---- construction API ----
+        public void SetOrientation(XYZ handOrientation, XYZ facingOrientation)
+        {
+            hand = handOrientation.Normalize(); facing = facingOrientation.Normalize();
+            var z = hand.CrossProduct(facing);
+            up = z.GetLength() < 1e-9 ? XYZ.BasisZ : (mirrored ? z.Negate() : z).Normalize();
+        }
+        /// <summary>Mirrors the instance: the flag changes and the hand orientation flips (facing and up stay).</summary>
+        public void SetMirrored(bool isMirrored) { if (isMirrored != mirrored) hand = hand.Negate(); mirrored = isMirrored; }
+        /// <summary>Box size in feet (X along hand, Y along facing, Z up); overrides size parameters.</summary>
+        public void SetSize(XYZ sizeFeet) { size = sizeFeet; }
+        public void SetHost(Element hostElement) { hostId = hostElement?.Id ?? ElementId.InvalidElementId; }
+
+        internal void MoveBy(XYZ v) { point = point + v; }
+        internal void RotateAbout(Line axis, double angle)
+        {
+            var r = Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin);
+            point = r.OfPoint(point); hand = r.OfVector(hand); facing = r.OfVector(facing); up = r.OfVector(up);
+        }
+
+        double SizeFromParameters(params string[] keys)
+        {
+            var lists = new List<IEnumerable<Parameter>> { parameters };
+            if (Symbol != null) lists.Add(Symbol.parameters);
+            foreach (var list in lists)
+                foreach (var key in keys)
+                    foreach (var p in list)
+                        if (p.StorageType == StorageType.Double && p.AsDouble() > 0 &&
+                            p.Definition.Name.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0 &&
+                            p.Definition.Name.IndexOf("additional", StringComparison.OrdinalIgnoreCase) < 0 &&
+                            p.Definition.Name.IndexOf("offset", StringComparison.OrdinalIgnoreCase) < 0)
+                            return key.StartsWith("radius", StringComparison.OrdinalIgnoreCase) ? 2 * p.AsDouble() : p.AsDouble();
+            return 0;
+        }
+
+        /// <summary>Local box size (feet): X width, Y length, Z height.</summary>
+        public XYZ GetBoxSize()
+        {
+            if (size != null) return size;
+            double w = SizeFromParameters("width", "diameter", "radius");
+            double l = SizeFromParameters("length", "depth", "thickness");
+            double h = SizeFromParameters("height", "diameter", "radius");
+            var d = Symbol?.defaultSize;
+            const double small = 0.5;
+            return new XYZ(w > 0 ? w : d?.X ?? small, l > 0 ? l : d?.Y ?? small, h > 0 ? h : d?.Z ?? small);
+        }
+
+        internal override List<GeometryObject> BuildGeometry()
+        {
+            var s = GetBoxSize();
+            XYZ min, max;
+            if (faceBased) { min = new XYZ(-s.X / 2, -s.Z / 2, -s.Y); max = new XYZ(s.X / 2, s.Z / 2, 0); }
+            else { min = new XYZ(-s.X / 2, 0, -s.Z / 2); max = new XYZ(s.X / 2, s.Y, s.Z / 2); }
+            var symbolGeometry = new GeometryElement(new List<GeometryObject> { Solid.Box(min, max, Transform.Identity, this) }, false);
+            return new List<GeometryObject> { new GeometryInstance(symbolGeometry, GetTransform(), this) };
+        }
+    }
+
+    public class DirectShape : Element
+    {
+        internal List<GeometryObject> shape = new List<GeometryObject>();
+        public string ApplicationId { get; set; }
+        public string ApplicationDataId { get; set; }
+        public static DirectShape CreateElement(Document document, ElementId categoryId)
+        {
+            if (document == null) throw new Exceptions.ArgumentNullException("document");
+            var cat = Category.GetCategory(document, categoryId) ?? throw new Exceptions.ArgumentException("The category id is not valid for a DirectShape.");
+            document.EnsureModifiable(null);
+            var ds = new DirectShape { category = cat, name = cat.Name };
+            document.AddElement(ds);
+            return ds;
+        }
+        public void SetShape(IList<GeometryObject> shape)
+        {
+            Document?.EnsureModifiable(this);
+            this.shape = shape?.Where(g => g != null).ToList() ?? new List<GeometryObject>();
+        }
+        public void AppendShape(IList<GeometryObject> more) { Document?.EnsureModifiable(this); shape = shape.Concat(more).ToList(); }
+        internal override List<GeometryObject> BuildGeometry() => shape.Select(g => g is Solid s ? s.WithOwner(this) : g).ToList();
+    }
+
+    public class RevitLinkType : ElementType { }
+
+    public class RevitLinkInstance : Element
+    {
+        internal Document linkDocument;
+        internal Transform transform = Transform.Identity;
+        public Document GetLinkDocument() => linkDocument != null && linkDocument.IsValidObject ? linkDocument : null;
+        public Transform GetTransform() => transform.Copy();
+        public Transform GetTotalTransform() => transform.Copy();
+    }
+
+    public class ViewOrientation3D
+    {
+        public ViewOrientation3D(XYZ eyePosition, XYZ upDirection, XYZ forwardDirection)
+        {
+            EyePosition = eyePosition; UpDirection = upDirection; ForwardDirection = forwardDirection;
+        }
+        public XYZ EyePosition { get; }
+        public XYZ UpDirection { get; }
+        public XYZ ForwardDirection { get; }
+    }
+
+    public class View : Element
+    {
+        internal ViewType viewType = ViewType.FloorPlan;
+        internal ViewDetailLevel detailLevel = ViewDetailLevel.Medium;
+        internal bool isTemplate, temporaryMode;
+        internal ElementId temporaryTemplateId = ElementId.InvalidElementId;
+        internal HashSet<ElementId> hiddenElements = new HashSet<ElementId>();
+        internal HashSet<ElementId> hiddenCategories = new HashSet<ElementId>();
+        internal HashSet<ElementId> temporaryHiddenCategories = new HashSet<ElementId>();
+        internal Dictionary<ElementId, OverrideGraphicSettings> overrides = new Dictionary<ElementId, OverrideGraphicSettings>();
+        internal int scale = 100;
+
+        public ViewType ViewType => viewType;
+        public bool IsTemplate => isTemplate;
+        public int Scale => scale;
+        public ViewDetailLevel DetailLevel
+        {
+            get => detailLevel;
+            set { Document?.EnsureModifiable(this); detailLevel = value; }
+        }
+        public bool CanBePrinted => viewType != ViewType.Internal && viewType != ViewType.ProjectBrowser && viewType != ViewType.SystemBrowser;
+        public bool IsTemporaryViewPropertiesModeEnabled() => temporaryMode;
+
+        /// <summary>A copy of this view (settings, hidden elements, overrides) named "NAME Copy N".</summary>
+        public ElementId Duplicate(ViewDuplicateOption option)
+        {
+            Document.EnsureModifiable(this);
+            if (isTemplate || viewType == ViewType.Internal || viewType == ViewType.ProjectBrowser || viewType == ViewType.SystemBrowser)
+                throw new Exceptions.InvalidOperationException("The view cannot be duplicated.");
+            var copy = (View)Activator.CreateInstance(GetType());
+            Snapshot.CopyFields(this, copy);
+            copy.parameters = parameters.Select(p => p.CopyFor(copy)).ToList();
+            copy.entities = new Dictionary<Guid, Entity>();
+            int n = 1;
+            while (Document.Elements.Any(e => e is View && e.Name == name + " Copy " + n)) n++;
+            copy.name = name + " Copy " + n;
+            Document.AddElement(copy);
+            return copy.Id;
+        }
+        public bool CanEnableTemporaryViewPropertiesMode() => !isTemplate && !temporaryMode && viewType != ViewType.Schedule && viewType != ViewType.Internal;
+        public bool EnableTemporaryViewPropertiesMode(ElementId templateId)
+        {
+            Document.EnsureModifiable(this);
+            if (!CanEnableTemporaryViewPropertiesMode()) return false;
+            temporaryMode = true; temporaryTemplateId = templateId ?? ElementId.InvalidElementId;
+            return true;
+        }
+        public void DisableTemporaryViewMode() { Document.EnsureModifiable(this); temporaryMode = false; temporaryHiddenCategories.Clear(); }
+        public void HideElements(ICollection<ElementId> ids) { Document?.EnsureModifiable(this); foreach (var id in ids) hiddenElements.Add(id); }
+        public void UnhideElements(ICollection<ElementId> ids) { Document?.EnsureModifiable(this); foreach (var id in ids) hiddenElements.Remove(id); }
+        public void HideCategoryTemporary(ElementId categoryId) { Document?.EnsureModifiable(this); temporaryHiddenCategories.Add(categoryId); }
+        public void SetCategoryHidden(ElementId categoryId, bool hide)
+        {
+            Document?.EnsureModifiable(this);
+            if (hide) hiddenCategories.Add(categoryId); else hiddenCategories.Remove(categoryId);
+        }
+        public bool GetCategoryHidden(ElementId categoryId) => hiddenCategories.Contains(categoryId) || temporaryHiddenCategories.Contains(categoryId);
+        public ICollection<ElementId> GetHiddenElementIds() => hiddenElements.ToList();
+        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings settings)
+        {
+            Document?.EnsureModifiable(this);
+            overrides[elementId] = new OverrideGraphicSettings(settings);
+        }
+        public OverrideGraphicSettings GetElementOverrides(ElementId elementId) =>
+            overrides.TryGetValue(elementId, out var o) ? new OverrideGraphicSettings(o) : new OverrideGraphicSettings();
+        /// <summary>Visible in this view: a model element (no type, family or view) not hidden by id or category.</summary>
+        public bool IsElementVisible(Element e) =>
+            !(e is ElementType) && !(e is Family) && !(e is View) && !hiddenElements.Contains(e.Id) &&
+            (e.Category == null || !GetCategoryHidden(e.Category.Id));
+    }
+
+    public class View3D : View
+    {
+        internal bool isPerspective, isLocked, sectionBoxActive;
+        internal ViewOrientation3D orientation = new ViewOrientation3D(new XYZ(-100, -100, 100), new XYZ(1, 1, 2).Normalize(), new XYZ(1, 1, -1).Normalize());
+        internal BoundingBoxXYZ sectionBox;
+        public View3D() { viewType = ViewType.ThreeD; }
+        public bool IsPerspective => isPerspective;
+        public bool IsLocked => isLocked;
+        public bool IsSectionBoxActive
+        {
+            get => sectionBoxActive;
+            set { Document?.EnsureModifiable(this); sectionBoxActive = value; }
+        }
+        public ViewOrientation3D GetOrientation() => orientation;
+        public void SetOrientation(ViewOrientation3D newOrientation)
+        {
+            Document?.EnsureModifiable(this);
+            if (isLocked) throw new Exceptions.InvalidOperationException("The view is locked.");
+            orientation = newOrientation;
+        }
+        public void SetSectionBox(BoundingBoxXYZ box)
+        {
+            Document?.EnsureModifiable(this);
+            sectionBox = box == null ? null : box.Copy();
+            sectionBoxActive = box != null;
+        }
+        public BoundingBoxXYZ GetSectionBox() => sectionBox?.Copy() ?? new BoundingBoxXYZ { Min = new XYZ(-100, -100, -100), Max = new XYZ(100, 100, 100) };
+        public void SaveOrientationAndLock() { Document?.EnsureModifiable(this); isLocked = true; }
+        public void Unlock() { Document?.EnsureModifiable(this); isLocked = false; }
+    }
+
+    public class Reference
+    {
+        public Reference(Element element)
+        {
+            if (element == null) throw new Exceptions.ArgumentNullException("element");
+            ElementId = element.Id; Document = element.Document;
+        }
+        /// <summary>A reference to an element of a linked document through its link instance.</summary>
+        public static Reference CreateLinkReference(RevitLinkInstance link, Element linkedElement) =>
+            new Reference(link) { LinkedElementId = linkedElement.Id };
+        internal Document Document { get; }
+        public ElementId ElementId { get; }
+        public ElementId LinkedElementId { get; private set; } = ElementId.InvalidElementId;
+        public XYZ GlobalPoint { get; internal set; }
+        public Reference CreateLinkReference(RevitLinkInstance link) => new Reference(link) { LinkedElementId = ElementId };
+        public string ConvertToStableRepresentation(Document doc) =>
+            doc.GetElement(ElementId)?.UniqueId + (LinkedElementId != ElementId.InvalidElementId ? ":RVTLINK/" + LinkedElementId : "");
+        public override string ToString() => LinkedElementId == ElementId.InvalidElementId ? ElementId.ToString() : ElementId + "/" + LinkedElementId;
+    }
+
+    public interface IFamilyLoadOptions
+    {
+        bool OnFamilyFound(bool familyInUse, out bool overwriteParameterValues);
+        bool OnSharedFamilyFound(Family sharedFamily, bool familyInUse, out FamilySource source, out bool overwriteParameterValues);
+    }
+}

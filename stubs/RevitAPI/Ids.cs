@@ -1,0 +1,128 @@
+// Stand-in for the CAD host's API (Autodesk.Revit.DB ids and enums): plain, in-memory; not the host itself.
+using System;
+
+namespace Autodesk.Revit.DB
+{
+    public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+    {
+        public ElementId(long id) { Value = id; }
+        public ElementId(int id) { Value = id; }
+        public ElementId(BuiltInCategory category) { Value = (long)category; }
+        public ElementId(BuiltInParameter parameter) { Value = (long)parameter; }
+        public static ElementId InvalidElementId { get; } = new ElementId(-1L);
+        public long Value { get; }
+        [Obsolete("Use Value")] public int IntegerValue => (int)Value;
+        public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
+        public override bool Equals(object obj) => Equals(obj as ElementId);
+        public override int GetHashCode() => Value.GetHashCode();
+        public int CompareTo(ElementId other) => other is null ? 1 : Value.CompareTo(other.Value);
+        public override string ToString() => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(ElementId a, ElementId b) => !(a == b);
+        public static bool operator <(ElementId a, ElementId b) => a.CompareTo(b) < 0;
+        public static bool operator >(ElementId a, ElementId b) => a.CompareTo(b) > 0;
+    }
+
+    public enum BuiltInCategory : long
+    {
+        INVALID = -1,
+        OST_Walls = -2000011,
+        OST_Floors = -2000032,
+        OST_Roofs = -2000035,
+        OST_Ceilings = -2000038,
+        OST_GenericModel = -2000151,
+        OST_Levels = -2000240,
+        OST_Views = -2000279,
+        OST_ProjectInformation = -2003101,
+        OST_CameraSketch = -2000530,
+        OST_MechanicalEquipment = -2001140,
+        OST_StructuralFoundation = -2001300,
+        OST_StructuralFraming = -2001320,
+        OST_StructuralFramingSystem = -2001327,
+        OST_StructuralColumns = -2001330,
+        OST_StructuralTruss = -2001336,
+        OST_RvtLinks = -2001352,
+        OST_Doors = -2000023,
+        OST_Windows = -2000014,
+    }
+
+    public enum BuiltInParameter : long
+    {
+        INVALID = -1,
+        ALL_MODEL_INSTANCE_COMMENTS = -1010106,
+        ALL_MODEL_MARK = -1001203,
+        ALL_MODEL_TYPE_NAME = -1002002,
+        FAMILY_LEVEL_PARAM = -1001352,
+        INSTANCE_ELEVATION_PARAM = -1001360,
+        ELEM_FAMILY_PARAM = -1002110,
+        ELEM_TYPE_PARAM = -1002100,
+        IFC_GUID = -1019000,
+        IFC_TYPE_GUID = -1019001,
+    }
+
+    public enum StorageType { None = 0, Integer = 1, Double = 2, String = 3, ElementId = 4 }
+
+    public enum ViewType
+    {
+        Undefined = 0, FloorPlan = 1, CeilingPlan = 2, Elevation = 3, ThreeD = 4, Schedule = 5, DrawingSheet = 6,
+        ProjectBrowser = 7, Report = 8, DraftingView = 10, Legend = 11, SystemBrowser = 12, EngineeringPlan = 115,
+        AreaPlan = 116, Section = 117, Detail = 118, CostReport = 119, LoadsReport = 120, PresureLossReport = 121,
+        ColumnSchedule = 122, PanelSchedule = 123, Walkthrough = 124, Rendering = 125, Internal = 214
+    }
+    public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
+    public enum ViewDuplicateOption { Duplicate = 0, AsDependent = 1, WithDetailing = 2 }
+    public enum CheckoutStatus { OwnedByCurrentUser = 0, OwnedByOtherUser = 1, NotOwned = 2 }
+    public enum FamilySource { Family, Project }
+    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3, AnalyticalModel = 4 }
+    public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3, Pending = 4, Error = 5, Proceed = 6 }
+    public enum FailureSeverity { None = 0, Warning = 1, Error = 2, DocumentCorruption = 3 }
+    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1, ProceedWithCommit = 2, WaitForUserInput = 3 }
+    public enum BooleanOperationsType { Union = 0, Difference = 1, Intersect = 2 }
+    public enum WorksetKind { UserWorkset = 1, FamilyWorkset = 2, StandardWorkset = 3, ViewWorkset = 4, OtherWorkset = 5 }
+
+    public class WorksetId : IEquatable<WorksetId>
+    {
+        public WorksetId(int id) { IntegerValue = id; }
+        public static WorksetId InvalidWorksetId { get; } = new WorksetId(-1);
+        public int IntegerValue { get; }
+        public bool Equals(WorksetId other) => !(other is null) && other.IntegerValue == IntegerValue;
+        public override bool Equals(object obj) => Equals(obj as WorksetId);
+        public override int GetHashCode() => IntegerValue;
+        public override string ToString() => IntegerValue.ToString();
+        public static bool operator ==(WorksetId a, WorksetId b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(WorksetId a, WorksetId b) => !(a == b);
+    }
+
+    public class Color
+    {
+        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
+        public byte Red { get; }
+        public byte Green { get; }
+        public byte Blue { get; }
+        public bool IsValid => true;
+        public static Color InvalidColorValue => null;
+        public override bool Equals(object obj) => obj is Color c && c.Red == Red && c.Green == Green && c.Blue == Blue;
+        public override int GetHashCode() => (Red << 16) | (Green << 8) | Blue;
+        public override string ToString() => $"RGB({Red},{Green},{Blue})";
+    }
+
+    public class OverrideGraphicSettings
+    {
+        public OverrideGraphicSettings() { }
+        public OverrideGraphicSettings(OverrideGraphicSettings other)
+        {
+            ProjectionLineColor = other.ProjectionLineColor; SurfaceForegroundPatternColor = other.SurfaceForegroundPatternColor;
+            SurfaceForegroundPatternId = other.SurfaceForegroundPatternId; Halftone = other.Halftone; Transparency = other.Transparency;
+        }
+        public Color ProjectionLineColor { get; private set; }
+        public Color SurfaceForegroundPatternColor { get; private set; }
+        public ElementId SurfaceForegroundPatternId { get; private set; } = ElementId.InvalidElementId;
+        public bool Halftone { get; private set; }
+        public int Transparency { get; private set; }
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
+        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) { SurfaceForegroundPatternColor = color; return this; }
+        public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) { SurfaceForegroundPatternId = id; return this; }
+        public OverrideGraphicSettings SetHalftone(bool halftone) { Halftone = halftone; return this; }
+        public OverrideGraphicSettings SetSurfaceTransparency(int transparency) { Transparency = transparency; return this; }
+    }
+}

@@ -1,0 +1,111 @@
+// Stand-in for the CAD host's API (attributes, exceptions, application services, small namespaces): plain, in-memory; not the host itself.
+using System;
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+
+namespace Autodesk.Revit
+{
+    /// <summary>Marks this assembly as the plain stand-in of the host API.</summary>
+    public static class StandIn { public const string Description = "Plain in-memory stand-in of the host API."; }
+}
+
+namespace Autodesk.Revit.Attributes
+{
+    public enum TransactionMode { Automatic, Manual, ReadOnly }
+    public enum RegenerationOption { Automatic, Manual }
+    public enum JournalingMode { UsingCommandData, NoCommandData }
+
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public class TransactionAttribute : Attribute
+    {
+        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
+        public TransactionMode Mode { get; }
+    }
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public class RegenerationAttribute : Attribute
+    {
+        public RegenerationAttribute(RegenerationOption option) { Option = option; }
+        public RegenerationOption Option { get; }
+    }
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public class JournalingAttribute : Attribute
+    {
+        public JournalingAttribute(JournalingMode mode) { Mode = mode; }
+        public JournalingMode Mode { get; }
+    }
+}
+
+namespace Autodesk.Revit.Exceptions
+{
+    public class ApplicationException : System.ApplicationException
+    {
+        public ApplicationException() { }
+        public ApplicationException(string message) : base(message) { }
+    }
+    public class OperationCanceledException : ApplicationException
+    {
+        public OperationCanceledException() : base("The user aborted the pick operation.") { }
+        public OperationCanceledException(string message) : base(message) { }
+    }
+    public class InvalidOperationException : ApplicationException
+    {
+        public InvalidOperationException(string message) : base(message) { }
+    }
+    public class ModificationOutsideTransactionException : InvalidOperationException
+    {
+        public ModificationOutsideTransactionException(string message) : base(message) { }
+    }
+    public class ArgumentException : ApplicationException
+    {
+        public ArgumentException(string message) : base(message) { }
+    }
+    public class ArgumentNullException : ArgumentException
+    {
+        public ArgumentNullException(string name) : base("The input argument \"" + name + "\" of function is null.") { }
+    }
+    public class InvalidObjectException : InvalidOperationException
+    {
+        public InvalidObjectException(string message) : base(message) { }
+    }
+}
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    /// <summary>The session: every open document and the journal comments written.</summary>
+    public class Application
+    {
+        public static Application Current { get; } = new Application();
+        public DocumentSet Documents { get; } = new DocumentSet();
+        public List<string> JournalComments { get; } = new List<string>();
+        public string Username { get; set; } = Environment.UserName;
+        public string VersionNumber { get; set; } = "2027";
+        public string Language { get; set; } = "English_USA";
+        readonly Dictionary<string, Action<Family>> familyFiles = new Dictionary<string, Action<Family>>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Construction API: what Document.LoadFamily(path) loads; build adds symbols (Document.AddSymbol) to the new family.</summary>
+        public void RegisterFamilyFile(string path, Action<Family> build) { familyFiles[System.IO.Path.GetFullPath(path)] = build ?? (f => f.Document.AddSymbol(f, f.Name)); }
+        internal Action<Family> FindFamilyFile(string path)
+        {
+            if (string.IsNullOrEmpty(path)) return null;
+            try { return familyFiles.TryGetValue(System.IO.Path.GetFullPath(path), out var b) ? b : null; } catch (System.Exception) { return null; }
+        }
+        public void WriteJournalComment(string comment, bool timeStamp)
+        {
+            JournalComments.Add(timeStamp ? DateTime.Now.ToString("s") + " " + comment : comment);
+        }
+    }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+    public enum RevitAPIEventStatus { Failed = -1, Succeeded = 0, Cancelled = 1 }
+}
+
+namespace Autodesk.Revit.DB.Architecture
+{
+    public class Room : SpatialElement { }
+}
+
+namespace Autodesk.Revit.DB.Analysis
+{
+    public enum AnalysisDisplayStyleType { Colored, Markers, Diagram, VectorOrientation }
+}

@@ -1,0 +1,387 @@
+// Stand-in for the CAD host's API (Autodesk.Revit.UI, .UI.Selection, .UI.Events): plain, in-memory; not the host itself.
+// Construction API: new UIApplication(app) { ActiveUIDocument = new UIDocument(doc) }; uidoc.Selection.SetElementIds(ids) /
+// uidoc.Selection.AddLinkedElement(link, element); new ExternalCommandData(uiapp); new UIControlledApplication()
+// (its RibbonPanels list records what the add-in adds); uiapp.RaiseViewActivated(previous, current).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI.Selection;
+
+namespace Autodesk.Revit.UI
+{
+    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+
+    public interface IExternalApplication
+    {
+        Result OnStartup(UIControlledApplication application);
+        Result OnShutdown(UIControlledApplication application);
+    }
+
+    public interface IExternalCommand
+    {
+        Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
+    }
+
+    public class ElementSet : IEnumerable<Element>, IEnumerable
+    {
+        readonly List<Element> items = new List<Element>();
+        public ElementSet() { }
+        public bool Insert(Element e) { if (e == null || items.Contains(e)) return false; items.Add(e); return true; }
+        public int Erase(Element e) => items.Remove(e) ? 1 : 0;
+        public bool Contains(Element e) => items.Contains(e);
+        public void Clear() => items.Clear();
+        public int Size => items.Count;
+        public bool IsEmpty => items.Count == 0;
+        public IEnumerator<Element> GetEnumerator() => items.ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class ExternalCommandData
+    {
+        public ExternalCommandData(UIApplication application) { Application = application; }
+        public UIApplication Application { get; set; }
+        public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
+        public View View => Application?.ActiveUIDocument?.ActiveView;
+    }
+
+    public class UIApplication
+    {
+        public UIApplication(ApplicationServices.Application application) { Application = application ?? ApplicationServices.Application.Current; }
+        public ApplicationServices.Application Application { get; }
+        UIDocument active;
+        public UIDocument ActiveUIDocument
+        {
+            get => active;
+            set { active = value; if (value != null) value.UIApplication = this; }
+        }
+        public IntPtr MainWindowHandle { get; set; } = IntPtr.Zero;
+        public event EventHandler<Events.ViewActivatedEventArgs> ViewActivated;
+        /// <summary>Host side: fire ViewActivated.</summary>
+        public void RaiseViewActivated(View previous, View current, DB.Events.RevitAPIEventStatus status = DB.Events.RevitAPIEventStatus.Succeeded) =>
+            ViewActivated?.Invoke(this, new Events.ViewActivatedEventArgs(current?.Document ?? previous?.Document, previous, current, status));
+        public int ViewActivatedSubscriberCount => ViewActivated?.GetInvocationList().Length ?? 0;
+    }
+
+    public class UIDocument
+    {
+        public UIDocument(Document document)
+        {
+            Document = document ?? throw new Exceptions.ArgumentNullException("document");
+            Selection = new Selection.Selection(document);
+        }
+        internal UIApplication UIApplication { get; set; }
+        public Document Document { get; }
+        public Selection.Selection Selection { get; }
+        /// <summary>Setting it activates the view (ViewActivated fires through the UIApplication).</summary>
+        public View ActiveView
+        {
+            get => Document.ActiveView;
+            set
+            {
+                if (value == null || value.Document != Document || !value.IsValidObject) throw new Exceptions.ArgumentException("The view is not a valid view of the document.");
+                if (value.IsTemplate) throw new Exceptions.ArgumentException("A view template cannot be activated.");
+                var previous = Document.ActiveView;
+                Document.ActiveView = value;
+                if (previous != value) UIApplication?.RaiseViewActivated(previous, value);
+            }
+        }
+        public View ActiveGraphicalView => ActiveView;
+        /// <summary>Ids passed to the last ShowElements call, and every call in order.</summary>
+        public IList<ElementId> LastShownElementIds { get; private set; } = new List<ElementId>();
+        public List<IList<ElementId>> ShownElementHistory { get; } = new List<IList<ElementId>>();
+        public void ShowElements(ElementId elementId) => ShowElements(new List<ElementId> { elementId });
+        public void ShowElements(Element element) => ShowElements(element.Id);
+        public void ShowElements(ICollection<ElementId> elementIds)
+        {
+            if (elementIds == null || elementIds.Count == 0) throw new Exceptions.ArgumentException("No elements to show.");
+            if (elementIds.Any(id => Document.GetElement(id) == null)) throw new Exceptions.ArgumentException("An element to show is not in the document.");
+            LastShownElementIds = elementIds.ToList();
+            ShownElementHistory.Add(LastShownElementIds);
+        }
+        public int RefreshCount { get; private set; }
+        public void RefreshActiveView() { RefreshCount++; }
+    }
+
+    public abstract class RibbonItemData
+    {
+        protected RibbonItemData(string name, string text) { Name = name; Text = text; }
+        public string Name { get; }
+        public string Text { get; set; }
+        public string ToolTip { get; set; }
+        public string LongDescription { get; set; }
+        // Images are kept in object fields so that the types load where WPF is missing (Mono); only the image accessors need it.
+        internal object toolTipImage;
+        public System.Windows.Media.ImageSource ToolTipImage { get => (System.Windows.Media.ImageSource)toolTipImage; set => toolTipImage = value; }
+    }
+    public abstract class ButtonData : RibbonItemData
+    {
+        protected ButtonData(string name, string text) : base(name, text) { }
+        internal object image, largeImage;
+        public System.Windows.Media.ImageSource Image { get => (System.Windows.Media.ImageSource)image; set => image = value; }
+        public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)largeImage; set => largeImage = value; }
+    }
+    public class PushButtonData : ButtonData
+    {
+        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { AssemblyName = assemblyName; ClassName = className; }
+        public string AssemblyName { get; set; }
+        public string ClassName { get; set; }
+        public string AvailabilityClassName { get; set; }
+    }
+    public class PulldownButtonData : ButtonData { public PulldownButtonData(string name, string text) : base(name, text) { } }
+    public class SplitButtonData : PulldownButtonData { public SplitButtonData(string name, string text) : base(name, text) { } }
+
+    public enum RibbonItemType { PushButton = 0, PulldownButton = 1, SplitButton = 2, Separator = 100 }
+
+    public abstract class RibbonItem
+    {
+        protected RibbonItem(RibbonItemData data)
+        {
+            if (data == null) return;
+            Name = data.Name; ItemText = data.Text; ToolTip = data.ToolTip; LongDescription = data.LongDescription; toolTipImage = data.toolTipImage;
+        }
+        public string Name { get; protected set; }
+        public string ItemText { get; set; }
+        public string ToolTip { get; set; }
+        public string LongDescription { get; set; }
+        internal object toolTipImage;
+        public System.Windows.Media.ImageSource ToolTipImage { get => (System.Windows.Media.ImageSource)toolTipImage; set => toolTipImage = value; }
+        /// <summary>Whether an image of each kind was set (readable without WPF).</summary>
+        public bool HasToolTipImage => toolTipImage != null;
+        public bool Enabled { get; set; } = true;
+        public bool Visible { get; set; } = true;
+        public bool IsStacked { get; internal set; }
+        public abstract RibbonItemType ItemType { get; }
+        public override string ToString() => ItemType + " " + Name + " \"" + ItemText + "\"";
+    }
+    public class RibbonSeparator : RibbonItem
+    {
+        internal RibbonSeparator() : base(null) { Name = "-"; }
+        public override RibbonItemType ItemType => RibbonItemType.Separator;
+    }
+    public abstract class RibbonButton : RibbonItem
+    {
+        protected RibbonButton(ButtonData data) : base(data) { image = data.image; largeImage = data.largeImage; }
+        internal object image, largeImage;
+        public System.Windows.Media.ImageSource Image { get => (System.Windows.Media.ImageSource)image; set => image = value; }
+        public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)largeImage; set => largeImage = value; }
+        public bool HasImage => image != null;
+        public bool HasLargeImage => largeImage != null;
+    }
+    public class PushButton : RibbonButton
+    {
+        internal PushButton(PushButtonData data) : base(data) { AssemblyName = data.AssemblyName; ClassName = data.ClassName; AvailabilityClassName = data.AvailabilityClassName; }
+        public string AssemblyName { get; set; }
+        public string ClassName { get; set; }
+        public string AvailabilityClassName { get; set; }
+        public override RibbonItemType ItemType => RibbonItemType.PushButton;
+    }
+    public class PulldownButton : RibbonButton
+    {
+        readonly List<RibbonItem> items = new List<RibbonItem>();
+        internal PulldownButton(PulldownButtonData data) : base(data) { }
+        public override RibbonItemType ItemType => RibbonItemType.PulldownButton;
+        public virtual PushButton AddPushButton(PushButtonData buttonData)
+        {
+            if (items.OfType<PushButton>().Any(b => b.Name == buttonData.Name)) throw new Exceptions.ArgumentException("A button named \"" + buttonData.Name + "\" already exists.");
+            var b = new PushButton(buttonData); items.Add(b); return b;
+        }
+        public void AddSeparator() => items.Add(new RibbonSeparator());
+        public IList<PushButton> GetItems() => items.OfType<PushButton>().ToList();
+        public IList<RibbonItem> Entries => items.AsReadOnly();
+    }
+    public class SplitButton : PulldownButton
+    {
+        internal SplitButton(SplitButtonData data) : base(data) { }
+        public override RibbonItemType ItemType => RibbonItemType.SplitButton;
+        PushButton current;
+        public PushButton CurrentButton { get => current ?? GetItems().FirstOrDefault(); set => current = value; }
+        public bool IsSynchronizedWithCurrentItem { get; set; } = true;
+    }
+
+    public class RibbonPanel
+    {
+        readonly List<RibbonItem> entries = new List<RibbonItem>();
+        internal RibbonPanel(string name, string tab) { Name = name; Title = name; TabName = tab; }
+        public string Name { get; }
+        public string Title { get; set; }
+        public string TabName { get; }
+        public bool Enabled { get; set; } = true;
+        public bool Visible { get; set; } = true;
+        /// <summary>Everything added in order, separators included.</summary>
+        public IList<RibbonItem> Entries => entries.AsReadOnly();
+        public IList<RibbonItem> GetItems() => entries.Where(e => !(e is RibbonSeparator)).ToList();
+
+        RibbonItem Make(RibbonItemData data)
+        {
+            if (data == null) throw new Exceptions.ArgumentNullException("itemData");
+            if (GetItems().Any(i => i.Name == data.Name)) throw new Exceptions.ArgumentException("An item named \"" + data.Name + "\" already exists in the panel.");
+            switch (data)
+            {
+                case PushButtonData p: return new PushButton(p);
+                case SplitButtonData s: return new SplitButton(s);
+                case PulldownButtonData d: return new PulldownButton(d);
+                default: throw new Exceptions.ArgumentException("Unsupported ribbon item data.");
+            }
+        }
+        public RibbonItem AddItem(RibbonItemData itemData) { var i = Make(itemData); entries.Add(i); return i; }
+        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2) => Stack(item1, item2);
+        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2, RibbonItemData item3) => Stack(item1, item2, item3);
+        IList<RibbonItem> Stack(params RibbonItemData[] datas)
+        {
+            var made = new List<RibbonItem>();
+            foreach (var d in datas) { var i = Make(d); i.IsStacked = true; made.Add(i); entries.Add(i); }
+            return made;
+        }
+        public void AddSeparator() => entries.Add(new RibbonSeparator());
+        public void AddSlideOut() => entries.Add(new RibbonSeparator());
+    }
+
+    public class UIControlledApplication
+    {
+        public UIControlledApplication() : this(ApplicationServices.Application.Current) { }
+        public UIControlledApplication(ApplicationServices.Application application) { ControlledApplication = application; }
+        public ApplicationServices.Application ControlledApplication { get; }
+        public IntPtr MainWindowHandle { get; set; } = IntPtr.Zero;
+        /// <summary>Panels created by the add-in, in order.</summary>
+        public List<RibbonPanel> RibbonPanels { get; } = new List<RibbonPanel>();
+        public List<string> RibbonTabs { get; } = new List<string>();
+        public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel("Add-Ins", panelName);
+        public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
+        {
+            if (string.IsNullOrEmpty(panelName)) throw new Exceptions.ArgumentException("The panel name is empty.");
+            if (RibbonPanels.Any(p => p.Name == panelName && p.TabName == tabName)) throw new Exceptions.ArgumentException("A panel named \"" + panelName + "\" already exists.");
+            var p = new RibbonPanel(panelName, tabName);
+            RibbonPanels.Add(p);
+            return p;
+        }
+        public void CreateRibbonTab(string tabName)
+        {
+            if (RibbonTabs.Contains(tabName)) throw new Exceptions.ArgumentException("The tab already exists.");
+            RibbonTabs.Add(tabName);
+        }
+        public List<RibbonPanel> GetRibbonPanels() => RibbonPanels.ToList();
+        public List<RibbonPanel> GetRibbonPanels(string tabName) => RibbonPanels.Where(p => p.TabName == tabName).ToList();
+        public event EventHandler<Events.ViewActivatedEventArgs> ViewActivated;
+        public void RaiseViewActivated(View previous, View current) =>
+            ViewActivated?.Invoke(this, new Events.ViewActivatedEventArgs(current?.Document, previous, current, DB.Events.RevitAPIEventStatus.Succeeded));
+    }
+
+    /// <summary>A WPF control standing for the host's view preview: it records the document and view it shows.</summary>
+    public class PreviewControl : System.Windows.Controls.UserControl, IDisposable
+    {
+        public PreviewControl(Document document, ElementId viewId)
+        {
+            if (document == null) throw new Exceptions.ArgumentNullException("document");
+            if (!(document.GetElement(viewId) is View)) throw new Exceptions.ArgumentException("The id is not the id of a view of the document.");
+            Document = document; ViewId = viewId;
+        }
+        public Document Document { get; }
+        public ElementId ViewId { get; }
+        public bool IsDisposed { get; private set; }
+        public void Dispose() { IsDisposed = true; }
+    }
+}
+
+namespace Autodesk.Revit.UI.Events
+{
+    public class ViewActivatedEventArgs : EventArgs
+    {
+        public ViewActivatedEventArgs(Document document, View previousActiveView, View currentActiveView, DB.Events.RevitAPIEventStatus status)
+        {
+            Document = document; PreviousActiveView = previousActiveView; CurrentActiveView = currentActiveView; Status = status;
+        }
+        public Document Document { get; }
+        public View PreviousActiveView { get; }
+        public View CurrentActiveView { get; }
+        public DB.Events.RevitAPIEventStatus Status { get; }
+    }
+}
+
+namespace Autodesk.Revit.UI.Selection
+{
+    public enum ObjectType { Nothing = 0, Element = 1, PointOnElement = 2, Edge = 3, Face = 4, LinkedElement = 5, Subelement = 6 }
+
+    public interface ISelectionFilter
+    {
+        bool AllowElement(Element elem);
+        bool AllowReference(Reference reference, XYZ position);
+    }
+
+    /// <summary>
+    /// The current selection: elements of the document and linked elements (link instance, element of its document).
+    /// Picks are answered from it through the filter; CancelPicks makes them throw OperationCanceledException.
+    /// </summary>
+    public class Selection
+    {
+        readonly Document doc;
+        readonly List<ElementId> ids = new List<ElementId>();
+        readonly List<Tuple<RevitLinkInstance, Element>> linked = new List<Tuple<RevitLinkInstance, Element>>();
+        internal Selection(Document doc) { this.doc = doc; }
+        public bool CancelPicks { get; set; }
+        public List<string> Prompts { get; } = new List<string>();
+
+        public ICollection<ElementId> GetElementIds() => ids.Where(i => doc.GetElement(i) != null).ToList();
+        public void SetElementIds(ICollection<ElementId> elementIds)
+        {
+            if (elementIds == null) throw new Exceptions.ArgumentNullException("elementIds");
+            ids.Clear(); linked.Clear();
+            foreach (var id in elementIds) if (doc.GetElement(id) != null && !ids.Contains(id)) ids.Add(id);
+        }
+        public IList<Reference> GetReferences() =>
+            GetElementIds().Select(i => new Reference(doc.GetElement(i))).Concat(linked.Select(l => Reference.CreateLinkReference(l.Item1, l.Item2))).ToList();
+        public void SetReferences(IList<Reference> references)
+        {
+            ids.Clear(); linked.Clear();
+            foreach (var r in references)
+            {
+                if (r.LinkedElementId == ElementId.InvalidElementId) { if (!ids.Contains(r.ElementId)) ids.Add(r.ElementId); continue; }
+                var li = doc.GetElement(r.ElementId) as RevitLinkInstance;
+                var e = li?.GetLinkDocument()?.GetElement(r.LinkedElementId);
+                if (e != null) linked.Add(Tuple.Create(li, e));
+            }
+        }
+        /// <summary>Construction API: add an element of a link's document to the selection.</summary>
+        public void AddLinkedElement(RevitLinkInstance link, Element linkedElement)
+        {
+            if (link.GetLinkDocument() != linkedElement.Document) throw new Exceptions.ArgumentException("The element is not in the link's document.");
+            linked.Add(Tuple.Create(link, linkedElement));
+        }
+        public IList<Tuple<RevitLinkInstance, Element>> LinkedElements => linked.AsReadOnly();
+
+        public IList<Reference> PickObjects(ObjectType objectType) => PickObjects(objectType, null, null, null);
+        public IList<Reference> PickObjects(ObjectType objectType, string statusPrompt) => PickObjects(objectType, null, statusPrompt, null);
+        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter) => PickObjects(objectType, selectionFilter, null, null);
+        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt) => PickObjects(objectType, selectionFilter, statusPrompt, null);
+        /// <summary>Element: preselected and selected elements the filter allows. LinkedElement: selected linked elements whose link instance and reference the filter allows.</summary>
+        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt, IList<Reference> pPreSelected)
+        {
+            Prompts.Add(statusPrompt ?? string.Empty);
+            if (CancelPicks) throw new Exceptions.OperationCanceledException();
+            var result = new List<Reference>();
+            if (objectType == ObjectType.LinkedElement)
+            {
+                foreach (var l in linked)
+                {
+                    if (!l.Item1.IsValidObject || !l.Item2.IsValidObject) continue;
+                    var r = Reference.CreateLinkReference(l.Item1, l.Item2);
+                    var bb = l.Item2.get_BoundingBox(null);
+                    r.GlobalPoint = bb == null ? l.Item1.GetTransform().Origin : l.Item1.GetTransform().OfPoint((bb.Min + bb.Max) / 2);
+                    if (selectionFilter == null || (selectionFilter.AllowElement(l.Item1) && selectionFilter.AllowReference(r, r.GlobalPoint))) result.Add(r);
+                }
+            }
+            else
+            {
+                var candidates = (pPreSelected ?? new List<Reference>()).Where(r => r.LinkedElementId == ElementId.InvalidElementId).Select(r => r.ElementId)
+                    .Concat(GetElementIds()).Distinct().Select(doc.GetElement).Where(e => e != null);
+                foreach (var e in candidates)
+                    if (selectionFilter == null || selectionFilter.AllowElement(e)) result.Add(new Reference(e));
+            }
+            if (result.Count == 0) throw new Exceptions.OperationCanceledException();
+            return result;
+        }
+        public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt) => PickObjects(objectType, selectionFilter, statusPrompt, null)[0];
+        public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);
+    }
+}
