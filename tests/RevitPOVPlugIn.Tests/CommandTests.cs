@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
@@ -24,6 +26,58 @@ namespace RevitPOVPlugIn.Tests
 			var seen = Support.AnswerDialogs(() => result = new POVPlugInAbout().Execute(CommandData(), ref message, new ElementSet()));
 			Assert.Equal(Result.Succeeded, result);
 			Assert.Contains(CPovSettings.PFVAssemblyVersion, seen.Single());
+		}
+	
+		[Fact]
+		public void HelpOpensTheGuideInTheSetLanguageElseEnglishElseSaysItIsMissing()
+		{
+			Support.InstallSettings();
+			// Mono opens a document by running it: each guide records that it was opened.
+			string record = Path.Combine(Path.GetTempPath(), "help-opened.txt");
+			File.Delete(record);
+			string folder = Support.Native(CPovSettings.POVSettingsHelpFolderPath);
+			string english = Path.Combine(folder, CPovSettings.POVSettingsHelpFileNameDefault);
+			string german = Path.Combine(folder, CPovSettings.POVSettingsHelpFileName + " de.chm");
+			Directory.CreateDirectory(folder);
+			POVPlugInSettings.Default.writeLanguage("de");
+			try
+			{
+				WriteGuide(english, record);
+				WriteGuide(german, record);
+				Assert.Equal(Result.Succeeded, Run(out var seen));
+				File.Delete(german);
+				Assert.Equal(Result.Succeeded, Run(out seen));
+				File.Delete(english);
+				Assert.Equal(Result.Failed, Run(out seen));
+				Assert.Contains(Resources.POVPlugin_122, seen.Single());
+
+				System.Threading.Thread.Sleep(500);
+				string[] opened = File.ReadAllLines(record);
+				Assert.Equal(2, opened.Length);
+				Assert.EndsWith("User Guide de.chm", opened[0]);
+				Assert.EndsWith("User Guide en.chm", opened[1]);
+			}
+			finally
+			{
+				POVPlugInSettings.Default.writeLanguage("en");
+				File.Delete(german);
+				File.Delete(english);
+			}
+		}
+
+		private static void WriteGuide(string path, string record)
+		{
+			File.WriteAllText(path, "#!/bin/sh\necho \"$0\" >> '" + record + "'\n");
+			System.Diagnostics.Process.Start("chmod", "+x '" + path + "'").WaitForExit();
+		}
+
+		private static Result Run(out System.Collections.Generic.List<string> seen)
+		{
+			string message = null;
+			Result result = Result.Failed;
+			seen = Support.AnswerDialogs(() => result = new POVPlugInHelp().Execute(CommandData(), ref message, new ElementSet()));
+			System.Threading.Thread.Sleep(300);
+			return result;
 		}
 	}
 }

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RevitPOVPlugIn.Tests
 {
 	/// <summary>
@@ -16,12 +18,18 @@ namespace RevitPOVPlugIn.Tests
 		private static readonly object Gate = new object();
 		private static bool s_installed;
 
+		/// <summary>A Windows-style path of the add-in as a path of this machine.</summary>
+		internal static string Native(string path)
+		{
+			return path.Replace('\\', '/');
+		}
+
 		internal static void InstallSettings()
 		{
 			lock (Gate)
 			{
 				if (s_installed) return;
-				string target = CPovSettings.POVSettingsXMLFilePath;
+				string target = Native(CPovSettings.POVSettingsXMLFilePath);
 				Directory.CreateDirectory(Path.GetDirectoryName(target));
 				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.xml"), target, true);
 				s_installed = true;
