@@ -31,6 +31,7 @@ namespace RevitPOVPlugIn.UI.Forms
 			Grid.DataBindingComplete += (s, e) => SetUpColumns();
 			Grid.CellBeginEdit += (s, e) => e.Cancel = !IsEditable(RowOf(Grid.Rows[e.RowIndex]));
 			Grid.CellContentClick += OnCellContentClick;
+			Grid.CellValueChanged += (s, e) => m_data.isEdited = true;
 			Grid.DataError += (s, e) => e.ThrowException = false;
 
 			var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
@@ -41,12 +42,18 @@ namespace RevitPOVPlugIn.UI.Forms
 			AddButton(buttons, Resources.POVPlugin_107, (s, e) => m_data.update(SelectedRows(), CPovSettings.PFVDeleteTransactionName));
 			AddButton(buttons, Resources.POVPlugin_043, (s, e) => SelectedRows().Take(1).ToList().ForEach(r => m_data.zoomSelectedVoid(r, false)));
 			AddButton(buttons, Resources.POVPlugin_079, (s, e) => Export());
-			AcceptButton = AddButton(buttons, Resources.POVPlugin_010, (s, e) => { m_data.writeDataToPOVs(POVData.m_dataTable); DialogResult = DialogResult.OK; });
-			CancelButton = AddButton(buttons, Resources.POVPlugin_012, (s, e) => DialogResult = DialogResult.Cancel);
+			AcceptButton = AddButton(buttons, Resources.POVPlugin_010, (s, e) => { m_data.writeDataToPOVs(POVData.m_dataTable); Close(DialogResult.OK); });
+			CancelButton = AddButton(buttons, Resources.POVPlugin_012, (s, e) => Close(DialogResult.Cancel));
 			FormClosed += (s, e) => { if (DialogResult != DialogResult.OK) m_data.desposePOV(); };
 
 			Controls.Add(Grid);
 			Controls.Add(buttons);
+		}
+
+		private void Close(DialogResult result)
+		{
+			DialogResult = result;
+			Close();
 		}
 
 		internal List<DataRow> SelectedRows()

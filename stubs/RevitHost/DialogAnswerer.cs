@@ -1,0 +1,78 @@
+// Stand-in for the host program: optionally answers WinForms dialogs (message boxes) the add-in leaves open, for runs without a person; not the host itself.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace RevitHost
+{
+    /// <summary>
+    /// A WinForms timer on the calling (STA) thread: it ticks inside the modal loop of any dialog, prints the dialog
+    /// (caption and text) and, after the delay, presses its accept button (else closes it). Works for dialogs that
+    /// are managed Forms, which is how Mono shows MessageBox; native Windows message boxes are not seen.
+    /// </summary>
+    public sealed class DialogAnswerer : IDisposable
+    {
+        readonly TextWriter log;
+        readonly TimeSpan delay;
+        readonly Timer timer;
+        readonly Dictionary<Form, DateTime> seen = new Dictionary<Form, DateTime>();
+
+        public DialogAnswerer(TextWriter log, TimeSpan delay)
+        {
+            this.log = log; this.delay = delay;
+            timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) => Tick();
+            timer.Start();
+        }
+
+        public int Answered { get; private set; }
+
+        void Tick()
+        {
+            List<Form> forms;
+            try { forms = Application.OpenForms.Cast<Form>().ToList(); } catch (Exception) { return; }
+            foreach (var f in forms)
+            {
+                if (f.IsDisposed || !f.Visible) continue;
+                if (!seen.TryGetValue(f, out var first))
+                {
+                    seen[f] = first = DateTime.UtcNow;
+                    log.WriteLine("  [dialog] " + f.GetType().Name + " \"" + f.Text + "\"" + Body(f));
+                }
+                if (DateTime.UtcNow - first < delay) continue;
+                var accept = f.AcceptButton as Button;
+                log.WriteLine("  [dialog] answered \"" + f.Text + "\" with " + (accept != null ? "\"" + accept.Text + "\"" : "close"));
+                Answered++;
+                try
+                {
+                    if (accept != null) accept.PerformClick(); else f.Close();
+                    if (!f.IsDisposed && f.Visible) f.Close();
+                }
+                catch (Exception ex) { log.WriteLine("  [dialog] could not answer: " + ex.GetType().Name + ": " + ex.Message); }
+            }
+            foreach (var gone in seen.Keys.Where(k => k.IsDisposed).ToList()) seen.Remove(gone);
+        }
+
+        /// <summary>The message text: the dialog's labels, or its private text field (Mono's message box draws its text itself).</summary>
+        static string Body(Form f)
+        {
+            var texts = new List<string>();
+            void Walk(Control c) { foreach (Control x in c.Controls) { if (x is Label && !string.IsNullOrEmpty(x.Text)) texts.Add(x.Text); Walk(x); } }
+            try { Walk(f); } catch (Exception) { }
+            if (texts.Count == 0)
+            {
+                for (var t = f.GetType(); t != null && t != typeof(Form); t = t.BaseType)
+                    foreach (var fi in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                        if (fi.FieldType == typeof(string) && fi.Name.IndexOf("text", StringComparison.OrdinalIgnoreCase) >= 0
+                            && fi.GetValue(f) is string s && s.Length > 0 && s != f.Text)
+                            texts.Add(s);
+            }
+            return texts.Count == 0 ? "" : ": " + string.Join(" / ", texts.Select(s => s.Replace("\r", "").Replace("\n", "\\n")));
+        }
+
+        public void Dispose() { timer.Stop(); timer.Dispose(); }
+    }
+}
