@@ -17,6 +17,35 @@ namespace RevitPOVPlugIn.Tests
 			return new ExternalCommandData(new UIApplication(app) { ActiveUIDocument = new UIDocument(doc) });
 		}
 
+		/// <summary>
+		/// Under Mono the ribbon's images fail in WPF imaging; the language and the trace before
+		/// them run: the trace that OnStartup opens takes lines until OnShutdown closes it.
+		/// </summary>
+		[Fact]
+		public void LoadingTheAddInSetsTheLanguageAndTracesUntilShutdown()
+		{
+			Support.InstallSettings();
+			string folder = Support.Native(CPovSettings.localTracerFolder);
+			CPovSettings.Tracing = 1;
+			try
+			{
+				var ribbon = new RevitPOVPlugInUI.Ribbon();
+				var application = new UIControlledApplication();
+				Support.AnswerDialogs(() => ribbon.OnStartup(application));
+				Assert.Equal("en", Resources.Culture.Name);
+				BWOTrace.WriteLine("while loaded");
+				ribbon.OnShutdown(application);
+				BWOTrace.WriteLine("after shutdown");
+			}
+			finally
+			{
+				CPovSettings.Tracing = 0;
+			}
+			string trace = File.ReadAllText(new DirectoryInfo(folder).GetFiles("trace-*.txt").OrderBy(f => f.LastWriteTimeUtc).Last().FullName);
+			Assert.Contains("while loaded", trace);
+			Assert.DoesNotContain("after shutdown", trace);
+		}
+
 		[Fact]
 		public void AboutShowsNameAndVersion()
 		{
