@@ -93,6 +93,15 @@ namespace RevitPOVPlugIn.Tests
 		}
 
 		[Fact]
+		public void ReadingReportsAVoidThatNoLongerMatchesItsProvision()
+		{
+			Move(Instance("VOID-1"), new XYZ(300, 0, 0));
+			Read();
+			Assert.Contains("location", Row("POV-1")[(int)PovTableColumns.POV_ErrorOrWarnings].ToString());
+			Assert.Equal(string.Empty, Row("POV-2")[(int)PovTableColumns.POV_ErrorOrWarnings].ToString());
+		}
+
+		[Fact]
 		public void ProvisionInAClosedWorksetIsDroppedUnlessAsked()
 		{
 			Workset closed = Doc.AddWorkset("Closed", false);
