@@ -19,10 +19,11 @@ namespace RevitHost
         readonly TimeSpan delay;
         readonly Timer timer;
         readonly Dictionary<Form, DateTime> seen = new Dictionary<Form, DateTime>();
+        readonly string openFile;
 
-        public DialogAnswerer(TextWriter log, TimeSpan delay)
+        public DialogAnswerer(TextWriter log, TimeSpan delay, string openFile = null)
         {
-            this.log = log; this.delay = delay;
+            this.log = log; this.delay = delay; this.openFile = openFile;
             timer = new Timer { Interval = 200 };
             timer.Tick += (s, e) => Tick();
             timer.Start();
@@ -44,6 +45,12 @@ namespace RevitHost
                 }
                 if (DateTime.UtcNow - first < delay) continue;
                 var accept = f.AcceptButton as Button;
+                var fileName = openFile == null ? null : Descendants(f).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType() == typeof(ComboBox));
+                if (fileName != null && Descendants(f).Any(c => c is Label && c.Text.StartsWith("File name")))
+                {
+                    fileName.Text = openFile;
+                    log.WriteLine("  [dialog] typed \"" + openFile + "\"");
+                }
                 log.WriteLine("  [dialog] answered \"" + f.Text + "\" with " + (accept != null ? "\"" + accept.Text + "\"" : "close"));
                 Answered++;
                 try
@@ -72,6 +79,8 @@ namespace RevitHost
             }
             return texts.Count == 0 ? "" : ": " + string.Join(" / ", texts.Select(s => s.Replace("\r", "").Replace("\n", "\\n")));
         }
+
+        static IEnumerable<Control> Descendants(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Descendants(x)));
 
         public void Dispose() { timer.Stop(); timer.Dispose(); }
     }

@@ -9,12 +9,13 @@ namespace RevitHost
     public static class Program
     {
         const string Usage =
-@"usage: mono RevitHost.exe [--addin DIR|FILE.addin] [--answer-dialogs SECONDS] MODEL [COMMAND]
+@"usage: mono RevitHost.exe [--addin DIR|FILE.addin] [--answer-dialogs SECONDS] [--open-file PATH] MODEL [COMMAND]
   MODEL    a model XML file (format: see ModelLoader.cs)
   COMMAND  full class name of an external command of the add-in, e.g. RevitPOVPlugIn.POVPlugInAbout
   --addin DIR           where the .addin manifest is (else $REVITHOST_ADDIN_DIR, else
                         ../../../../../src/bin/Debug/net48 from RevitHost.exe's folder)
   --answer-dialogs SEC  press the default button of WinForms dialogs left open SEC seconds
+  --open-file PATH      with --answer-dialogs: the file name typed into a file dialog before it is answered
                         (also $REVITHOST_ANSWER_DIALOGS); by default dialogs wait for a person
 exit code: 0 when the command returned Succeeded, 1 otherwise, 2 for a usage or model error";
 
@@ -22,11 +23,12 @@ exit code: 0 when the command returned Succeeded, 1 otherwise, 2 for a usage or 
         public static int Main(string[] args)
         {
             var w = Console.Out;
-            string addinOpt = null, answerOpt = Environment.GetEnvironmentVariable("REVITHOST_ANSWER_DIALOGS");
+            string addinOpt = null, answerOpt = Environment.GetEnvironmentVariable("REVITHOST_ANSWER_DIALOGS"), openFile = null;
             var rest = new System.Collections.Generic.List<string>();
             for (int i = 0; i < args.Length; i++)
             {
                 var a = args[i];
+                if (a == "--open-file" && i + 1 < args.Length) { openFile = Path.GetFullPath(args[++i]); continue; }
                 if ((a == "--addin" || a == "--answer-dialogs") && i + 1 < args.Length)
                 {
                     if (a == "--addin") addinOpt = args[++i]; else answerOpt = args[++i];
@@ -54,7 +56,7 @@ exit code: 0 when the command returned Succeeded, 1 otherwise, 2 for a usage or 
             {
                 if (!double.TryParse(answerOpt, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double secs) || secs < 0)
                 { w.WriteLine("--answer-dialogs needs a number of seconds, not \"" + answerOpt + "\""); return 2; }
-                try { answerer = new DialogAnswerer(w, TimeSpan.FromSeconds(secs)); w.WriteLine("(dialogs are answered after " + secs + " s)"); }
+                try { answerer = new DialogAnswerer(w, TimeSpan.FromSeconds(secs), openFile); w.WriteLine("(dialogs are answered after " + secs + " s)"); }
                 catch (Exception ex) { w.WriteLine("dialogs cannot be answered here:"); AddinHost.WriteException(w, ex, "  "); }
             }
 
