@@ -144,133 +144,26 @@ namespace RevitPOVPlugIn.Utils
 		}
 
 		/// <summary>
-		/// The provision's axis direction. Taken from the provision itself when it can be found in
-		/// the open documents, otherwise rebuilt from the row's normal, version and orientations.
+		/// The axis direction of the row's provision, from the provision itself; null when it is
+		/// not found in the open documents.
 		/// </summary>
 		public static XYZ calculatePOVDirection(DataRow dRow, Document doc)
 		{
-			if (dRow == null)
-				return null;
-
-			POVElement pov = getPOVElement(dRow, doc);
-			if (pov != null)
-				return pov.direction;
-
-			return calculateDirectionFromRow(dRow);
+			return getPOVElement(dRow, doc)?.direction;
 		}
 
 		/// <summary>
-		/// The provision's face (width) direction, found the same way as calculatePOVDirection.
+		/// The face (width) direction of the row's provision, found as for calculatePOVDirection.
 		/// </summary>
 		public static XYZ calculatePOVFaceDirection(DataRow dRow, Document doc)
 		{
-			if (dRow == null)
-				return null;
-
-			POVElement pov = getPOVElement(dRow, doc);
-			if (pov != null)
-				return pov.faceDirection;
-
-			return calculateFaceDirectionFromRow(dRow);
+			return getPOVElement(dRow, doc)?.faceDirection;
 		}
 
 		private static POVElement getPOVElement(DataRow dRow, Document doc)
 		{
-			if (doc == null)
-				return null;
-
-			try
-			{
-				FamilyInstance instance = POVElement.getPOVFamilyInstance(dRow, doc);
-				if (instance == null)
-					return null;
-
-				return new POVElement(instance, POVData.getTransform(instance.Document.Title));
-			}
-			catch (Exception)
-			{
-				return null;
-			}
-		}
-
-		private static XYZ calculateDirectionFromRow(DataRow dRow)
-		{
-			int version = toInt(dRow[(int)PovTableColumns.POV_Version]);
-			XYZ normal = normalizeOrNull(getNormal(dRow));
-			if (normal == null)
-				return null;
-
-			if (version == (int)POVVersion.BelviLix3)
-				return normal;
-
-			XYZ hand = getRowVector(dRow, PovTableColumns.POV_HandOrientationX, PovTableColumns.POV_HandOrientationY, PovTableColumns.POV_HandOrientationZ);
-			XYZ facing = getRowVector(dRow, PovTableColumns.POV_FacingOrientationX, PovTableColumns.POV_FacingOrientationY, PovTableColumns.POV_FacingOrientationZ);
-			double frontAngle = toDouble(dRow[(int)PovTableColumns.POV_Front_Dir]);
-			double vRotation = toDouble(dRow[(int)PovTableColumns.VRotation]);
-
-			if (version == (int)POVVersion.BelviLix2
-				&& (isAutomaticPOV(normal, hand, facing, frontAngle) || isManulVerticalPOV(normal, hand, facing, frontAngle)))
-				return normal;
-
-			if ((version == (int)POVVersion.BelviLix2 && isManulHorizontalPOV(normal, hand, facing, frontAngle))
-				|| version == (int)POVVersion.GeneralModel)
-			{
-				if (hand == null || facing == null)
-					return normal;
-
-				XYZ up = hand.CrossProduct(facing);
-				// Same rules as POVElement: no vertical rotation maps the normal through the
-				// instance's frame, 90/270 degrees stands it up, anything else tilts the hand.
-				if (vRotation == 0.0)
-				{
-					XYZ rotated = hand.Multiply(normal.X).Add(facing.Multiply(normal.Y)).Add(up.Multiply(normal.Z));
-					return normalizeOrNull(rotated) ?? normal;
-				}
-				else if (Math.Abs(vRotation - (Math.PI / 2)) < 0.001 || Math.Abs(vRotation - (3 * Math.PI / 2)) < 0.001)
-				{
-					return up;
-				}
-				else
-				{
-					return new XYZ(hand.X * Math.Cos(vRotation), hand.Y, up.Z * Math.Sin(vRotation));
-				}
-			}
-
-			return normal;
-		}
-
-		private static XYZ calculateFaceDirectionFromRow(DataRow dRow)
-		{
-			int version = toInt(dRow[(int)PovTableColumns.POV_Version]);
-			XYZ normal = normalizeOrNull(getNormal(dRow));
-			XYZ hand = getRowVector(dRow, PovTableColumns.POV_HandOrientationX, PovTableColumns.POV_HandOrientationY, PovTableColumns.POV_HandOrientationZ);
-			XYZ facing = getRowVector(dRow, PovTableColumns.POV_FacingOrientationX, PovTableColumns.POV_FacingOrientationY, PovTableColumns.POV_FacingOrientationZ);
-			double frontAngle = toDouble(dRow[(int)PovTableColumns.POV_Front_Dir]);
-			Transform transform = POVData.getTransform(Convert.ToString(dRow[(int)PovTableColumns.DocName]));
-
-			// Without the family the vertical flag of version 3 families is unknown; the facing is
-			// used as for horizontal ones.
-			if (version == (int)POVVersion.BelviLix3 || version == (int)POVVersion.GeneralModel
-				|| (version == (int)POVVersion.BelviLix2 && isManulHorizontalPOV(normal, hand, facing, frontAngle)))
-			{
-				if (facing == null)
-					return null;
-
-				return normalizeOrNull(transform.OfVector(facing));
-			}
-
-			if (normal == null)
-				return null;
-
-			return getNormalForPOV(normal, frontAngle, hand, facing).CrossProduct(normal);
-		}
-
-		private static XYZ getRowVector(DataRow dRow, PovTableColumns x, PovTableColumns y, PovTableColumns z)
-		{
-			if (isEmpty(dRow[(int)x]) || isEmpty(dRow[(int)y]) || isEmpty(dRow[(int)z]))
-				return null;
-
-			return new XYZ(toDouble(dRow[(int)x]), toDouble(dRow[(int)y]), toDouble(dRow[(int)z]));
+			FamilyInstance instance = (dRow == null || doc == null) ? null : POVElement.getPOVFamilyInstance(dRow, doc);
+			return instance == null ? null : new POVElement(instance, POVData.getTransform(instance.Document.Title));
 		}
 		#endregion
 
@@ -492,21 +385,6 @@ namespace RevitPOVPlugIn.Utils
 			catch (Exception)
 			{
 				return 0.0;
-			}
-		}
-
-		private static int toInt(object value)
-		{
-			if (isEmpty(value))
-				return 0;
-
-			try
-			{
-				return Convert.ToInt32(value);
-			}
-			catch (Exception)
-			{
-				return 0;
 			}
 		}
 		#endregion

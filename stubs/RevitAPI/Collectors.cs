@@ -12,7 +12,6 @@ namespace Autodesk.Revit.DB
         public bool Inverted { get; }
         internal abstract bool Matches(Element e);
         public bool PassesFilter(Element element) => Matches(element) != Inverted;
-        public bool PassesFilter(Document document, ElementId id) { var e = document.GetElement(id); return e != null && PassesFilter(e); }
     }
 
     public class ElementClassFilter : ElementFilter
@@ -38,7 +37,6 @@ namespace Autodesk.Revit.DB
     {
         readonly HashSet<long> ids;
         public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories, bool inverted = false) : base(inverted) { ids = new HashSet<long>(categories.Select(c => (long)c)); }
-        public ElementMulticategoryFilter(ICollection<ElementId> categoryIds, bool inverted = false) : base(inverted) { ids = new HashSet<long>(categoryIds.Select(c => c.Value)); }
         internal override bool Matches(Element e) => e.Category != null && ids.Contains(e.Category.Id.Value);
     }
 
@@ -58,8 +56,6 @@ namespace Autodesk.Revit.DB
     {
         readonly Outline outline; readonly double tolerance;
         public BoundingBoxIntersectsFilter(Outline outline) : this(outline, 0, false) { }
-        public BoundingBoxIntersectsFilter(Outline outline, bool inverted) : this(outline, 0, inverted) { }
-        public BoundingBoxIntersectsFilter(Outline outline, double tolerance) : this(outline, tolerance, false) { }
         public BoundingBoxIntersectsFilter(Outline outline, double tolerance, bool inverted) : base(inverted)
         {
             if (outline == null || outline.IsEmpty) throw new Exceptions.ArgumentException("The outline is empty.");
@@ -72,37 +68,10 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class BoundingBoxIsInsideFilter : ElementFilter
-    {
-        readonly Outline outline;
-        public BoundingBoxIsInsideFilter(Outline outline, bool inverted = false) : base(inverted) { this.outline = outline; }
-        internal override bool Matches(Element e)
-        {
-            var bb = e.get_BoundingBox(null);
-            return bb != null && outline.Contains(bb.Min, 0) && outline.Contains(bb.Max, 0);
-        }
-    }
-
     public class ElementIsElementTypeFilter : ElementFilter
     {
         public ElementIsElementTypeFilter(bool inverted = false) : base(inverted) { }
         internal override bool Matches(Element e) => e is ElementType;
-    }
-
-    public class LogicalAndFilter : ElementFilter
-    {
-        readonly List<ElementFilter> filters;
-        public LogicalAndFilter(ElementFilter a, ElementFilter b) : this(new List<ElementFilter> { a, b }) { }
-        public LogicalAndFilter(IList<ElementFilter> filters, bool inverted = false) : base(inverted) { this.filters = filters.ToList(); }
-        internal override bool Matches(Element e) => filters.All(f => f.PassesFilter(e));
-    }
-
-    public class LogicalOrFilter : ElementFilter
-    {
-        readonly List<ElementFilter> filters;
-        public LogicalOrFilter(ElementFilter a, ElementFilter b) : this(new List<ElementFilter> { a, b }) { }
-        public LogicalOrFilter(IList<ElementFilter> filters, bool inverted = false) : base(inverted) { this.filters = filters.ToList(); }
-        internal override bool Matches(Element e) => filters.Any(f => f.PassesFilter(e));
     }
 
     /// <summary>
@@ -114,7 +83,6 @@ namespace Autodesk.Revit.DB
         readonly Document doc;
         readonly View view;
         readonly List<ElementFilter> filters = new List<ElementFilter>();
-        readonly HashSet<ElementId> restrictTo;
 
         public FilteredElementCollector(Document document)
         {
@@ -124,36 +92,18 @@ namespace Autodesk.Revit.DB
         {
             view = document.GetElement(viewId) as View ?? throw new Exceptions.ArgumentException("The id is not the id of a view of the document.");
         }
-        public FilteredElementCollector(Document document, ICollection<ElementId> elementIds) : this(document)
-        {
-            restrictTo = new HashSet<ElementId>(elementIds);
-        }
 
         public FilteredElementCollector WherePasses(ElementFilter filter) { filters.Add(filter ?? throw new Exceptions.ArgumentNullException("filter")); return this; }
         public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
         public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
-        public FilteredElementCollector OfCategoryId(ElementId categoryId) => WherePasses(new ElementCategoryFilter(categoryId));
-        public FilteredElementCollector WhereElementIsElementType() => WherePasses(new ElementIsElementTypeFilter());
         public FilteredElementCollector WhereElementIsNotElementType() => WherePasses(new ElementIsElementTypeFilter(true));
-        public FilteredElementCollector Excluding(ICollection<ElementId> ids) { var s = new HashSet<ElementId>(ids); filters.Add(new PredicateFilter(e => !s.Contains(e.Id))); return this; }
 
         IEnumerable<Element> Items() => doc.Elements.Where(e =>
-            (restrictTo == null || restrictTo.Contains(e.Id)) && (view == null || view.IsElementVisible(e)) && filters.All(f => f.PassesFilter(e))).ToList();
+            (view == null || view.IsElementVisible(e)) && filters.All(f => f.PassesFilter(e))).ToList();
 
         public IList<Element> ToElements() => Items().ToList();
-        public ICollection<ElementId> ToElementIds() => Items().Select(e => e.Id).ToList();
-        public Element FirstElement() => Items().FirstOrDefault();
-        public ElementId FirstElementId() => Items().FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
-        public int GetElementCount() => Items().Count();
         public IEnumerator<Element> GetEnumerator() => Items().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
-
-        sealed class PredicateFilter : ElementFilter
-        {
-            readonly Func<Element, bool> predicate;
-            public PredicateFilter(Func<Element, bool> predicate) : base(false) { this.predicate = predicate; }
-            internal override bool Matches(Element e) => predicate(e);
-        }
     }
 }

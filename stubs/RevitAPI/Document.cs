@@ -53,7 +53,6 @@ namespace Autodesk.Revit.DB
         public string PathName { get; set; }
         public bool IsWorkshared { get; set; }
         public bool IsLinked { get; set; }
-        public bool IsFamilyDocument { get; set; }
         public bool IsModified { get; internal set; }
         public bool IsReadOnly { get; set; }
         public bool IsValidObject { get; private set; } = true;
@@ -70,7 +69,6 @@ namespace Autodesk.Revit.DB
             id != null && elements.TryGetValue(id.Value, out Element e) && !e.deleted ? e : null;
         public Element GetElement(string uniqueId) =>
             uniqueId == null ? null : elements.Values.FirstOrDefault(e => !e.deleted && e.UniqueId == uniqueId);
-        public Element GetElement(Reference reference) => reference == null ? null : GetElement(reference.ElementId);
 
         /// <summary>Deletes the element and what depends on it (symbols of a family, instances of a symbol, hosted instances); returns all deleted ids.</summary>
         public ICollection<ElementId> Delete(ElementId elementId)
@@ -169,13 +167,6 @@ namespace Autodesk.Revit.DB
             return Tuple.Create(fam, symbols);
         }
 
-        public void Close() { Close(false); }
-        public bool Close(bool saveModified)
-        {
-            IsValidObject = false;
-            Application.Documents.Erase(this);
-            return true;
-        }
         public override string ToString() => Title;
 
         // ---- failures ----
@@ -396,11 +387,6 @@ namespace Autodesk.Revit.DB
         readonly List<Document> items = new List<Document>();
         public DocumentSet() { }
         public bool Insert(Document doc) { if (doc == null || items.Contains(doc)) return false; items.Add(doc); return true; }
-        public int Erase(Document doc) => items.Remove(doc) ? 1 : 0;
-        public bool Contains(Document doc) => items.Contains(doc);
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public void Clear() => items.Clear();
         public IEnumerator<Document> GetEnumerator() => items.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -417,8 +403,6 @@ namespace Autodesk.Revit.DB
         public bool IsOpen { get; set; }
         public bool IsEditable { get; set; }
         public string Owner { get; set; }
-        public WorksetKind Kind => WorksetKind.UserWorkset;
-        public bool IsDefaultWorkset { get; set; }
         public override string ToString() => Name;
     }
 
@@ -427,14 +411,7 @@ namespace Autodesk.Revit.DB
         readonly Document doc;
         internal WorksetTable(Document doc) { this.doc = doc; }
         public Workset GetWorkset(WorksetId id) => doc.worksets.FirstOrDefault(w => w.Id == id);
-        public Workset GetWorkset(Guid guid) => null;
         public WorksetId GetActiveWorksetId() => doc.activeWorksetId;
-        public void SetActiveWorksetId(WorksetId id)
-        {
-            if (GetWorkset(id) == null) throw new Exceptions.ArgumentException("The workset id is not a workset of the document.");
-            doc.activeWorksetId = id;
-        }
-        public static bool IsWorksetNameUnique(Document doc, string name) => doc.worksets.All(w => w.Name != name);
     }
 
     public static class WorksharingUtils
@@ -446,11 +423,6 @@ namespace Autodesk.Revit.DB
             if (!document.IsWorkshared) return CheckoutStatus.OwnedByCurrentUser;
             if (string.IsNullOrEmpty(e.owner)) return CheckoutStatus.NotOwned;
             return string.Equals(e.owner, document.CurrentUser, StringComparison.OrdinalIgnoreCase) ? CheckoutStatus.OwnedByCurrentUser : CheckoutStatus.OwnedByOtherUser;
-        }
-        public static CheckoutStatus GetCheckoutStatus(Document document, ElementId elementId, out string owner)
-        {
-            owner = document.GetElement(elementId)?.owner ?? string.Empty;
-            return GetCheckoutStatus(document, elementId);
         }
     }
 }
@@ -499,21 +471,5 @@ namespace Autodesk.Revit.Creation
             }
             return inst;
         }
-
-        /// <summary>Point placement with an optional host and level (rotation 0).</summary>
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, DB.Structure.StructuralType structuralType)
-        {
-            doc.EnsureModifiable(null);
-            var i = doc.NewInstance(symbol, location, level, null);
-            i.hostId = host?.Id ?? ElementId.InvalidElementId;
-            return i;
-        }
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, DB.Structure.StructuralType structuralType) =>
-            NewFamilyInstance(location, symbol, null, null, structuralType);
     }
-}
-
-namespace Autodesk.Revit.DB.Structure
-{
-    public enum StructuralType { NonStructural = 0, Beam = 1, Brace = 2, Column = 3, Footing = 4, UnknownFraming = 5 }
 }

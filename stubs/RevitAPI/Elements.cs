@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's API (Autodesk.Revit.DB elements): plain, in-memory; not the host itself.
 // Construction API (no transaction needed): Element.AddParameter / SetIfcGuid / SetOwner / SetWorkset,
-// FamilySymbol.AddInstanceParameter, FamilyInstance.SetOrientation / SetMirrored / SetSize / SetHost,
-// View.HideElements; elements themselves are made through Document.Add* (see Document.cs).
+// FamilySymbol.AddInstanceParameter, FamilyInstance.SetOrientation / SetMirrored / SetSize;
+// elements themselves are made through Document.Add* (see Document.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,19 +34,13 @@ namespace Autodesk.Revit.DB
         public WorksetId WorksetId => worksetId;
         public bool IsValidObject => Document != null && !deleted && Document.IsValidObject;
         public virtual Location Location => null;
-        public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
         public ParameterSet Parameters => new ParameterSet(parameters);
         public ElementId GetTypeId() => typeId;
-        public bool CanHaveTypeAssigned() => typeId != ElementId.InvalidElementId;
 
         public Parameter LookupParameter(string name) => parameters.FirstOrDefault(p => p.Definition.Name == name);
-        public IList<Parameter> GetParameters(string name) => parameters.Where(p => p.Definition.Name == name).ToList();
-        public IList<Parameter> GetOrderedParameters() => parameters.Where(p => ((InternalDefinition)p.Definition).Visible).ToList();
         public Parameter get_Parameter(Guid guid) => parameters.FirstOrDefault(p => p.IsShared && p.GUID == guid);
         public Parameter get_Parameter(BuiltInParameter bip) =>
             bip == BuiltInParameter.INVALID ? null : parameters.FirstOrDefault(p => ((InternalDefinition)p.Definition).BuiltInParameter == bip);
-        public Parameter get_Parameter(Definition definition) => parameters.FirstOrDefault(p => p.Definition == definition)
-            ?? (definition == null ? null : LookupParameter(definition.Name));
 
         public GeometryElement get_Geometry(Options options)
         {
@@ -80,11 +74,6 @@ namespace Autodesk.Revit.DB
             Document?.EnsureModifiable(this);
             entities[entity.Schema.GUID] = entity.Copy();
         }
-        public bool DeleteEntity(Schema schema)
-        {
-            Document?.EnsureModifiable(this);
-            return entities.Remove(schema.GUID);
-        }
         public IList<Guid> GetEntitySchemaGuids() => entities.Keys.ToList();
 
         // ---- construction API (no transaction needed) ----
@@ -98,7 +87,6 @@ namespace Autodesk.Revit.DB
             if (i >= 0) parameters[i] = p; else parameters.Add(p);
             return p;
         }
-        public bool RemoveParameter(string name) => parameters.RemoveAll(p => p.Definition.Name == name) > 0;
         /// <summary>Sets the IFC GUID built-in parameter ("IfcGUID", string).</summary>
         public Parameter SetIfcGuid(string ifcGuid) =>
             AddParameter("IfcGUID", StorageType.String, ifcGuid, builtIn: BuiltInParameter.IFC_GUID, group: GroupTypeId.Ifc);
@@ -119,16 +107,12 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; }
         public string Name { get; }
         public BuiltInCategory BuiltInCategory { get; }
-        public CategoryType CategoryType => BuiltInCategory == BuiltInCategory.OST_Views || BuiltInCategory == BuiltInCategory.OST_ProjectInformation ? CategoryType.Internal : CategoryType.Model;
-        public Category Parent => null;
-        public bool AllowsBoundParameters => true;
-        public static Category GetCategory(Document doc, BuiltInCategory bic) => doc.Settings.Categories.get_Item(bic);
         public static Category GetCategory(Document doc, ElementId id) =>
             Enum.IsDefined(typeof(BuiltInCategory), id.Value) ? doc.Settings.Categories.get_Item((BuiltInCategory)id.Value) : null;
         public override string ToString() => Name;
     }
 
-    public class Categories : IEnumerable<Category>
+    public class Categories
     {
         readonly Document doc;
         readonly Dictionary<BuiltInCategory, Category> items = new Dictionary<BuiltInCategory, Category>();
@@ -140,10 +124,6 @@ namespace Autodesk.Revit.DB
             if (!items.TryGetValue(bic, out Category c)) items[bic] = c = new Category(doc, bic, Readable(bic.ToString()));
             return c;
         }
-        public Category get_Item(string name) => this.FirstOrDefault(c => c.Name == name);
-        public int Size => items.Count;
-        public IEnumerator<Category> GetEnumerator() => items.Values.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         internal static string Readable(string s)
         {
             if (s.StartsWith("OST_")) s = s.Substring(4);
@@ -165,10 +145,7 @@ namespace Autodesk.Revit.DB
         public Categories Categories { get; }
     }
 
-    public class ProjectInfo : Element
-    {
-        public string Number => LookupParameter("Project Number")?.AsString() ?? string.Empty;
-    }
+    public class ProjectInfo : Element { }
 
     /// <summary>An element with a box shape (min/max in feet): walls, floors, ceilings, roofs, framing, ...</summary>
     public class HostObject : Element
@@ -194,7 +171,6 @@ namespace Autodesk.Revit.DB
     {
         internal double elevation;
         public double Elevation => elevation;
-        public double ProjectElevation => elevation;
     }
 
     public class ElementType : Element
@@ -209,9 +185,6 @@ namespace Autodesk.Revit.DB
     {
         internal List<ElementId> symbolIds = new List<ElementId>();
         internal string filePath;
-        public Category FamilyCategory => Category;
-        public bool IsInPlace => false;
-        public bool IsEditable => true;
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(symbolIds.Where(i => Document?.GetElement(i) != null));
     }
 
@@ -222,7 +195,6 @@ namespace Autodesk.Revit.DB
         internal XYZ defaultSize;
         public Family Family { get; internal set; }
         public bool IsActive => active;
-        public void Activate() { Document?.EnsureModifiable(this); active = true; }
         /// <summary>Construction API: a parameter every new instance of this symbol gets (copied, same value).</summary>
         public Parameter AddInstanceParameter(string name, StorageType storageType, object value, Guid? sharedGuid = null,
             BuiltInParameter builtIn = BuiltInParameter.INVALID, bool readOnly = false,
@@ -238,11 +210,7 @@ namespace Autodesk.Revit.DB
         public void SetDefaultSize(XYZ size) { defaultSize = size; }
     }
 
-    public abstract class Location
-    {
-        public virtual bool Move(XYZ translation) => false;
-        public virtual bool Rotate(Line axis, double angle) => false;
-    }
+    public abstract class Location { }
 
     public class LocationPoint : Location
     {
@@ -254,8 +222,6 @@ namespace Autodesk.Revit.DB
             set { owner.Document?.EnsureModifiable(owner); owner.point = value; }
         }
         public double Rotation => owner.Rotation;
-        public override bool Move(XYZ translation) { owner.Document?.EnsureModifiable(owner); owner.MoveBy(translation); return true; }
-        public override bool Rotate(Line axis, double angle) { owner.Document?.EnsureModifiable(owner); owner.RotateAbout(axis, angle); return true; }
     }
 
     /// <summary>
@@ -289,7 +255,6 @@ namespace Autodesk.Revit.DB
         {
             var t = Transform.Identity; t.Origin = point; t.BasisX = hand; t.BasisY = facing; t.BasisZ = up; return t;
         }
-        public Transform GetTotalTransform() => GetTransform();
 
         // ---- construction API ----
         public void SetOrientation(XYZ handOrientation, XYZ facingOrientation)
@@ -302,14 +267,6 @@ namespace Autodesk.Revit.DB
         public void SetMirrored(bool isMirrored) { if (isMirrored != mirrored) hand = hand.Negate(); mirrored = isMirrored; }
         /// <summary>Box size in feet (X along hand, Y along facing, Z up); overrides size parameters.</summary>
         public void SetSize(XYZ sizeFeet) { size = sizeFeet; }
-        public void SetHost(Element hostElement) { hostId = hostElement?.Id ?? ElementId.InvalidElementId; }
-
-        internal void MoveBy(XYZ v) { point = point + v; }
-        internal void RotateAbout(Line axis, double angle)
-        {
-            var r = Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin);
-            point = r.OfPoint(point); hand = r.OfVector(hand); facing = r.OfVector(facing); up = r.OfVector(up);
-        }
 
         double SizeFromParameters(params string[] keys)
         {
@@ -368,11 +325,8 @@ namespace Autodesk.Revit.DB
             Document?.EnsureModifiable(this);
             this.shape = shape?.Where(g => g != null).ToList() ?? new List<GeometryObject>();
         }
-        public void AppendShape(IList<GeometryObject> more) { Document?.EnsureModifiable(this); shape = shape.Concat(more).ToList(); }
         internal override List<GeometryObject> BuildGeometry() => shape.Select(g => g is Solid s ? s.WithOwner(this) : g).ToList();
     }
-
-    public class RevitLinkType : ElementType { }
 
     public class RevitLinkInstance : Element
     {
@@ -380,7 +334,6 @@ namespace Autodesk.Revit.DB
         internal Transform transform = Transform.Identity;
         public Document GetLinkDocument() => linkDocument != null && linkDocument.IsValidObject ? linkDocument : null;
         public Transform GetTransform() => transform.Copy();
-        public Transform GetTotalTransform() => transform.Copy();
     }
 
     public class ViewOrientation3D
@@ -401,21 +354,16 @@ namespace Autodesk.Revit.DB
         internal bool isTemplate, temporaryMode;
         internal ElementId temporaryTemplateId = ElementId.InvalidElementId;
         internal HashSet<ElementId> hiddenElements = new HashSet<ElementId>();
-        internal HashSet<ElementId> hiddenCategories = new HashSet<ElementId>();
         internal HashSet<ElementId> temporaryHiddenCategories = new HashSet<ElementId>();
         internal Dictionary<ElementId, OverrideGraphicSettings> overrides = new Dictionary<ElementId, OverrideGraphicSettings>();
-        internal int scale = 100;
 
         public ViewType ViewType => viewType;
         public bool IsTemplate => isTemplate;
-        public int Scale => scale;
         public ViewDetailLevel DetailLevel
         {
             get => detailLevel;
             set { Document?.EnsureModifiable(this); detailLevel = value; }
         }
-        public bool CanBePrinted => viewType != ViewType.Internal && viewType != ViewType.ProjectBrowser && viewType != ViewType.SystemBrowser;
-        public bool IsTemporaryViewPropertiesModeEnabled() => temporaryMode;
 
         /// <summary>A copy of this view (settings, hidden elements, overrides) named "NAME Copy N".</summary>
         public ElementId Duplicate(ViewDuplicateOption option)
@@ -441,24 +389,14 @@ namespace Autodesk.Revit.DB
             temporaryMode = true; temporaryTemplateId = templateId ?? ElementId.InvalidElementId;
             return true;
         }
-        public void DisableTemporaryViewMode() { Document.EnsureModifiable(this); temporaryMode = false; temporaryHiddenCategories.Clear(); }
-        public void HideElements(ICollection<ElementId> ids) { Document?.EnsureModifiable(this); foreach (var id in ids) hiddenElements.Add(id); }
         public void UnhideElements(ICollection<ElementId> ids) { Document?.EnsureModifiable(this); foreach (var id in ids) hiddenElements.Remove(id); }
         public void HideCategoryTemporary(ElementId categoryId) { Document?.EnsureModifiable(this); temporaryHiddenCategories.Add(categoryId); }
-        public void SetCategoryHidden(ElementId categoryId, bool hide)
-        {
-            Document?.EnsureModifiable(this);
-            if (hide) hiddenCategories.Add(categoryId); else hiddenCategories.Remove(categoryId);
-        }
-        public bool GetCategoryHidden(ElementId categoryId) => hiddenCategories.Contains(categoryId) || temporaryHiddenCategories.Contains(categoryId);
-        public ICollection<ElementId> GetHiddenElementIds() => hiddenElements.ToList();
+        public bool GetCategoryHidden(ElementId categoryId) => temporaryHiddenCategories.Contains(categoryId);
         public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings settings)
         {
             Document?.EnsureModifiable(this);
             overrides[elementId] = new OverrideGraphicSettings(settings);
         }
-        public OverrideGraphicSettings GetElementOverrides(ElementId elementId) =>
-            overrides.TryGetValue(elementId, out var o) ? new OverrideGraphicSettings(o) : new OverrideGraphicSettings();
         /// <summary>Visible in this view: a model element (no type, family or view) not hidden by id or category.</summary>
         public bool IsElementVisible(Element e) =>
             !(e is ElementType) && !(e is Family) && !(e is View) && !hiddenElements.Contains(e.Id) &&
@@ -473,11 +411,6 @@ namespace Autodesk.Revit.DB
         public View3D() { viewType = ViewType.ThreeD; }
         public bool IsPerspective => isPerspective;
         public bool IsLocked => isLocked;
-        public bool IsSectionBoxActive
-        {
-            get => sectionBoxActive;
-            set { Document?.EnsureModifiable(this); sectionBoxActive = value; }
-        }
         public ViewOrientation3D GetOrientation() => orientation;
         public void SetOrientation(ViewOrientation3D newOrientation)
         {
@@ -491,9 +424,6 @@ namespace Autodesk.Revit.DB
             sectionBox = box == null ? null : box.Copy();
             sectionBoxActive = box != null;
         }
-        public BoundingBoxXYZ GetSectionBox() => sectionBox?.Copy() ?? new BoundingBoxXYZ { Min = new XYZ(-100, -100, -100), Max = new XYZ(100, 100, 100) };
-        public void SaveOrientationAndLock() { Document?.EnsureModifiable(this); isLocked = true; }
-        public void Unlock() { Document?.EnsureModifiable(this); isLocked = false; }
     }
 
     public class Reference
@@ -501,18 +431,14 @@ namespace Autodesk.Revit.DB
         public Reference(Element element)
         {
             if (element == null) throw new Exceptions.ArgumentNullException("element");
-            ElementId = element.Id; Document = element.Document;
+            ElementId = element.Id;
         }
         /// <summary>A reference to an element of a linked document through its link instance.</summary>
         public static Reference CreateLinkReference(RevitLinkInstance link, Element linkedElement) =>
             new Reference(link) { LinkedElementId = linkedElement.Id };
-        internal Document Document { get; }
         public ElementId ElementId { get; }
         public ElementId LinkedElementId { get; private set; } = ElementId.InvalidElementId;
         public XYZ GlobalPoint { get; internal set; }
-        public Reference CreateLinkReference(RevitLinkInstance link) => new Reference(link) { LinkedElementId = ElementId };
-        public string ConvertToStableRepresentation(Document doc) =>
-            doc.GetElement(ElementId)?.UniqueId + (LinkedElementId != ElementId.InvalidElementId ? ":RVTLINK/" + LinkedElementId : "");
         public override string ToString() => LinkedElementId == ElementId.InvalidElementId ? ElementId.ToString() : ElementId + "/" + LinkedElementId;
     }
 

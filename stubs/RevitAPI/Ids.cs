@@ -8,10 +8,8 @@ namespace Autodesk.Revit.DB
         public ElementId(long id) { Value = id; }
         public ElementId(int id) { Value = id; }
         public ElementId(BuiltInCategory category) { Value = (long)category; }
-        public ElementId(BuiltInParameter parameter) { Value = (long)parameter; }
         public static ElementId InvalidElementId { get; } = new ElementId(-1L);
         public long Value { get; }
-        [Obsolete("Use Value")] public int IntegerValue => (int)Value;
         public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
         public override int GetHashCode() => Value.GetHashCode();
@@ -19,8 +17,6 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
-        public static bool operator <(ElementId a, ElementId b) => a.CompareTo(b) < 0;
-        public static bool operator >(ElementId a, ElementId b) => a.CompareTo(b) > 0;
     }
 
     public enum BuiltInCategory : long
@@ -73,12 +69,10 @@ namespace Autodesk.Revit.DB
     public enum ViewDuplicateOption { Duplicate = 0, AsDependent = 1, WithDetailing = 2 }
     public enum CheckoutStatus { OwnedByCurrentUser = 0, OwnedByOtherUser = 1, NotOwned = 2 }
     public enum FamilySource { Family, Project }
-    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3, AnalyticalModel = 4 }
     public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3, Pending = 4, Error = 5, Proceed = 6 }
     public enum FailureSeverity { None = 0, Warning = 1, Error = 2, DocumentCorruption = 3 }
     public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1, ProceedWithCommit = 2, WaitForUserInput = 3 }
     public enum BooleanOperationsType { Union = 0, Difference = 1, Intersect = 2 }
-    public enum WorksetKind { UserWorkset = 1, FamilyWorkset = 2, StandardWorkset = 3, ViewWorkset = 4, OtherWorkset = 5 }
 
     public class WorksetId : IEquatable<WorksetId>
     {
@@ -99,8 +93,6 @@ namespace Autodesk.Revit.DB
         public byte Red { get; }
         public byte Green { get; }
         public byte Blue { get; }
-        public bool IsValid => true;
-        public static Color InvalidColorValue => null;
         public override bool Equals(object obj) => obj is Color c && c.Red == Red && c.Green == Green && c.Blue == Blue;
         public override int GetHashCode() => (Red << 16) | (Green << 8) | Blue;
         public override string ToString() => $"RGB({Red},{Green},{Blue})";
@@ -112,17 +104,10 @@ namespace Autodesk.Revit.DB
         public OverrideGraphicSettings(OverrideGraphicSettings other)
         {
             ProjectionLineColor = other.ProjectionLineColor; SurfaceForegroundPatternColor = other.SurfaceForegroundPatternColor;
-            SurfaceForegroundPatternId = other.SurfaceForegroundPatternId; Halftone = other.Halftone; Transparency = other.Transparency;
         }
         public Color ProjectionLineColor { get; private set; }
         public Color SurfaceForegroundPatternColor { get; private set; }
-        public ElementId SurfaceForegroundPatternId { get; private set; } = ElementId.InvalidElementId;
-        public bool Halftone { get; private set; }
-        public int Transparency { get; private set; }
         public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
         public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) { SurfaceForegroundPatternColor = color; return this; }
-        public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) { SurfaceForegroundPatternId = id; return this; }
-        public OverrideGraphicSettings SetHalftone(bool halftone) { Halftone = halftone; return this; }
-        public OverrideGraphicSettings SetSurfaceTransparency(int transparency) { Transparency = transparency; return this; }
     }
 }

@@ -3,12 +3,6 @@ using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
-namespace Autodesk.Revit
-{
-    /// <summary>Marks this assembly as the plain stand-in of the host API.</summary>
-    public static class StandIn { public const string Description = "Plain in-memory stand-in of the host API."; }
-}
-
 namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode { Automatic, Manual, ReadOnly }
@@ -39,13 +33,11 @@ namespace Autodesk.Revit.Exceptions
 {
     public class ApplicationException : System.ApplicationException
     {
-        public ApplicationException() { }
         public ApplicationException(string message) : base(message) { }
     }
     public class OperationCanceledException : ApplicationException
     {
         public OperationCanceledException() : base("The user aborted the pick operation.") { }
-        public OperationCanceledException(string message) : base(message) { }
     }
     public class InvalidOperationException : ApplicationException
     {
@@ -78,8 +70,6 @@ namespace Autodesk.Revit.ApplicationServices
         public DocumentSet Documents { get; } = new DocumentSet();
         public List<string> JournalComments { get; } = new List<string>();
         public string Username { get; set; } = Environment.UserName;
-        public string VersionNumber { get; set; } = "2027";
-        public string Language { get; set; } = "English_USA";
         readonly Dictionary<string, Action<Family>> familyFiles = new Dictionary<string, Action<Family>>(StringComparer.OrdinalIgnoreCase);
         /// <summary>Construction API: what Document.LoadFamily(path) loads; build adds symbols (Document.AddSymbol) to the new family.</summary>
         public void RegisterFamilyFile(string path, Action<Family> build) { familyFiles[System.IO.Path.GetFullPath(path)] = build ?? (f => f.Document.AddSymbol(f, f.Name)); }
@@ -100,6 +90,7 @@ namespace Autodesk.Revit.DB.Events
     public enum RevitAPIEventStatus { Failed = -1, Succeeded = 0, Cancelled = 1 }
 }
 
+// Architecture and Analysis: one type each, so that src's `using` of these namespaces compiles.
 namespace Autodesk.Revit.DB.Architecture
 {
     public class Room : SpatialElement { }

@@ -40,8 +40,6 @@ namespace Autodesk.Revit.DB
     {
         public static ForgeTypeId Length { get; } = new ForgeTypeId("autodesk.spec.aec:length-2.0.0");
         public static ForgeTypeId Angle { get; } = new ForgeTypeId("autodesk.spec.aec:angle-2.0.0");
-        public static ForgeTypeId Area { get; } = new ForgeTypeId("autodesk.spec.aec:area-2.0.0");
-        public static ForgeTypeId Volume { get; } = new ForgeTypeId("autodesk.spec.aec:volume-2.0.0");
         public static ForgeTypeId Number { get; } = new ForgeTypeId("autodesk.spec.aec:number-2.0.0");
         public static class Boolean { public static ForgeTypeId YesNo { get; } = new ForgeTypeId("autodesk.spec:spec.bool-1.0.0"); }
         public static class String { public static ForgeTypeId Text { get; } = new ForgeTypeId("autodesk.spec:spec.string-2.0.0"); }
@@ -49,7 +47,6 @@ namespace Autodesk.Revit.DB
         public static class Reference
         {
             public static ForgeTypeId Image { get; } = new ForgeTypeId("autodesk.spec:spec.reference.image-1.0.0");
-            public static ForgeTypeId Material { get; } = new ForgeTypeId("autodesk.spec:spec.reference.material-1.0.0");
         }
     }
 
@@ -57,16 +54,8 @@ namespace Autodesk.Revit.DB
     {
         public static ForgeTypeId Other { get; } = new ForgeTypeId(string.Empty);
         public static ForgeTypeId Constraints { get; } = new ForgeTypeId("autodesk.parameter.group:constraints-1.0.0");
-        public static ForgeTypeId Construction { get; } = new ForgeTypeId("autodesk.parameter.group:construction-1.0.0");
-        public static ForgeTypeId Data { get; } = new ForgeTypeId("autodesk.parameter.group:data-1.0.0");
-        public static ForgeTypeId Geometry { get; } = new ForgeTypeId("autodesk.parameter.group:geometry-1.0.0");
-        public static ForgeTypeId Graphics { get; } = new ForgeTypeId("autodesk.parameter.group:graphics-1.0.0");
         public static ForgeTypeId IdentityData { get; } = new ForgeTypeId("autodesk.parameter.group:identityData-1.0.0");
         public static ForgeTypeId Ifc { get; } = new ForgeTypeId("autodesk.parameter.group:ifcParameters-1.0.0");
-        public static ForgeTypeId Materials { get; } = new ForgeTypeId("autodesk.parameter.group:materials-1.0.0");
-        public static ForgeTypeId Phasing { get; } = new ForgeTypeId("autodesk.parameter.group:phasing-1.0.0");
-        public static ForgeTypeId Text { get; } = new ForgeTypeId("autodesk.parameter.group:text-1.0.0");
-        public static ForgeTypeId General { get; } = new ForgeTypeId("autodesk.parameter.group:general-1.0.0");
     }
 
     public static class UnitUtils
@@ -87,7 +76,6 @@ namespace Autodesk.Revit.DB
         }
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value * Factor(unitTypeId);
         public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId) => value / Factor(unitTypeId);
-        public static double Convert(double value, ForgeTypeId from, ForgeTypeId to) => value / Factor(from) * Factor(to);
         public static bool IsUnit(ForgeTypeId id) => !(id is null) && perInternal.ContainsKey(id.TypeId);
     }
 
@@ -113,10 +101,6 @@ namespace Autodesk.Revit.DB
             return sb.ToString();
         }
         public static string GetLabelForGroup(ForgeTypeId groupTypeId) => GetLabelFor(groupTypeId);
-        public static string GetLabelForSpec(ForgeTypeId specTypeId) => GetLabelFor(specTypeId);
-        public static string GetLabelForUnit(ForgeTypeId unitTypeId) => GetLabelFor(unitTypeId);
-        public static string GetLabelFor(BuiltInParameter parameter) => Categories.Readable(parameter.ToString());
-        public static string GetLabelFor(BuiltInCategory category) => Categories.Readable(category.ToString());
     }
 
     public class Definition
@@ -145,7 +129,6 @@ namespace Autodesk.Revit.DB
     /// </summary>
     public class Parameter
     {
-        static long nextParameterId = 900000;
         object value;
         readonly Guid guid;
         readonly ForgeTypeId unit;
@@ -159,7 +142,6 @@ namespace Autodesk.Revit.DB
                 : storageType == StorageType.Integer ? SpecTypeId.Int.Integer : new ForgeTypeId();
             unit = unitTypeId ?? (spec == SpecTypeId.Length ? UnitTypeId.Millimeters : spec == SpecTypeId.Angle ? UnitTypeId.Degrees : null);
             Definition = new InternalDefinition(name, spec, group, bip, visible);
-            Id = bip != BuiltInParameter.INVALID ? new ElementId((long)bip) : new ElementId(System.Threading.Interlocked.Increment(ref nextParameterId));
             value = Coerce(storageType, initial);
         }
 
@@ -182,13 +164,10 @@ namespace Autodesk.Revit.DB
         }
 
         public Definition Definition { get; }
-        public ElementId Id { get; }
         public Element Element { get; }
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; internal set; }
         public bool IsShared => guid != Guid.Empty;
-        public bool HasValue => value != null && !(StorageType == StorageType.ElementId && (ElementId)value == ElementId.InvalidElementId);
-        public bool UserModifiable => !IsReadOnly;
         public Guid GUID
         {
             get
@@ -255,20 +234,7 @@ namespace Autodesk.Revit.DB
     {
         readonly List<Parameter> items;
         internal ParameterSet(IEnumerable<Parameter> parameters) { items = parameters.ToList(); }
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public bool Contains(Parameter p) => items.Contains(p);
         public IEnumerator<Parameter> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
-        public ParameterSetIterator ForwardIterator() => new ParameterSetIterator(items);
-    }
-
-    public class ParameterSetIterator : IEnumerator
-    {
-        readonly List<Parameter> items; int pos = -1;
-        internal ParameterSetIterator(List<Parameter> items) { this.items = items; }
-        public object Current => items[pos];
-        public bool MoveNext() => ++pos < items.Count;
-        public void Reset() { pos = -1; }
     }
 }

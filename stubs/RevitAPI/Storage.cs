@@ -39,9 +39,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public AccessLevel ReadAccessLevel { get; }
         public AccessLevel WriteAccessLevel { get; }
         public string Documentation { get; }
-        public bool IsValidObject => true;
         public static Schema Lookup(Guid guid) { lock (registry) return registry.TryGetValue(guid, out Schema s) ? s : null; }
-        public static IList<Schema> ListSchemas() { lock (registry) return registry.Values.ToList(); }
         internal static void Register(Schema s)
         {
             lock (registry)
@@ -52,8 +50,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
         public Field GetField(string fieldName) => fields.FirstOrDefault(f => f.FieldName == fieldName);
         public IList<Field> ListFields() => fields.ToList();
-        public bool ReadAccessGranted() => true;
-        public bool WriteAccessGranted() => true;
         public override string ToString() => SchemaName + " {" + GUID + "}";
     }
 
@@ -62,9 +58,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal string name, documentation = string.Empty; internal ContainerType container; internal Type valueType, keyType;
         internal FieldBuilder() { }
         public FieldBuilder SetDocumentation(string doc) { documentation = doc ?? string.Empty; return this; }
-        public FieldBuilder SetUnitType(ForgeTypeId unit) => this;
-        public FieldBuilder SetSpec(ForgeTypeId spec) => this;
-        public bool NeedsUnits() => valueType == typeof(double) || valueType == typeof(XYZ) || valueType == typeof(UV);
     }
 
     public class SchemaBuilder
@@ -81,7 +74,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (guid == Guid.Empty) throw new Exceptions.ArgumentException("The schema GUID is empty.");
             this.guid = guid;
         }
-        public bool Ready() => !string.IsNullOrEmpty(name) && !finished;
         public SchemaBuilder SetSchemaName(string schemaName)
         {
             if (!ValidName(schemaName)) throw new Exceptions.ArgumentException("The schema name \"" + schemaName + "\" is not valid.");
@@ -103,7 +95,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             return fb;
         }
         public FieldBuilder AddSimpleField(string fieldName, Type fieldType) => Add(fieldName, ContainerType.Simple, null, fieldType);
-        public FieldBuilder AddArrayField(string fieldName, Type fieldType) => Add(fieldName, ContainerType.Array, null, fieldType);
         public FieldBuilder AddMapField(string fieldName, Type keyType, Type valueType) => Add(fieldName, ContainerType.Map, keyType, valueType);
         public Schema Finish()
         {
@@ -116,17 +107,14 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
     }
 
-    /// <summary>Field values of one schema. Simple fields hold the value; arrays an IList copy; maps an IDictionary copy.</summary>
+    /// <summary>Field values of one schema. Simple fields hold the value; maps an IDictionary copy.</summary>
     public class Entity
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public Entity() { }
         public Entity(Schema schema) { Schema = schema ?? throw new Exceptions.ArgumentNullException("schema"); }
-        public Entity(Guid schemaGuid) : this(Schema.Lookup(schemaGuid)) { }
         public Schema Schema { get; }
-        public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
         public bool IsValid() => Schema != null;
-        public bool IsValidObject => true;
 
         internal Entity Copy()
         {
@@ -149,7 +137,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (f.Schema != Schema) throw new Exceptions.ArgumentException("The field \"" + f.FieldName + "\" does not belong to the schema of the entity.");
             return f;
         }
-        Field Resolve(string name) => Resolve(Schema?.GetField(name) ?? throw new Exceptions.ArgumentException("The schema has no field \"" + name + "\"."));
 
         public void Set<FieldType>(Field field, FieldType value)
         {
@@ -162,29 +149,20 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                     var d = (System.Collections.IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(field.KeyType, field.ValueType));
                     foreach (System.Collections.DictionaryEntry kv in dict) d[kv.Key] = kv.Value;
                     stored = d; break;
-                case ContainerType.Array:
-                    var list = value as System.Collections.IEnumerable ?? throw new Exceptions.ArgumentException("An array field needs an IList value.");
-                    var l = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(field.ValueType));
-                    foreach (var x in list) l.Add(x);
-                    stored = l; break;
                 default:
                     if (value != null && !field.ValueType.IsInstanceOfType(value)) throw new Exceptions.ArgumentException("The value type does not match the field \"" + field.FieldName + "\".");
                     stored = value is Entity en ? en.Copy() : (object)value; break;
             }
             values[field.FieldName] = stored;
         }
-        public void Set<FieldType>(string fieldName, FieldType value) => Set(Resolve(fieldName), value);
-        public void Set<FieldType>(Field field, FieldType value, ForgeTypeId unitTypeId) => Set(field, value);
-        public void Set<FieldType>(string fieldName, FieldType value, ForgeTypeId unitTypeId) => Set(fieldName, value);
 
-        /// <summary>An unset simple string field reads as "", other simple fields as default; unset maps and arrays as empty.</summary>
+        /// <summary>An unset simple string field reads as "", other simple fields as default; unset maps as empty.</summary>
         public FieldType Get<FieldType>(Field field)
         {
             Resolve(field);
             if (!values.TryGetValue(field.FieldName, out object v))
             {
                 if (field.ContainerType == ContainerType.Map) v = Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(field.KeyType, field.ValueType));
-                else if (field.ContainerType == ContainerType.Array) v = Activator.CreateInstance(typeof(List<>).MakeGenericType(field.ValueType));
                 else if (field.ValueType == typeof(string)) v = string.Empty;
                 else if (field.ValueType == typeof(Entity)) v = new Entity();
                 else if (field.ValueType == typeof(ElementId)) v = ElementId.InvalidElementId;
@@ -195,9 +173,5 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (v == null) return default(FieldType);
             throw new Exceptions.ArgumentException("The field \"" + field.FieldName + "\" does not hold a " + typeof(FieldType).Name + ".");
         }
-        public FieldType Get<FieldType>(string fieldName) => Get<FieldType>(Resolve(fieldName));
-        public FieldType Get<FieldType>(Field field, ForgeTypeId unitTypeId) => Get<FieldType>(field);
-        public FieldType Get<FieldType>(string fieldName, ForgeTypeId unitTypeId) => Get<FieldType>(fieldName);
-        public void Clear(Field field) { Resolve(field); values.Remove(field.FieldName); }
     }
 }

@@ -28,11 +28,6 @@ namespace Autodesk.Revit.UI
     {
         readonly List<Element> items = new List<Element>();
         public ElementSet() { }
-        public bool Insert(Element e) { if (e == null || items.Contains(e)) return false; items.Add(e); return true; }
-        public int Erase(Element e) => items.Remove(e) ? 1 : 0;
-        public bool Contains(Element e) => items.Contains(e);
-        public void Clear() => items.Clear();
-        public int Size => items.Count;
         public bool IsEmpty => items.Count == 0;
         public IEnumerator<Element> GetEnumerator() => items.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -42,8 +37,6 @@ namespace Autodesk.Revit.UI
     {
         public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; set; }
-        public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
-        public View View => Application?.ActiveUIDocument?.ActiveView;
     }
 
     public class UIApplication
@@ -61,7 +54,6 @@ namespace Autodesk.Revit.UI
         /// <summary>Host side: fire ViewActivated.</summary>
         public void RaiseViewActivated(View previous, View current, DB.Events.RevitAPIEventStatus status = DB.Events.RevitAPIEventStatus.Succeeded) =>
             ViewActivated?.Invoke(this, new Events.ViewActivatedEventArgs(current?.Document ?? previous?.Document, previous, current, status));
-        public int ViewActivatedSubscriberCount => ViewActivated?.GetInvocationList().Length ?? 0;
     }
 
     public class UIDocument
@@ -87,21 +79,15 @@ namespace Autodesk.Revit.UI
                 if (previous != value) UIApplication?.RaiseViewActivated(previous, value);
             }
         }
-        public View ActiveGraphicalView => ActiveView;
-        /// <summary>Ids passed to the last ShowElements call, and every call in order.</summary>
-        public IList<ElementId> LastShownElementIds { get; private set; } = new List<ElementId>();
+        /// <summary>Ids passed to every ShowElements call, in order.</summary>
         public List<IList<ElementId>> ShownElementHistory { get; } = new List<IList<ElementId>>();
         public void ShowElements(ElementId elementId) => ShowElements(new List<ElementId> { elementId });
-        public void ShowElements(Element element) => ShowElements(element.Id);
         public void ShowElements(ICollection<ElementId> elementIds)
         {
             if (elementIds == null || elementIds.Count == 0) throw new Exceptions.ArgumentException("No elements to show.");
             if (elementIds.Any(id => Document.GetElement(id) == null)) throw new Exceptions.ArgumentException("An element to show is not in the document.");
-            LastShownElementIds = elementIds.ToList();
-            ShownElementHistory.Add(LastShownElementIds);
+            ShownElementHistory.Add(elementIds.ToList());
         }
-        public int RefreshCount { get; private set; }
-        public void RefreshActiveView() { RefreshCount++; }
     }
 
     public abstract class RibbonItemData
@@ -127,7 +113,6 @@ namespace Autodesk.Revit.UI
         public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { AssemblyName = assemblyName; ClassName = className; }
         public string AssemblyName { get; set; }
         public string ClassName { get; set; }
-        public string AvailabilityClassName { get; set; }
     }
     public class PulldownButtonData : ButtonData { public PulldownButtonData(string name, string text) : base(name, text) { } }
     public class SplitButtonData : PulldownButtonData { public SplitButtonData(string name, string text) : base(name, text) { } }
@@ -139,18 +124,14 @@ namespace Autodesk.Revit.UI
         protected RibbonItem(RibbonItemData data)
         {
             if (data == null) return;
-            Name = data.Name; ItemText = data.Text; ToolTip = data.ToolTip; LongDescription = data.LongDescription; toolTipImage = data.toolTipImage;
+            Name = data.Name; ItemText = data.Text; ToolTip = data.ToolTip; toolTipImage = data.toolTipImage;
         }
         public string Name { get; protected set; }
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
-        public string LongDescription { get; set; }
         internal object toolTipImage;
-        public System.Windows.Media.ImageSource ToolTipImage { get => (System.Windows.Media.ImageSource)toolTipImage; set => toolTipImage = value; }
         /// <summary>Whether an image of each kind was set (readable without WPF).</summary>
         public bool HasToolTipImage => toolTipImage != null;
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
         public bool IsStacked { get; internal set; }
         public abstract RibbonItemType ItemType { get; }
         public override string ToString() => ItemType + " " + Name + " \"" + ItemText + "\"";
@@ -171,10 +152,9 @@ namespace Autodesk.Revit.UI
     }
     public class PushButton : RibbonButton
     {
-        internal PushButton(PushButtonData data) : base(data) { AssemblyName = data.AssemblyName; ClassName = data.ClassName; AvailabilityClassName = data.AvailabilityClassName; }
+        internal PushButton(PushButtonData data) : base(data) { AssemblyName = data.AssemblyName; ClassName = data.ClassName; }
         public string AssemblyName { get; set; }
         public string ClassName { get; set; }
-        public string AvailabilityClassName { get; set; }
         public override RibbonItemType ItemType => RibbonItemType.PushButton;
     }
     public class PulldownButton : RibbonButton
@@ -187,7 +167,6 @@ namespace Autodesk.Revit.UI
             if (items.OfType<PushButton>().Any(b => b.Name == buttonData.Name)) throw new Exceptions.ArgumentException("A button named \"" + buttonData.Name + "\" already exists.");
             var b = new PushButton(buttonData); items.Add(b); return b;
         }
-        public void AddSeparator() => items.Add(new RibbonSeparator());
         public IList<PushButton> GetItems() => items.OfType<PushButton>().ToList();
         public IList<RibbonItem> Entries => items.AsReadOnly();
     }
@@ -195,20 +174,15 @@ namespace Autodesk.Revit.UI
     {
         internal SplitButton(SplitButtonData data) : base(data) { }
         public override RibbonItemType ItemType => RibbonItemType.SplitButton;
-        PushButton current;
-        public PushButton CurrentButton { get => current ?? GetItems().FirstOrDefault(); set => current = value; }
-        public bool IsSynchronizedWithCurrentItem { get; set; } = true;
+        public PushButton CurrentButton => GetItems().FirstOrDefault();
     }
 
     public class RibbonPanel
     {
         readonly List<RibbonItem> entries = new List<RibbonItem>();
-        internal RibbonPanel(string name, string tab) { Name = name; Title = name; TabName = tab; }
+        internal RibbonPanel(string name, string tab) { Name = name; TabName = tab; }
         public string Name { get; }
-        public string Title { get; set; }
         public string TabName { get; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
         /// <summary>Everything added in order, separators included.</summary>
         public IList<RibbonItem> Entries => entries.AsReadOnly();
         public IList<RibbonItem> GetItems() => entries.Where(e => !(e is RibbonSeparator)).ToList();
@@ -226,7 +200,6 @@ namespace Autodesk.Revit.UI
             }
         }
         public RibbonItem AddItem(RibbonItemData itemData) { var i = Make(itemData); entries.Add(i); return i; }
-        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2) => Stack(item1, item2);
         public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2, RibbonItemData item3) => Stack(item1, item2, item3);
         IList<RibbonItem> Stack(params RibbonItemData[] datas)
         {
@@ -235,7 +208,6 @@ namespace Autodesk.Revit.UI
             return made;
         }
         public void AddSeparator() => entries.Add(new RibbonSeparator());
-        public void AddSlideOut() => entries.Add(new RibbonSeparator());
     }
 
     public class UIControlledApplication
@@ -243,10 +215,8 @@ namespace Autodesk.Revit.UI
         public UIControlledApplication() : this(ApplicationServices.Application.Current) { }
         public UIControlledApplication(ApplicationServices.Application application) { ControlledApplication = application; }
         public ApplicationServices.Application ControlledApplication { get; }
-        public IntPtr MainWindowHandle { get; set; } = IntPtr.Zero;
         /// <summary>Panels created by the add-in, in order.</summary>
         public List<RibbonPanel> RibbonPanels { get; } = new List<RibbonPanel>();
-        public List<string> RibbonTabs { get; } = new List<string>();
         public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel("Add-Ins", panelName);
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
         {
@@ -256,31 +226,17 @@ namespace Autodesk.Revit.UI
             RibbonPanels.Add(p);
             return p;
         }
-        public void CreateRibbonTab(string tabName)
-        {
-            if (RibbonTabs.Contains(tabName)) throw new Exceptions.ArgumentException("The tab already exists.");
-            RibbonTabs.Add(tabName);
-        }
-        public List<RibbonPanel> GetRibbonPanels() => RibbonPanels.ToList();
-        public List<RibbonPanel> GetRibbonPanels(string tabName) => RibbonPanels.Where(p => p.TabName == tabName).ToList();
-        public event EventHandler<Events.ViewActivatedEventArgs> ViewActivated;
-        public void RaiseViewActivated(View previous, View current) =>
-            ViewActivated?.Invoke(this, new Events.ViewActivatedEventArgs(current?.Document, previous, current, DB.Events.RevitAPIEventStatus.Succeeded));
     }
 
-    /// <summary>A WPF control standing for the host's view preview: it records the document and view it shows.</summary>
+    /// <summary>A WPF control standing for the host's view preview; it checks that the id is a view of the document.</summary>
     public class PreviewControl : System.Windows.Controls.UserControl, IDisposable
     {
         public PreviewControl(Document document, ElementId viewId)
         {
             if (document == null) throw new Exceptions.ArgumentNullException("document");
             if (!(document.GetElement(viewId) is View)) throw new Exceptions.ArgumentException("The id is not the id of a view of the document.");
-            Document = document; ViewId = viewId;
         }
-        public Document Document { get; }
-        public ElementId ViewId { get; }
-        public bool IsDisposed { get; private set; }
-        public void Dispose() { IsDisposed = true; }
+        public void Dispose() { }
     }
 }
 
@@ -311,7 +267,7 @@ namespace Autodesk.Revit.UI.Selection
 
     /// <summary>
     /// The current selection: elements of the document and linked elements (link instance, element of its document).
-    /// Picks are answered from it through the filter; CancelPicks makes them throw OperationCanceledException.
+    /// Picks are answered from it through the filter.
     /// </summary>
     public class Selection
     {
@@ -319,7 +275,6 @@ namespace Autodesk.Revit.UI.Selection
         readonly List<ElementId> ids = new List<ElementId>();
         readonly List<Tuple<RevitLinkInstance, Element>> linked = new List<Tuple<RevitLinkInstance, Element>>();
         internal Selection(Document doc) { this.doc = doc; }
-        public bool CancelPicks { get; set; }
         public List<string> Prompts { get; } = new List<string>();
 
         public ICollection<ElementId> GetElementIds() => ids.Where(i => doc.GetElement(i) != null).ToList();
@@ -329,19 +284,6 @@ namespace Autodesk.Revit.UI.Selection
             ids.Clear(); linked.Clear();
             foreach (var id in elementIds) if (doc.GetElement(id) != null && !ids.Contains(id)) ids.Add(id);
         }
-        public IList<Reference> GetReferences() =>
-            GetElementIds().Select(i => new Reference(doc.GetElement(i))).Concat(linked.Select(l => Reference.CreateLinkReference(l.Item1, l.Item2))).ToList();
-        public void SetReferences(IList<Reference> references)
-        {
-            ids.Clear(); linked.Clear();
-            foreach (var r in references)
-            {
-                if (r.LinkedElementId == ElementId.InvalidElementId) { if (!ids.Contains(r.ElementId)) ids.Add(r.ElementId); continue; }
-                var li = doc.GetElement(r.ElementId) as RevitLinkInstance;
-                var e = li?.GetLinkDocument()?.GetElement(r.LinkedElementId);
-                if (e != null) linked.Add(Tuple.Create(li, e));
-            }
-        }
         /// <summary>Construction API: add an element of a link's document to the selection.</summary>
         public void AddLinkedElement(RevitLinkInstance link, Element linkedElement)
         {
@@ -350,15 +292,10 @@ namespace Autodesk.Revit.UI.Selection
         }
         public IList<Tuple<RevitLinkInstance, Element>> LinkedElements => linked.AsReadOnly();
 
-        public IList<Reference> PickObjects(ObjectType objectType) => PickObjects(objectType, null, null, null);
-        public IList<Reference> PickObjects(ObjectType objectType, string statusPrompt) => PickObjects(objectType, null, statusPrompt, null);
-        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter) => PickObjects(objectType, selectionFilter, null, null);
-        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt) => PickObjects(objectType, selectionFilter, statusPrompt, null);
         /// <summary>Element: preselected and selected elements the filter allows. LinkedElement: selected linked elements whose link instance and reference the filter allows.</summary>
         public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt, IList<Reference> pPreSelected)
         {
             Prompts.Add(statusPrompt ?? string.Empty);
-            if (CancelPicks) throw new Exceptions.OperationCanceledException();
             var result = new List<Reference>();
             if (objectType == ObjectType.LinkedElement)
             {
@@ -381,7 +318,5 @@ namespace Autodesk.Revit.UI.Selection
             if (result.Count == 0) throw new Exceptions.OperationCanceledException();
             return result;
         }
-        public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt) => PickObjects(objectType, selectionFilter, statusPrompt, null)[0];
-        public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);
     }
 }

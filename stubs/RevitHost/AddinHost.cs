@@ -244,7 +244,6 @@ namespace RevitHost
         // ---- printing ----
         public static void PrintRibbon(TextWriter w, UIControlledApplication uic, int fromPanel = 0)
         {
-            foreach (var tab in uic.RibbonTabs) w.WriteLine("  tab \"" + tab + "\"");
             var panels = uic.RibbonPanels.Skip(fromPanel).ToList();
             if (panels.Count == 0) { w.WriteLine("  (no ribbon panel)"); return; }
             foreach (var p in panels)

@@ -99,8 +99,6 @@ namespace RevitHost
         /// <summary>Things the loader noticed but could go on with (unknown attributes are not reported).</summary>
         public IReadOnlyList<string> Warnings { get; }
 
-        public void Deconstruct(out Application app, out UIApplication uiApp, out Document doc) { app = Application; uiApp = UIApplication; doc = Document; }
-
         /// <summary>The document of that title (null when none).</summary>
         public Document GetDocument(string title) => Documents.FirstOrDefault(d => d.Title == title);
 
@@ -136,14 +134,6 @@ namespace RevitHost
             return new Loader(app).Run(XDocument.Load(full, LoadOptions.SetLineInfo), full);
         }
 
-        /// <summary>Reads a model given as XML text; relative link files are taken from baseDirectory (default: current directory).</summary>
-        public static LoadedModel LoadXml(string xml, string baseDirectory = null, Application app = null)
-        {
-            var dir = Path.GetFullPath(baseDirectory ?? Directory.GetCurrentDirectory());
-            return new Loader(app ?? new Application()).Run(XDocument.Parse(xml, LoadOptions.SetLineInfo), Path.Combine(dir, "(inline).xml"));
-        }
-
-        public static double MmToFeet(double mm) => mm / MmPerFoot;
         public static double FeetToMm(double ft) => ft * MmPerFoot;
 
         // -----------------------------------------------------------------------------------

@@ -85,14 +85,7 @@ namespace RevitPOVPlugIn.UI.Forms
 		/// </summary>
 		private void SetUpColumns()
 		{
-			Dictionary<string, ParameterDef> shown = new Dictionary<string, ParameterDef>();
-			foreach (ParameterDef def in POVPlugInSettings.Default.readParameters())
-			{
-				string column = def.Id == (long)EnumParamterType.byData ? def.UId : def.Name;
-				if (!string.IsNullOrEmpty(column) && !shown.ContainsKey(column))
-					shown.Add(column, def);
-			}
-
+			Dictionary<string, ParameterDef> shown = ConfiguredColumns();
 			ReplaceColumn(PovTableColumns.Status.ToString(), new DataGridViewComboBoxColumn
 			{
 				DataSource = POVPlugInSettings.Default.readStatus().Concat(POVPlugInSettings.Default.getPFVStatus()).Distinct().ToList()
@@ -109,6 +102,22 @@ namespace RevitPOVPlugIn.UI.Forms
 				column.ReadOnly = column.Name != PovTableColumns.Status.ToString() && column.Name != PovTableColumns.Comments.ToString()
 					&& (def == null || def.Id == (long)EnumParamterType.byData || def.IsReadOnly);
 			}
+		}
+
+		/// <summary>
+		/// The settings' parameters by the table column that holds each: a data column by its UId,
+		/// a parameter column by its name.
+		/// </summary>
+		internal static Dictionary<string, ParameterDef> ConfiguredColumns()
+		{
+			Dictionary<string, ParameterDef> shown = new Dictionary<string, ParameterDef>();
+			foreach (ParameterDef def in POVPlugInSettings.Default.readParameters())
+			{
+				string column = def.Id == (long)EnumParamterType.byData ? def.UId : def.Name;
+				if (!string.IsNullOrEmpty(column) && !shown.ContainsKey(column))
+					shown.Add(column, def);
+			}
+			return shown;
 		}
 
 		private void ReplaceColumn(string name, DataGridViewColumn column)

@@ -42,14 +42,7 @@ namespace RevitPOVPlugIn.UI.Forms
 		/// </summary>
 		private void SetUpColumns()
 		{
-			Dictionary<string, ParameterDef> shown = new Dictionary<string, ParameterDef>();
-			foreach (ParameterDef def in POVPlugInSettings.Default.readParameters())
-			{
-				string column = def.Id == (long)EnumParamterType.byData ? def.UId : def.Name;
-				if (!string.IsNullOrEmpty(column) && !shown.ContainsKey(column))
-					shown.Add(column, def);
-			}
-
+			Dictionary<string, ParameterDef> shown = POVReportForm.ConfiguredColumns();
 			foreach (DataGridViewColumn column in Grid.Columns)
 			{
 				ParameterDef def = null;
