@@ -46,7 +46,8 @@ namespace RevitPOVPlugIn
 		}
 
 		/// <summary>
-		/// Makes the project's own settings file current when the project information says so.
+		/// Makes the project's own settings file current when the project information says so,
+		/// else the default settings file.
 		/// </summary>
 		internal static void LoadSettings(Document doc)
 		{
@@ -54,6 +55,8 @@ namespace RevitPOVPlugIn
 			bool isOverride;
 			if (bool.TryParse(projectSettings.IsProjectOverride, out isOverride) && isOverride && File.Exists(projectSettings.ProjectPath))
 				POVPlugInSettings.Default.setCurrentConfigurationPath(projectSettings.ProjectPath);
+			else
+				POVPlugInSettings.Default.setCurrentConfigurationPath(CPovSettings.POVSettingsXMLFilePath);
 			POVPlugInSettings.Default.init(doc);
 		}
 

@@ -390,7 +390,7 @@ namespace RevitPOVPlugIn.ViewModel
             if ((item != null) && (propertiesList != null))
             {
                 // item is visible only if is not in propertieslist (case sensitive).
-                item.IsVisible = !((((CollectionView)propertiesList.SourceCollection).Cast<SimpleItemVM>().ToList())
+                item.IsVisible = !((propertiesList.SourceCollection.Cast<SimpleItemVM>().ToList())
                                   .Contains(item, new SimpleItemVMComparer()));
             }
             return item.IsVisible;

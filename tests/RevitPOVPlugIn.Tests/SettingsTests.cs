@@ -83,7 +83,6 @@ namespace RevitPOVPlugIn.Tests
 			Assert.Contains("Project status", POVPlugInSettings.Default.readStatus());
 
 			POVPlugInChangeLang.SaveProjectSettings(doc, projectFile, false);
-			POVPlugInSettings.Default.setCurrentConfigurationPath(CPovSettings.POVSettingsXMLFilePath);
 			ExternalCommandPOVPlugin.LoadSettings(doc);
 			Assert.DoesNotContain("Project status", POVPlugInSettings.Default.readStatus());
 		}
