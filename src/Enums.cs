@@ -25,10 +25,6 @@ namespace RevitPOVPlugIn
     }
 
     /// <summary>
-    /// How a settings column finds its value: fixed table data, a built-in, project or shared
-    /// parameter (the Id of a column's item).
-    /// </summary>
-    /// <summary>
     /// Status ids of the .xsr STATUS column; the valid ones lie between StatusNone and StatusDummy.
     /// </summary>
     enum EPOVStatus
@@ -42,6 +38,10 @@ namespace RevitPOVPlugIn
         StatusDummy = 6
     }
 
+    /// <summary>
+    /// How a settings column finds its value: fixed table data, a built-in, project or shared
+    /// parameter (the Id of a column's item).
+    /// </summary>
     enum EnumParamterType
     {
         byData = 0,

@@ -258,7 +258,7 @@ namespace RevitPOVPlugIn.Utils
         /// to an element returns that element's name; otherwise the formatted value string is
         /// returned.
         /// </summary>
-        public static string getParameterAsString(this FamilyInstance _elem, string _name, out bool isExist)
+        public static string getParameterAsString(FamilyInstance _elem, string _name, out bool isExist)
         {
             Parameter LevelParam = _elem.LookupParameter(_name);
             if (LevelParam != null)
@@ -478,7 +478,7 @@ namespace RevitPOVPlugIn.Utils
             }
             return 0;
         }
-        public static double getParameterAsDouble(this FamilyInstance _familyIns, Guid _guid)
+        public static double getParameterAsDouble(FamilyInstance _familyIns, Guid _guid)
         {
             Parameter param = _familyIns.get_Parameter(_guid);
             if (param != null)
@@ -553,7 +553,7 @@ namespace RevitPOVPlugIn.Utils
             }
             return false;
         }
-        public static bool isParameterExist(this FamilyInstance _familyIns, Guid _guid)
+        public static bool isParameterExist(FamilyInstance _familyIns, Guid _guid)
         {
             Parameter pram = _familyIns.get_Parameter(_guid);
             if (pram != null)

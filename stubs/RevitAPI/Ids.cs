@@ -6,7 +6,6 @@ namespace Autodesk.Revit.DB
     public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
     {
         public ElementId(long id) { Value = id; }
-        public ElementId(int id) { Value = id; }
         public ElementId(BuiltInCategory category) { Value = (long)category; }
         public static ElementId InvalidElementId { get; } = new ElementId(-1L);
         public long Value { get; }
@@ -38,8 +37,6 @@ namespace Autodesk.Revit.DB
         OST_StructuralColumns = -2001330,
         OST_StructuralTruss = -2001336,
         OST_RvtLinks = -2001352,
-        OST_Doors = -2000023,
-        OST_Windows = -2000014,
     }
 
     public enum BuiltInParameter : long
@@ -49,29 +46,23 @@ namespace Autodesk.Revit.DB
         ALL_MODEL_MARK = -1001203,
         ALL_MODEL_TYPE_NAME = -1002002,
         FAMILY_LEVEL_PARAM = -1001352,
-        INSTANCE_ELEVATION_PARAM = -1001360,
-        ELEM_FAMILY_PARAM = -1002110,
-        ELEM_TYPE_PARAM = -1002100,
         IFC_GUID = -1019000,
-        IFC_TYPE_GUID = -1019001,
     }
 
     public enum StorageType { None = 0, Integer = 1, Double = 2, String = 3, ElementId = 4 }
 
     public enum ViewType
     {
-        Undefined = 0, FloorPlan = 1, CeilingPlan = 2, Elevation = 3, ThreeD = 4, Schedule = 5, DrawingSheet = 6,
-        ProjectBrowser = 7, Report = 8, DraftingView = 10, Legend = 11, SystemBrowser = 12, EngineeringPlan = 115,
-        AreaPlan = 116, Section = 117, Detail = 118, CostReport = 119, LoadsReport = 120, PresureLossReport = 121,
-        ColumnSchedule = 122, PanelSchedule = 123, Walkthrough = 124, Rendering = 125, Internal = 214
+        Undefined = 0, FloorPlan = 1, Elevation = 3, ThreeD = 4, Schedule = 5, ProjectBrowser = 7, Report = 8,
+        SystemBrowser = 12, Internal = 214
     }
-    public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
-    public enum ViewDuplicateOption { Duplicate = 0, AsDependent = 1, WithDetailing = 2 }
+    public enum ViewDetailLevel { Undefined = 0, Medium = 2, Fine = 3 }
+    public enum ViewDuplicateOption { Duplicate = 0 }
     public enum CheckoutStatus { OwnedByCurrentUser = 0, OwnedByOtherUser = 1, NotOwned = 2 }
     public enum FamilySource { Family, Project }
-    public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3, Pending = 4, Error = 5, Proceed = 6 }
-    public enum FailureSeverity { None = 0, Warning = 1, Error = 2, DocumentCorruption = 3 }
-    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1, ProceedWithCommit = 2, WaitForUserInput = 3 }
+    public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3, Pending = 4, Error = 5 }
+    public enum FailureSeverity { None = 0, Warning = 1, Error = 2 }
+    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1 }
     public enum BooleanOperationsType { Union = 0, Difference = 1, Intersect = 2 }
 
     public class WorksetId : IEquatable<WorksetId>

@@ -7,7 +7,7 @@ namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode { Automatic, Manual, ReadOnly }
     public enum RegenerationOption { Automatic, Manual }
-    public enum JournalingMode { UsingCommandData, NoCommandData }
+    public enum JournalingMode { UsingCommandData }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class TransactionAttribute : Attribute
@@ -98,5 +98,5 @@ namespace Autodesk.Revit.DB.Architecture
 
 namespace Autodesk.Revit.DB.Analysis
 {
-    public enum AnalysisDisplayStyleType { Colored, Markers, Diagram, VectorOrientation }
+    public enum AnalysisDisplayStyleType { }
 }

@@ -223,7 +223,6 @@ namespace Autodesk.Revit.DB
         public bool Set(string v) { if (!CanSet(StorageType.String)) return false; value = v; return true; }
         public bool Set(double v) { if (!CanSet(StorageType.Double)) return false; value = v; return true; }
         public bool Set(int v) { if (!CanSet(StorageType.Integer)) return false; value = v; return true; }
-        public bool Set(ElementId v) { if (!CanSet(StorageType.ElementId)) return false; value = v ?? ElementId.InvalidElementId; return true; }
 
         /// <summary>Construction API: set the value without a transaction and regardless of read-only.</summary>
         public void SetInitialValue(object v) { value = Coerce(StorageType, v); }

@@ -7,7 +7,7 @@ using System.Linq;
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
     public enum AccessLevel { Public = 1, Vendor = 2, Application = 3 }
-    public enum ContainerType { Simple = 0, Array = 1, Map = 2 }
+    public enum ContainerType { Simple = 0, Map = 2 }
 
     public class Field
     {

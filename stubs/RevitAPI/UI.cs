@@ -146,7 +146,6 @@ namespace Autodesk.Revit.UI
         protected RibbonButton(ButtonData data) : base(data) { image = data.image; largeImage = data.largeImage; }
         internal object image, largeImage;
         public System.Windows.Media.ImageSource Image { get => (System.Windows.Media.ImageSource)image; set => image = value; }
-        public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)largeImage; set => largeImage = value; }
         public bool HasImage => image != null;
         public bool HasLargeImage => largeImage != null;
     }
@@ -257,7 +256,7 @@ namespace Autodesk.Revit.UI.Events
 
 namespace Autodesk.Revit.UI.Selection
 {
-    public enum ObjectType { Nothing = 0, Element = 1, PointOnElement = 2, Edge = 3, Face = 4, LinkedElement = 5, Subelement = 6 }
+    public enum ObjectType { Nothing = 0, Element = 1, Face = 4, LinkedElement = 5 }
 
     public interface ISelectionFilter
     {

@@ -24,9 +24,6 @@ namespace RevitHost
             foreach (Document d in app.Documents) Print(w, d);
         }
 
-        public static string ToText(Application app) { var sw = new StringWriter(); Print(sw, app); return sw.ToString(); }
-        public static string ToText(Document doc) { var sw = new StringWriter(); Print(sw, doc); return sw.ToString(); }
-
         public static void Print(TextWriter w, Document doc)
         {
             w.WriteLine("Document \"" + doc.Title + "\" path=" + doc.PathName + " workshared=" + B(doc.IsWorkshared) + " linked=" + B(doc.IsLinked)

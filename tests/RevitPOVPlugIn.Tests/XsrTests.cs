@@ -77,36 +77,21 @@ namespace RevitPOVPlugIn.Tests
 		private DataRow Shown(string guid) => m_shown.Single(r => (string)r[XsrTableColumns.POVUID.ToString()] == guid);
 
 		[Fact]
-		public void OkWritesTheFirstRowsStatusCommentAndMappedTextToTheHostProvision()
+		public void OkWritesTheFirstRowOfEachHostGuidATextStatusEmptyAndNothingToLinkedOrUnknownRows()
 		{
 			Assert.Equal(Result.Succeeded, Import("status.xsr", DialogResult.OK));
 			Assert.Equal(Resources.POVPlugin_086, Status(m_a));
 			Assert.Equal("Checked", Comments(m_a));
 			Assert.Equal("M-1", m_a.get_Parameter(BuiltInParameter.ALL_MODEL_MARK).AsString());
-		}
 
-		[Fact]
-		public void StatusOutsideTheValidRangeWritesAnEmptyStatus()
-		{
-			Import("status.xsr", DialogResult.OK);
 			Assert.Equal(Resources.POVPlugin_102, Shown(HostB)[XsrTableColumns.Status.ToString()]);
 			Assert.Equal("", Status(m_b));
 			Assert.Equal("Text status", Comments(m_b));
-		}
 
-		[Fact]
-		public void LinkedProvisionIsShownButNotWritten()
-		{
-			Import("status.xsr", DialogResult.OK);
 			Assert.Equal(Resources.POVPlugin_134, Shown(Linked)[XsrTableColumns.POV_ErrorOrWarnings.ToString()]);
 			Assert.Equal("On hold", Status(m_linked));
 			Assert.Equal("", Comments(m_linked));
-		}
 
-		[Fact]
-		public void UnknownGuidKeepsTheNotFoundMessage()
-		{
-			Import("status.xsr", DialogResult.OK);
 			Assert.Equal(4, m_shown.Count);
 			Assert.Equal(Resources.POVPlugin_090, Shown("3UnknownGuid0000000001")[XsrTableColumns.POV_ErrorOrWarnings.ToString()]);
 		}

@@ -90,7 +90,7 @@ namespace RevitPOVPlugIn.UI.Forms
 			{
 				DataSource = POVPlugInSettings.Default.readStatus().Concat(POVPlugInSettings.Default.getPFVStatus()).Distinct().ToList()
 			});
-			ReplaceColumn(PovTableColumns.ActionButton.ToString(), new DataGridViewButtonColumn { Text = "3D", UseColumnTextForButtonValue = true });
+			ReplaceColumn(PovTableColumns.ActionButton.ToString(), new DataGridViewButtonColumn { Text = "3D", UseColumnTextForButtonValue = true, HeaderText = "" });
 
 			foreach (DataGridViewColumn column in Grid.Columns)
 			{

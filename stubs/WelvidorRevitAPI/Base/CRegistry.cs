@@ -8,9 +8,8 @@ using Microsoft.Win32;
 namespace Welvidor.Revit
 {
     /// <summary>
-    /// String and DWORD values in the registry. A key path may start with its hive
-    /// ("HKEY_CURRENT_USER\Software\...", also HKCU, HKEY_LOCAL_MACHINE/HKLM, HKEY_CLASSES_ROOT/HKCR,
-    /// HKEY_USERS/HKU, HKEY_CURRENT_CONFIG/HKCC); without one it is taken under HKEY_CURRENT_USER.
+    /// String and DWORD values in the current user's registry. A key path may start with that hive
+    /// ("HKEY_CURRENT_USER\Software\..." or HKCU); without it, it is taken under HKEY_CURRENT_USER.
     /// Each call returns true on success; a failed read leaves the ref value as it was.
     /// </summary>
     public static class CRegistry
@@ -109,7 +108,7 @@ namespace Welvidor.Revit
                 || ex is ArgumentException || ex is ObjectDisposedException;
         }
 
-        /// <summary>Splits "HIVE\sub\key" into the hive and the sub key path.</summary>
+        /// <summary>Splits "HKEY_CURRENT_USER\sub\key" into the hive and the sub key path.</summary>
         private static bool Split(string keyPath, out RegistryKey hive, out string subKey)
         {
             hive = null;
@@ -125,18 +124,6 @@ namespace Welvidor.Revit
                 case "HKEY_CURRENT_USER":
                 case "HKCU":
                     hive = Registry.CurrentUser; break;
-                case "HKEY_LOCAL_MACHINE":
-                case "HKLM":
-                    hive = Registry.LocalMachine; break;
-                case "HKEY_CLASSES_ROOT":
-                case "HKCR":
-                    hive = Registry.ClassesRoot; break;
-                case "HKEY_USERS":
-                case "HKU":
-                    hive = Registry.Users; break;
-                case "HKEY_CURRENT_CONFIG":
-                case "HKCC":
-                    hive = Registry.CurrentConfig; break;
                 default:
                     hive = Registry.CurrentUser;
                     rest = path;

@@ -49,7 +49,7 @@ namespace Welvidor.RevitAPI.Unit.ForgeSupport
     public static class FParameterType
     {
         /// <summary>
-        /// The spec id for a legacy parameter-type name ("YesNo", "Image", "Length"; case is
+        /// The spec id for a legacy parameter-type name ("YesNo", "Image"; case is
         /// ignored); null for a name it does not know.
         /// </summary>
         public static ForgeTypeId GetId(string legacyName)
@@ -59,7 +59,6 @@ namespace Welvidor.RevitAPI.Unit.ForgeSupport
             {
                 case "YESNO": return SpecTypeId.Boolean.YesNo;
                 case "IMAGE": return SpecTypeId.Reference.Image;
-                case "LENGTH": return SpecTypeId.Length;
                 default: return null;
             }
         }

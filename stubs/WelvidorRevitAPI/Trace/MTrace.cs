@@ -24,9 +24,6 @@ namespace Welvidor.BelviLix.Trace
     /// </summary>
     public static class MTrace
     {
-        /// <summary>Init flag: start the file anew instead of appending to it.</summary>
-        public const int FlagOverwrite = 1;
-
         /// <summary>The default level of BWOTrace.WriteLine.</summary>
         public static readonly MTraceLevel Note = MTraceLevel.Note;
 
@@ -46,8 +43,7 @@ namespace Welvidor.BelviLix.Trace
         private static readonly List<string> s_order = new List<string>();
 
         /// <summary>
-        /// Opens or creates the trace file of <paramref name="traceId"/>, appending to it (or
-        /// overwriting it when <paramref name="flags"/> has <see cref="FlagOverwrite"/>). An id
+        /// Opens or creates the trace file of <paramref name="traceId"/>, appending to it. An id
         /// already open is closed first. Returns false when the file cannot be opened.
         /// </summary>
         public static bool Init(string traceId, string filePath, int flags)
@@ -61,8 +57,7 @@ namespace Welvidor.BelviLix.Trace
                 {
                     string dir = System.IO.Path.GetDirectoryName(filePath);
                     if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-                    FileMode mode = (flags & FlagOverwrite) != 0 ? FileMode.Create : FileMode.Append;
-                    var stream = new FileStream(filePath, mode, FileAccess.Write, FileShare.ReadWrite);
+                    var stream = new FileStream(filePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                     writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException
