@@ -262,7 +262,7 @@ namespace RevitPOVPlugIn.Utils
 			if (axis == null)
 				return false;
 
-			double along = CommonUtil.dot(offset, axis);
+			double along = offset.DotProduct(axis);
 			double across = offset.Subtract(axis.Multiply(along)).GetLength();
 			if (across > tolerance)
 				return false;

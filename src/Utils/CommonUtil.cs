@@ -303,11 +303,6 @@ namespace RevitPOVPlugIn.Utils
 		#endregion
 
 		#region Vector helpers
-		internal static double dot(XYZ a, XYZ b)
-		{
-			return a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-		}
-
 		internal static XYZ normalizeOrNull(XYZ vector)
 		{
 			if (vector == null)
@@ -323,24 +318,24 @@ namespace RevitPOVPlugIn.Utils
 		/// <summary>
 		/// Parallel or antiparallel within the angle tolerance; false when either is missing.
 		/// </summary>
-		internal static bool isParallel(XYZ a, XYZ b, double angleTolerance = AngleTolerance)
+		internal static bool isParallel(XYZ a, XYZ b)
 		{
 			XYZ na = normalizeOrNull(a);
 			XYZ nb = normalizeOrNull(b);
 			if (na == null || nb == null)
 				return false;
 
-			return na.CrossProduct(nb).GetLength() <= Math.Sin(angleTolerance);
+			return na.CrossProduct(nb).GetLength() <= Math.Sin(AngleTolerance);
 		}
 
-		internal static bool isPerpendicular(XYZ a, XYZ b, double angleTolerance = AngleTolerance)
+		internal static bool isPerpendicular(XYZ a, XYZ b)
 		{
 			XYZ na = normalizeOrNull(a);
 			XYZ nb = normalizeOrNull(b);
 			if (na == null || nb == null)
 				return false;
 
-			return Math.Abs(dot(na, nb)) <= Math.Sin(angleTolerance);
+			return Math.Abs(na.DotProduct(nb)) <= Math.Sin(AngleTolerance);
 		}
 
 		/// <summary>
@@ -353,7 +348,7 @@ namespace RevitPOVPlugIn.Utils
 			if (unit == null)
 				return null;
 
-			XYZ across = unit.Subtract(axis.Multiply(dot(unit, axis)));
+			XYZ across = unit.Subtract(axis.Multiply(unit.DotProduct(axis)));
 			if (across.GetLength() <= Math.Sin(AngleTolerance))
 				return null;
 

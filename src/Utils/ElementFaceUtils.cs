@@ -147,11 +147,11 @@ namespace RevitPOVPlugIn.Utils
 				if (normal == null || faceOrigin == null)
 					continue;
 
-				double cosine = CommonUtil.dot(normal, axis);
+				double cosine = normal.DotProduct(axis);
 				if (Math.Abs(cosine) < ParallelTolerance)
 					continue;
 
-				double parameter = CommonUtil.dot(faceOrigin.Subtract(origin), normal) / cosine;
+				double parameter = faceOrigin.Subtract(origin).DotProduct(normal) / cosine;
 				XYZ point = origin.Add(axis.Multiply(parameter));
 
 				bool isOnFace = isPointOnFace(face, point, tolerance);

@@ -13,10 +13,6 @@ namespace RevitPOVPlugIn.Utils
 		private readonly List<string> m_errorMessages = new List<string>();
 		private readonly List<string> m_warningMessages = new List<string>();
 
-		public ErrorANDWarrnigsPreprocessor()
-		{
-		}
-
 		/// <summary>
 		/// Descriptions of the failures seen so far, errors before warnings; empty when there were
 		/// none.
