@@ -15,7 +15,6 @@ namespace RevitPOVPlugIn.Tests
 	/// </summary>
 	internal static class Support
 	{
-		private static readonly object Gate = new object();
 		private static bool s_installed;
 
 		/// <summary>A Windows-style path of the add-in as a path of this machine.</summary>
@@ -26,14 +25,11 @@ namespace RevitPOVPlugIn.Tests
 
 		internal static void InstallSettings()
 		{
-			lock (Gate)
-			{
-				if (s_installed) return;
-				string target = Native(CPovSettings.POVSettingsXMLFilePath);
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.xml"), target, true);
-				s_installed = true;
-			}
+			if (s_installed) return;
+			string target = Native(CPovSettings.POVSettingsXMLFilePath);
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.xml"), target, true);
+			s_installed = true;
 		}
 
 		/// <summary>
