@@ -45,38 +45,21 @@ namespace Welvidor.RevitAPI.Element
 
         /// <summary>
         /// Overrides the element's projection line and surface foreground pattern colour in
-        /// <paramref name="view"/>. With <paramref name="internalTransaction"/> the change is made
-        /// in a transaction of its own; otherwise the caller's open transaction holds it.
+        /// <paramref name="view"/>, in a transaction of its own. The add-in always passes true for
+        /// <paramref name="internalTransaction"/>.
         /// </summary>
         public static void SetColor(this DBElement element, Color color, View view, bool internalTransaction)
         {
-            if (element == null) throw new System.ArgumentNullException(nameof(element));
-            if (view == null) throw new System.ArgumentNullException(nameof(view));
-            if (color is null) throw new System.ArgumentNullException(nameof(color));
-
             var ogs = new OverrideGraphicSettings();
             ogs.SetProjectionLineColor(color);
             ogs.SetSurfaceForegroundPatternColor(color);
 
-            if (!internalTransaction)
-            {
-                view.SetElementOverrides(element.Id, ogs);
-                return;
-            }
-
+            // Disposing a started transaction that was not committed rolls it back.
             using (var t = new Transaction(element.Document, "Set element color"))
             {
                 t.Start();
-                try
-                {
-                    view.SetElementOverrides(element.Id, ogs);
-                    t.Commit();
-                }
-                catch
-                {
-                    t.RollBack();
-                    throw;
-                }
+                view.SetElementOverrides(element.Id, ogs);
+                t.Commit();
             }
         }
     }

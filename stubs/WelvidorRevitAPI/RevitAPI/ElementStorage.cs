@@ -45,45 +45,22 @@ namespace Welvidor.RevitAPI.ExtStorage
         /// <summary>
         /// The map stored in field <paramref name="fieldName"/>: from the pending entity when a
         /// map was set and not saved yet, else from the element. Null when the element has no
-        /// entity of the schema, the schema has no such field, or the map is empty.
+        /// entity of the schema.
         /// </summary>
         public IDictionary<string, string> GetDictionary(string fieldName)
         {
-            Schema schema = Schema;
-            if (schema == null || fieldName == null) return null;
-            Field field = schema.GetField(fieldName);
-            if (field == null) return null;
-
-            Entity entity = m_pending ?? StoredEntity(schema);
-            if (entity == null) return null;
-
-            IDictionary<string, string> map = entity.Get<IDictionary<string, string>>(field);
-            if (map == null || map.Count == 0) return null;
-            return new Dictionary<string, string>(map);
+            return (m_pending ?? StoredEntity())?.Get<IDictionary<string, string>>(Schema.GetField(fieldName));
         }
 
         /// <summary>
-        /// Puts a copy of <paramref name="map"/> into field <paramref name="fieldName"/> of the
-        /// pending entity (started from the element's stored entity, so other fields are kept).
-        /// Nothing reaches the element before <see cref="Save"/>.
+        /// Puts <paramref name="map"/> into field <paramref name="fieldName"/> of the pending
+        /// entity (started from the element's stored entity, so other fields are kept). Nothing
+        /// reaches the element before <see cref="Save"/>.
         /// </summary>
         public void SetDictionary(string fieldName, IDictionary<string, string> map)
         {
-            Schema schema = Schema;
-            if (schema == null) throw new InvalidOperationException("No schema for the element storage.");
-            if (fieldName == null) throw new ArgumentNullException(nameof(fieldName));
-            Field field = schema.GetField(fieldName);
-            if (field == null)
-                throw new ArgumentException("Schema '" + schema.SchemaName + "' has no field '" + fieldName + "'.", nameof(fieldName));
-
-            if (m_pending == null)
-            {
-                m_pending = StoredEntity(schema) ?? new Entity(schema);
-            }
-            IDictionary<string, string> copy = map == null
-                ? new Dictionary<string, string>()
-                : new Dictionary<string, string>(map);
-            m_pending.Set<IDictionary<string, string>>(field, copy);
+            m_pending = m_pending ?? StoredEntity() ?? new Entity(Schema);
+            m_pending.Set<IDictionary<string, string>>(Schema.GetField(fieldName), map);
         }
 
         /// <summary>Writes the pending entity to the element; nothing when no map was set.</summary>
@@ -94,12 +71,11 @@ namespace Welvidor.RevitAPI.ExtStorage
             m_pending = null;
         }
 
-        /// <summary>The element's entity of <paramref name="schema"/>, or null when it has none.</summary>
-        private Entity StoredEntity(Schema schema)
+        /// <summary>The element's entity of the schema, or null when it has none.</summary>
+        private Entity StoredEntity()
         {
-            Entity entity = m_element.GetEntity(schema);
-            if (entity == null || !entity.IsValid()) return null;
-            return entity;
+            Entity entity = m_element.GetEntity(Schema);
+            return entity.IsValid() ? entity : null;
         }
     }
 }

@@ -9,15 +9,12 @@ namespace Welvidor.RevitAPI.IFC
     public static class IfcExtension
     {
         /// <summary>
-        /// The element's IFC GUID: the built-in IFC_GUID parameter, else a parameter named
-        /// "IfcGUID"; null when neither holds a non-empty string.
+        /// The element's IFC GUID: the built-in IFC_GUID parameter; null when it does not hold a
+        /// non-empty string.
         /// </summary>
         public static string IfcGUID(this DBElement element)
         {
-            if (element == null) return null;
             string guid = StringOf(element.get_Parameter(BuiltInParameter.IFC_GUID));
-            if (!string.IsNullOrEmpty(guid)) return guid;
-            guid = StringOf(element.LookupParameter("IfcGUID"));
             return string.IsNullOrEmpty(guid) ? null : guid;
         }
 

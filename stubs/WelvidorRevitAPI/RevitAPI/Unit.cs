@@ -1,5 +1,4 @@
 // Replacement for the maker's helper library (Welvidor.RevitAPI.Unit, .Unit.ForgeSupport), written from the add-in's calls.
-using System;
 using Autodesk.Revit.DB;
 
 namespace Welvidor.RevitAPI.Unit
@@ -41,7 +40,7 @@ namespace Welvidor.RevitAPI.Unit.ForgeSupport
         /// <summary>The spec (data type) of the definition.</summary>
         public static ForgeTypeId Definition_ParameterType(Definition definition)
         {
-            return definition == null ? null : definition.GetDataType();
+            return ParameterHelpers.GetSpecTypeId(definition);
         }
     }
 
@@ -49,16 +48,15 @@ namespace Welvidor.RevitAPI.Unit.ForgeSupport
     public static class FParameterType
     {
         /// <summary>
-        /// The spec id for a legacy parameter-type name ("YesNo", "Image"; case is
-        /// ignored); null for a name it does not know.
+        /// The spec id for a legacy parameter-type name ("YesNo", "Image"); null for a name it
+        /// does not know.
         /// </summary>
         public static ForgeTypeId GetId(string legacyName)
         {
-            if (legacyName == null) return null;
-            switch (legacyName.Trim().ToUpperInvariant())
+            switch (legacyName)
             {
-                case "YESNO": return SpecTypeId.Boolean.YesNo;
-                case "IMAGE": return SpecTypeId.Reference.Image;
+                case "YesNo": return SpecTypeId.Boolean.YesNo;
+                case "Image": return SpecTypeId.Reference.Image;
                 default: return null;
             }
         }

@@ -1,6 +1,5 @@
 // Replacement for the maker's helper library (Welvidor.BelviLix.Trace), written from the add-in's calls.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -17,10 +16,9 @@ namespace Welvidor.BelviLix.Trace
     }
 
     /// <summary>
-    /// Text-file traces kept by id. Init opens (appending) the file of an id; WriteLine adds one
-    /// line per message line, prefixed by the switched-on columns (date, time, thread id, level)
-    /// and by the current indent of the writing thread. Calls naming an id that is not open do
-    /// nothing.
+    /// One text-file trace under an id. Init opens (appending) the file; WriteLine adds one line
+    /// per message line, prefixed by the switched-on columns (date, time, thread id, level) and by
+    /// the current indent. Calls naming an id that is not open do nothing.
     /// </summary>
     public static class MTrace
     {
@@ -29,47 +27,40 @@ namespace Welvidor.BelviLix.Trace
 
         private sealed class TraceFile
         {
-            public string Path;
+            public string Id;
             public StreamWriter Writer;
             public int IndentWidth;
             public bool ShowLevel, ShowDate, ShowThreadID, ShowTime;
-            // Nesting depth of MTraceFunc scopes, per managed thread.
-            public readonly Dictionary<int, int> Depth = new Dictionary<int, int>();
         }
 
-        private static readonly object s_lock = new object();
-        private static readonly Dictionary<string, TraceFile> s_traces = new Dictionary<string, TraceFile>(StringComparer.Ordinal);
-        // Ids in the order they were initialised; the last one is the default trace.
-        private static readonly List<string> s_order = new List<string>();
+        // The open trace, or null.
+        private static TraceFile s_current;
+
+        /// <summary>Nesting depth of MTraceFunc scopes in the open trace.</summary>
+        internal static int Depth;
 
         /// <summary>
-        /// Opens or creates the trace file of <paramref name="traceId"/>, appending to it. An id
-        /// already open is closed first. Returns false when the file cannot be opened.
+        /// Opens or creates the trace file of <paramref name="traceId"/>, appending to it, in place
+        /// of the trace open before. Returns false when the file cannot be opened.
         /// </summary>
         public static bool Init(string traceId, string filePath, int flags)
         {
-            if (traceId == null || string.IsNullOrEmpty(filePath)) return false;
-            lock (s_lock)
+            if (s_current != null) Close(s_current.Id);
+            StreamWriter writer;
+            try
             {
-                CloseLocked(traceId);
-                StreamWriter writer;
-                try
-                {
-                    string dir = System.IO.Path.GetDirectoryName(filePath);
-                    if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-                    var stream = new FileStream(filePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
-                    writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
-                }
-                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException
-                                           || ex is ArgumentException || ex is NotSupportedException
-                                           || ex is System.Security.SecurityException)
-                {
-                    return false;
-                }
-                s_traces[traceId] = new TraceFile { Path = filePath, Writer = writer };
-                s_order.Add(traceId);
-                return true;
+                var stream = new FileStream(filePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
             }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException
+                                       || ex is ArgumentException || ex is NotSupportedException
+                                       || ex is System.Security.SecurityException)
+            {
+                return false;
+            }
+            s_current = new TraceFile { Id = traceId, Writer = writer };
+            Depth = 0;
+            return true;
         }
 
         /// <summary>Sets how many spaces one nesting level indents.</summary>
@@ -86,95 +77,51 @@ namespace Welvidor.BelviLix.Trace
         /// <summary>Writes <paramref name="msg"/> to the trace of <paramref name="traceId"/>.</summary>
         public static void WriteLine(string traceId, MTraceLevel level, string msg)
         {
-            if (traceId == null) return;
-            lock (s_lock)
-            {
-                TraceFile t;
-                if (!s_traces.TryGetValue(traceId, out t)) return;
-                Write(t, level, msg);
-            }
+            TraceFile t = Find(traceId);
+            if (t != null) Write(t, level, msg);
         }
 
-        /// <summary>Writes <paramref name="msg"/> as a note to the last initialised trace still open.</summary>
+        /// <summary>Writes <paramref name="msg"/> as a note to the open trace.</summary>
         public static void WriteLine(string msg)
         {
-            lock (s_lock)
-            {
-                string id = DefaultId;
-                if (id != null) Write(s_traces[id], MTraceLevel.Note, msg);
-            }
+            if (s_current != null) Write(s_current, MTraceLevel.Note, msg);
         }
 
         /// <summary>Flushes and closes the trace file of the id.</summary>
         public static void Close(string traceId)
         {
-            if (traceId == null) return;
-            lock (s_lock)
+            TraceFile t = Find(traceId);
+            if (t == null) return;
+            s_current = null;
+            try
             {
-                CloseLocked(traceId);
+                t.Writer.Dispose();
             }
+            catch (IOException) { }
         }
 
         // ---- used by MTraceFunc ----
 
-        /// <summary>The last initialised id that is still open, or null.</summary>
-        internal static string DefaultId
-        {
-            get
-            {
-                lock (s_lock)
-                {
-                    return s_order.Count > 0 ? s_order[s_order.Count - 1] : null;
-                }
-            }
-        }
+        /// <summary>The id of the open trace, or null.</summary>
+        internal static string DefaultId => s_current?.Id;
 
         internal static bool IsOpen(string traceId)
         {
-            if (traceId == null) return false;
-            lock (s_lock) { return s_traces.ContainsKey(traceId); }
-        }
-
-        /// <summary>Changes the indent depth of the calling thread by <paramref name="delta"/>.</summary>
-        internal static void ChangeDepth(string traceId, int delta)
-        {
-            if (traceId == null) return;
-            lock (s_lock)
-            {
-                TraceFile t;
-                if (!s_traces.TryGetValue(traceId, out t)) return;
-                int thread = Thread.CurrentThread.ManagedThreadId;
-                int depth;
-                t.Depth.TryGetValue(thread, out depth);
-                depth = Math.Max(0, depth + delta);
-                if (depth == 0) t.Depth.Remove(thread); else t.Depth[thread] = depth;
-            }
+            return Find(traceId) != null;
         }
 
         // ---- private ----
 
-        private static void Configure(string traceId, Action<TraceFile> set)
+        /// <summary>The open trace when it has the id, else null.</summary>
+        private static TraceFile Find(string traceId)
         {
-            if (traceId == null) return;
-            lock (s_lock)
-            {
-                TraceFile t;
-                if (s_traces.TryGetValue(traceId, out t)) set(t);
-            }
+            return s_current != null && s_current.Id == traceId ? s_current : null;
         }
 
-        private static void CloseLocked(string traceId)
+        private static void Configure(string traceId, Action<TraceFile> set)
         {
-            TraceFile t;
-            if (!s_traces.TryGetValue(traceId, out t)) return;
-            s_traces.Remove(traceId);
-            s_order.RemoveAll(id => id == traceId);
-            try
-            {
-                t.Writer.Flush();
-                t.Writer.Dispose();
-            }
-            catch (IOException) { }
+            TraceFile t = Find(traceId);
+            if (t != null) set(t);
         }
 
         private static void Write(TraceFile t, MTraceLevel level, string msg)
@@ -183,12 +130,9 @@ namespace Welvidor.BelviLix.Trace
             var prefix = new StringBuilder();
             if (t.ShowDate) prefix.Append(now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)).Append(' ');
             if (t.ShowTime) prefix.Append(now.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture)).Append(' ');
-            int thread = Thread.CurrentThread.ManagedThreadId;
-            if (t.ShowThreadID) prefix.Append('[').Append(thread.ToString(CultureInfo.InvariantCulture).PadLeft(4)).Append("] ");
+            if (t.ShowThreadID) prefix.Append('[').Append(Thread.CurrentThread.ManagedThreadId.ToString(CultureInfo.InvariantCulture).PadLeft(4)).Append("] ");
             if (t.ShowLevel) prefix.Append(level.ToString().PadRight(9)).Append(' ');
-            int depth;
-            t.Depth.TryGetValue(thread, out depth);
-            prefix.Append(' ', depth * t.IndentWidth);
+            prefix.Append(' ', Depth * t.IndentWidth);
 
             string head = prefix.ToString();
             string[] lines = (msg ?? string.Empty).Replace("\r\n", "\n").Split('\n');

@@ -6,8 +6,8 @@ namespace Welvidor.BelviLix.Trace
 {
     /// <summary>
     /// Function-scope trace: writes "-> Type.Method" when made and "<- Type.Method" when disposed,
-    /// and indents the lines written in between (on the same thread) by one level. Does nothing
-    /// when the trace is not open.
+    /// and indents the lines written in between by one level. Does nothing when the trace is not
+    /// open.
     /// </summary>
     public sealed class MTraceFunc : IDisposable
     {
@@ -19,14 +19,14 @@ namespace Welvidor.BelviLix.Trace
         public MTraceFunc(string traceId, MethodBase method)
         {
             m_traceId = traceId;
-            m_name = NameOf(method);
+            m_name = method.DeclaringType.Name + "." + method.Name;
             if (!MTrace.IsOpen(m_traceId)) return;
             MTrace.WriteLine(m_traceId, MTraceLevel.Note, "-> " + m_name);
-            MTrace.ChangeDepth(m_traceId, +1);
+            MTrace.Depth++;
             m_open = true;
         }
 
-        /// <summary>Traces the scope in the last initialised trace.</summary>
+        /// <summary>Traces the scope in the open trace.</summary>
         public MTraceFunc(MethodBase method)
             : this(MTrace.DefaultId, method)
         {
@@ -36,15 +36,8 @@ namespace Welvidor.BelviLix.Trace
         {
             if (!m_open) return;
             m_open = false;
-            MTrace.ChangeDepth(m_traceId, -1);
+            MTrace.Depth = Math.Max(0, MTrace.Depth - 1);
             MTrace.WriteLine(m_traceId, MTraceLevel.Note, "<- " + m_name);
-        }
-
-        private static string NameOf(MethodBase method)
-        {
-            if (method == null) return "?";
-            Type type = method.DeclaringType;
-            return type == null ? method.Name : type.Name + "." + method.Name;
         }
     }
 }

@@ -1,6 +1,8 @@
 // Replacement for the maker's WPF view-model library (Welvidor.WPFAPI), written from the add-in's calls.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Welvidor.WPFAPI.ViewModels.Interfaces;
 
 namespace Welvidor.WPFAPI.ViewModels
@@ -24,7 +26,6 @@ namespace Welvidor.WPFAPI.ViewModels
 		private bool _isEditable;
 		private bool _isVisible = true;
 		private bool _isSelected;
-		private bool _valueBool;
 
 		public SimpleItemVM(string text1)
 			: this(text1, null, null, 0)
@@ -58,35 +59,19 @@ namespace Welvidor.WPFAPI.ViewModels
 		public string Text1
 		{
 			get { return _text1; }
-			set
-			{
-				if (_text1 == value) return;
-				_text1 = value;
-				OnPropertyChanged(nameof(Text1));
-				OnPropertyChanged(nameof(Description));
-			}
+			set { Set(ref _text1, value); }
 		}
 
 		public string Text2
 		{
 			get { return _text2; }
-			set
-			{
-				if (_text2 == value) return;
-				_text2 = value;
-				OnPropertyChanged(nameof(Text2));
-			}
+			set { Set(ref _text2, value); }
 		}
 
 		public string Text3
 		{
 			get { return _text3; }
-			set
-			{
-				if (_text3 == value) return;
-				_text3 = value;
-				OnPropertyChanged(nameof(Text3));
-			}
+			set { Set(ref _text3, value); }
 		}
 
 		/// <summary>The item's description; the same as <see cref="Text1"/>.</summary>
@@ -96,59 +81,30 @@ namespace Welvidor.WPFAPI.ViewModels
 		public int Role
 		{
 			get { return _role; }
-			set
-			{
-				if (_role == value) return;
-				_role = value;
-				OnPropertyChanged(nameof(Role));
-			}
+			set { Set(ref _role, value); }
 		}
 
 		public bool IsEditable
 		{
 			get { return _isEditable; }
-			set
-			{
-				if (_isEditable == value) return;
-				_isEditable = value;
-				OnPropertyChanged(nameof(IsEditable));
-			}
+			set { Set(ref _isEditable, value); }
 		}
 
 		/// <summary>Whether the item passes the current filter; true by default.</summary>
 		public bool IsVisible
 		{
 			get { return _isVisible; }
-			set
-			{
-				if (_isVisible == value) return;
-				_isVisible = value;
-				OnPropertyChanged(nameof(IsVisible));
-			}
+			set { Set(ref _isVisible, value); }
 		}
 
 		public bool IsSelected
 		{
 			get { return _isSelected; }
-			set
-			{
-				if (_isSelected == value) return;
-				_isSelected = value;
-				OnPropertyChanged(nameof(IsSelected));
-			}
+			set { Set(ref _isSelected, value); }
 		}
 
 		/// <summary>A boolean value of the item, e.g. for a check box.</summary>
-		public bool ValueBool
-		{
-			get { return _valueBool; }
-			set
-			{
-				if (_valueBool == value) return;
-				_valueBool = value;
-				OnPropertyChanged(nameof(ValueBool));
-			}
-		}
+		public bool ValueBool { get; set; }
 
 		/// <summary>
 		/// Sets <see cref="IsVisible"/>: true when the filter is null or empty, or when Text1, Text2
@@ -174,17 +130,12 @@ namespace Welvidor.WPFAPI.ViewModels
 		}
 
 		/// <summary>
-		/// Orders by <see cref="Id"/>, then by <see cref="Text1"/> (current culture). A null object
-		/// sorts first; an object that is not a SimpleItemVM throws ArgumentException.
+		/// Orders by <see cref="Id"/>, then by <see cref="Text1"/> (current culture); the object is a
+		/// SimpleItemVM.
 		/// </summary>
 		public virtual int CompareTo(object obj)
 		{
-			if (obj == null)
-				return 1;
-			var other = obj as SimpleItemVM;
-			if (other == null)
-				throw new ArgumentException("Object is not a SimpleItemVM.", nameof(obj));
-
+			var other = (SimpleItemVM)obj;
 			int result = Id.CompareTo(other.Id);
 			if (result != 0)
 				return result;
@@ -194,6 +145,14 @@ namespace Welvidor.WPFAPI.ViewModels
 		protected void OnPropertyChanged(string propertyName)
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+		/// <summary>Assigns <paramref name="value"/> to the field and notifies when it differs.</summary>
+		private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+		{
+			if (EqualityComparer<T>.Default.Equals(field, value)) return;
+			field = value;
+			OnPropertyChanged(propertyName);
 		}
 
 		private static bool Contains(string text, string part)

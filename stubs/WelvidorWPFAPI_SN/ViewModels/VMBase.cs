@@ -2,22 +2,21 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Linq.Expressions;
-using System.Reflection;
 
 namespace Welvidor.WPFAPI.ViewModels
 {
 	/// <summary>
-	/// Base view model: a per-instance property store with change notification, and an
-	/// IDataErrorInfo implementation that asks <see cref="OnValidate"/> for each property.
+	/// Base view model: a per-instance property store with change notification, and the
+	/// <see cref="OnValidate"/> hook that <see cref="WindowVM.ValidateProperties"/> asks for each
+	/// property.
 	/// </summary>
 	/// <remarks>
 	/// Derived classes write their properties as
 	/// <c>get { return PropertyValue(() => Name); } set { SetPropertyValue(() => Name, value); }</c>.
 	/// The store is keyed by the property name taken from the expression.
 	/// </remarks>
-	public abstract class VMBase : INotifyPropertyChanged, IDataErrorInfo
+	public abstract class VMBase : INotifyPropertyChanged
 	{
 		private readonly Dictionary<string, object> _values = new Dictionary<string, object>(StringComparer.Ordinal);
 
@@ -29,14 +28,8 @@ namespace Welvidor.WPFAPI.ViewModels
 		/// </summary>
 		protected T PropertyValue<T>(Expression<Func<T>> property)
 		{
-			string name = GetPropertyName(property);
 			object stored;
-			lock (_values)
-			{
-				if (!_values.TryGetValue(name, out stored))
-					return default(T);
-			}
-			return stored is T ? (T)stored : default(T);
+			return _values.TryGetValue(GetPropertyName(property), out stored) && stored is T ? (T)stored : default(T);
 		}
 
 		/// <summary>
@@ -46,25 +39,8 @@ namespace Welvidor.WPFAPI.ViewModels
 		protected void SetPropertyValue<T>(Expression<Func<T>> property, T value)
 		{
 			string name = GetPropertyName(property);
-			bool changed;
-			lock (_values)
-			{
-				object old;
-				if (!_values.TryGetValue(name, out old))
-				{
-					changed = !EqualityComparer<T>.Default.Equals(default(T), value);
-				}
-				else if (old is T)
-				{
-					changed = !EqualityComparer<T>.Default.Equals((T)old, value);
-				}
-				else
-				{
-					// Stored null for a reference type, or a value of another type.
-					changed = !(old == null && value == null);
-				}
-				_values[name] = value;
-			}
+			bool changed = !EqualityComparer<T>.Default.Equals(PropertyValue(property), value);
+			_values[name] = value;
 			if (changed)
 				NotifyPropertyChanged(name);
 		}
@@ -84,39 +60,6 @@ namespace Welvidor.WPFAPI.ViewModels
 		protected virtual string OnValidate(string propertyName)
 		{
 			return null;
-		}
-
-		/// <summary>The errors of every public property, as returned by <see cref="OnValidate"/>.</summary>
-		internal List<string> CollectValidationErrors()
-		{
-			var errors = new List<string>();
-			foreach (string name in PublicPropertyNames(GetType()))
-			{
-				string error = OnValidate(name);
-				if (!string.IsNullOrEmpty(error))
-					errors.Add(error);
-			}
-			return errors;
-		}
-
-		string IDataErrorInfo.this[string columnName] => OnValidate(columnName);
-
-		string IDataErrorInfo.Error
-		{
-			get
-			{
-				List<string> errors = CollectValidationErrors();
-				return errors.Count == 0 ? null : string.Join(Environment.NewLine, errors);
-			}
-		}
-
-		/// <summary>Names of the public, non-indexed instance properties of a type, each once.</summary>
-		internal static IEnumerable<string> PublicPropertyNames(Type type)
-		{
-			return type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-				.Where(p => p.GetIndexParameters().Length == 0)
-				.Select(p => p.Name)
-				.Distinct(StringComparer.Ordinal);
 		}
 
 		private static string GetPropertyName<T>(Expression<Func<T>> property)

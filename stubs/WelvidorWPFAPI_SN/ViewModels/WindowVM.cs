@@ -1,4 +1,7 @@
 // Replacement for the maker's WPF view-model library (Welvidor.WPFAPI), written from the add-in's calls.
+using System.Linq;
+using System.Reflection;
+
 namespace Welvidor.WPFAPI.ViewModels
 {
 	/// <summary>
@@ -29,7 +32,8 @@ namespace Welvidor.WPFAPI.ViewModels
 		/// </summary>
 		public bool ValidateProperties()
 		{
-			return CollectValidationErrors().Count == 0;
+			return GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+				.All(p => string.IsNullOrEmpty(OnValidate(p.Name)));
 		}
 	}
 }

@@ -6,10 +6,7 @@ namespace Welvidor.WPFAPI.ViewModels.Interfaces
 	{
 		bool IsSelected { get; set; }
 
-		/// <summary>Whether the item passes the last filter given to <see cref="ApplyFilter"/>.</summary>
+		/// <summary>Whether the item passes the current filter.</summary>
 		bool IsVisible { get; }
-
-		/// <summary>Sets <see cref="IsVisible"/> from the filter text.</summary>
-		void ApplyFilter(string filter);
 	}
 }

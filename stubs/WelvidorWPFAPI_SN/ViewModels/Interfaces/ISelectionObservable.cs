@@ -1,19 +1,11 @@
 // Replacement for the maker's WPF view-model library (Welvidor.WPFAPI), written from the add-in's calls.
-using System;
-using System.Collections.Generic;
-
 namespace Welvidor.WPFAPI.ViewModels.Interfaces
 {
-	/// <summary>A collection of T whose selection others can watch and read.</summary>
+	/// <summary>
+	/// A collection of T whose selection others can watch and read. No member is called through
+	/// the interface, so it declares none.
+	/// </summary>
 	public interface ISelectionObservable<T>
 	{
-		/// <summary>Raised after the selection changed.</summary>
-		event EventHandler SelectionChanged;
-
-		/// <summary>The selected items, as a new list.</summary>
-		IList<T> SelectedItems { get; }
-
-		/// <summary>The number of selected items.</summary>
-		int SelectedCount { get; }
 	}
 }

@@ -3,14 +3,9 @@ namespace Welvidor.WPFAPI.ViewModels.Interfaces
 {
 	/// <summary>
 	/// A collection view model that is told when the selection of its items changed and can select
-	/// all of them.
+	/// all of them. No member is called through the interface, so it declares none.
 	/// </summary>
 	public interface ISelectionObserverVM
 	{
-		/// <summary>Write-only trigger: any assignment reports that the selection changed.</summary>
-		bool SelectionHasChanged { set; }
-
-		/// <summary>Selects every item, or only the items that pass the current filter.</summary>
-		void SelectAllItems(bool visibleOnly);
 	}
 }

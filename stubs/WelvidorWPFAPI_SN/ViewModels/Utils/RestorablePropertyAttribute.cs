@@ -9,7 +9,7 @@ namespace Welvidor.WPFAPI.ViewModels.Utils
 	/// Also honoured on view models reached through VMBase-typed properties of the window's view
 	/// model (e.g. a RangeVM inside a window VM).
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
+	[AttributeUsage(AttributeTargets.Property)]
 	public sealed class RestorablePropertyAttribute : Attribute
 	{
 	}

@@ -20,7 +20,8 @@ namespace Welvidor.WPFAPI.Views.Utils
 
 		/// <summary>
 		/// Restores the saved values, makes the view model the view's DataContext and shows the
-		/// view; modal: returns the dialog result once the window has closed, modeless: null.
+		/// view as a dialog; returns the dialog result once the window has closed. The add-in
+		/// always passes true for <paramref name="modal"/>.
 		/// </summary>
 		public bool? ShowWindow(Window view, WindowVM vm, string vmId, bool modal)
 		{
@@ -32,11 +33,6 @@ namespace Welvidor.WPFAPI.Views.Utils
 				Restorable(vmId, vm, true);
 				vm.InUse = false;
 			};
-			if (!modal)
-			{
-				view.Show();
-				return null;
-			}
 			return view.ShowDialog();
 		}
 
