@@ -8,16 +8,13 @@ namespace Autodesk.Revit.DB
 {
     public abstract class ElementFilter
     {
-        protected ElementFilter(bool inverted) { Inverted = inverted; }
-        public bool Inverted { get; }
         internal abstract bool Matches(Element e);
-        public bool PassesFilter(Element element) => Matches(element) != Inverted;
     }
 
     public class ElementClassFilter : ElementFilter
     {
         readonly Type type;
-        public ElementClassFilter(Type type, bool inverted = false) : base(inverted)
+        public ElementClassFilter(Type type)
         {
             if (type == null || !typeof(Element).IsAssignableFrom(type)) throw new Exceptions.ArgumentException("The type must be an Element type.");
             this.type = type;
@@ -28,22 +25,21 @@ namespace Autodesk.Revit.DB
     public class ElementCategoryFilter : ElementFilter
     {
         readonly ElementId categoryId;
-        public ElementCategoryFilter(BuiltInCategory category, bool inverted = false) : this(new ElementId(category), inverted) { }
-        public ElementCategoryFilter(ElementId categoryId, bool inverted = false) : base(inverted) { this.categoryId = categoryId; }
+        public ElementCategoryFilter(BuiltInCategory category) { categoryId = new ElementId(category); }
         internal override bool Matches(Element e) => e.Category != null && e.Category.Id == categoryId;
     }
 
     public class ElementMulticategoryFilter : ElementFilter
     {
         readonly HashSet<long> ids;
-        public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories, bool inverted = false) : base(inverted) { ids = new HashSet<long>(categories.Select(c => (long)c)); }
+        public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories) { ids = new HashSet<long>(categories.Select(c => (long)c)); }
         internal override bool Matches(Element e) => e.Category != null && ids.Contains(e.Category.Id.Value);
     }
 
     public class FamilyInstanceFilter : ElementFilter
     {
         readonly ElementId symbolId;
-        public FamilyInstanceFilter(Document document, ElementId familySymbolId) : base(false)
+        public FamilyInstanceFilter(Document document, ElementId familySymbolId)
         {
             if (!(document.GetElement(familySymbolId) is FamilySymbol)) throw new Exceptions.ArgumentException("The id is not the id of a family symbol.");
             symbolId = familySymbolId;
@@ -51,38 +47,31 @@ namespace Autodesk.Revit.DB
         internal override bool Matches(Element e) => e is FamilyInstance fi && fi.GetTypeId() == symbolId;
     }
 
-    /// <summary>Elements whose bounding box overlaps the outline (boxes touching within the tolerance count).</summary>
+    /// <summary>Elements whose bounding box overlaps the outline (boxes touching count).</summary>
     public class BoundingBoxIntersectsFilter : ElementFilter
     {
-        readonly Outline outline; readonly double tolerance;
-        public BoundingBoxIntersectsFilter(Outline outline) : this(outline, 0, false) { }
-        public BoundingBoxIntersectsFilter(Outline outline, double tolerance, bool inverted) : base(inverted)
+        readonly Outline outline;
+        public BoundingBoxIntersectsFilter(Outline outline)
         {
             if (outline == null || outline.IsEmpty) throw new Exceptions.ArgumentException("The outline is empty.");
-            this.outline = outline; this.tolerance = tolerance;
+            this.outline = outline;
         }
         internal override bool Matches(Element e)
         {
             var bb = e.get_BoundingBox(null);
-            return bb != null && outline.Intersects(new Outline(bb.Min, bb.Max), tolerance);
+            return bb != null && outline.Intersects(new Outline(bb.Min, bb.Max));
         }
-    }
-
-    public class ElementIsElementTypeFilter : ElementFilter
-    {
-        public ElementIsElementTypeFilter(bool inverted = false) : base(inverted) { }
-        internal override bool Matches(Element e) => e is ElementType;
     }
 
     /// <summary>
     /// Filters narrow the collector itself (each call returns this); it is read when enumerated.
     /// With a view id only elements visible in that view pass (View.IsElementVisible).
     /// </summary>
-    public class FilteredElementCollector : IEnumerable<Element>, IDisposable
+    public class FilteredElementCollector : IEnumerable<Element>
     {
         readonly Document doc;
         readonly View view;
-        readonly List<ElementFilter> filters = new List<ElementFilter>();
+        readonly List<Func<Element, bool>> filters = new List<Func<Element, bool>>();
 
         public FilteredElementCollector(Document document)
         {
@@ -93,17 +82,16 @@ namespace Autodesk.Revit.DB
             view = document.GetElement(viewId) as View ?? throw new Exceptions.ArgumentException("The id is not the id of a view of the document.");
         }
 
-        public FilteredElementCollector WherePasses(ElementFilter filter) { filters.Add(filter ?? throw new Exceptions.ArgumentNullException("filter")); return this; }
+        public FilteredElementCollector WherePasses(ElementFilter filter) { filters.Add((filter ?? throw new Exceptions.ArgumentNullException("filter")).Matches); return this; }
         public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
         public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
-        public FilteredElementCollector WhereElementIsNotElementType() => WherePasses(new ElementIsElementTypeFilter(true));
+        public FilteredElementCollector WhereElementIsNotElementType() { filters.Add(e => !(e is ElementType)); return this; }
 
         IEnumerable<Element> Items() => doc.Elements.Where(e =>
-            (view == null || view.IsElementVisible(e)) && filters.All(f => f.PassesFilter(e))).ToList();
+            (view == null || view.IsElementVisible(e)) && filters.All(f => f(e))).ToList();
 
         public IList<Element> ToElements() => Items().ToList();
         public IEnumerator<Element> GetEnumerator() => Items().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        public void Dispose() { }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's API (Autodesk.Revit.DB.Document, worksets, Creation.Document): plain, in-memory; not the host itself.
 //
 // Construction API for the host program and tests (none of it needs a transaction):
-//   var app = new Autodesk.Revit.ApplicationServices.Application();          // or Application.Current
+//   var app = new Autodesk.Revit.ApplicationServices.Application();
 //   var doc = new Document("Model", @"C:\m\Model.rvt", app);                  // registered in app.Documents
 //   doc.IsWorkshared = true; doc.CurrentUser / app.Username for checkout status
 //   Level lv   = doc.AddLevel("Level 1", elevationFeet);
@@ -41,8 +41,8 @@ namespace Autodesk.Revit.DB
         {
             Title = title ?? string.Empty;
             PathName = pathName ?? string.Empty;
-            Application = application ?? Application.Current;
-            Settings = new Settings(this);
+            Application = application;
+            Settings = new Settings();
             Create = new Creation.Document(this);
             Application.Documents.Insert(this);
             ProjectInformation = AddElement(new ProjectInfo { name = "Project Information" });
@@ -55,7 +55,8 @@ namespace Autodesk.Revit.DB
         public bool IsLinked { get; set; }
         public bool IsModified { get; internal set; }
         public bool IsReadOnly { get; set; }
-        public bool IsValidObject { get; private set; } = true;
+        /// <summary>Documents are never closed here.</summary>
+        public bool IsValidObject => true;
         public Application Application { get; }
         public Settings Settings { get; }
         public Creation.Document Create { get; }
@@ -71,23 +72,17 @@ namespace Autodesk.Revit.DB
             uniqueId == null ? null : elements.Values.FirstOrDefault(e => !e.deleted && e.UniqueId == uniqueId);
 
         /// <summary>Deletes the element and what depends on it (symbols of a family, instances of a symbol, hosted instances); returns all deleted ids.</summary>
-        public ICollection<ElementId> Delete(ElementId elementId)
-        {
-            EnsureModifiable(null);
-            var e = GetElement(elementId) ?? throw new Exceptions.ArgumentException("The element " + elementId + " cannot be deleted: it is not in the document.");
-            if (e is ProjectInfo) throw new Exceptions.ArgumentException("The element " + elementId + " cannot be deleted.");
-            var result = new List<ElementId>();
-            DeleteCascade(e, result);
-            return result;
-        }
+        public ICollection<ElementId> Delete(ElementId elementId) => Delete(new List<ElementId> { elementId });
+        /// <summary>As Delete(ElementId) for each id; an id already deleted with an earlier one is skipped.</summary>
         public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
         {
             EnsureModifiable(null);
             var result = new List<ElementId>();
             foreach (var id in elementIds.ToList())
             {
-                var e = GetElement(id);
-                if (e == null) { if (!result.Contains(id)) throw new Exceptions.ArgumentException("The element " + id + " cannot be deleted."); continue; }
+                if (result.Contains(id)) continue;
+                var e = GetElement(id) ?? throw new Exceptions.ArgumentException("The element " + id + " cannot be deleted: it is not in the document.");
+                if (e is ProjectInfo) throw new Exceptions.ArgumentException("The element " + id + " cannot be deleted.");
                 DeleteCascade(e, result);
             }
             return result;
@@ -110,7 +105,6 @@ namespace Autodesk.Revit.DB
 
         public void Regenerate()
         {
-            if (!IsValidObject) throw new Exceptions.InvalidOperationException("The document is closed.");
             if (openTransaction == null) throw new Exceptions.InvalidOperationException("Regenerate needs an open transaction.");
         }
 
@@ -134,10 +128,10 @@ namespace Autodesk.Revit.DB
                 bool inUse = Elements.OfType<FamilyInstance>().Any(i => i.Symbol?.Family == existing);
                 bool overwrite = false;
                 if (familyLoadOptions == null || !familyLoadOptions.OnFamilyFound(inUse, out overwrite)) return false;
-                var fresh = BuildFamily(famName, filename, builder, detached: true);
+                var fresh = BuildFamily(famName, builder, detached: true);
                 foreach (var s in fresh.Item2)
                 {
-                    var old = existing.symbolIds.Select(GetElement).OfType<FamilySymbol>().FirstOrDefault(x => x.Name == s.Name);
+                    var old = existing.Symbols().FirstOrDefault(x => x.Name == s.Name);
                     if (old == null) { s.Family = existing; AddElement(s); existing.symbolIds.Add(s.Id); continue; }
                     foreach (var p in s.parameters)
                         if (overwrite || old.LookupParameter(p.Definition.Name) == null) old.AddParameter(p.Definition.Name, p.StorageType, Value(p), p.IsShared ? p.GUID : (Guid?)null, ((InternalDefinition)p.Definition).BuiltInParameter, p.IsReadOnly, p.Definition.GetDataType(), null, p.Definition.GetGroupTypeId());
@@ -147,18 +141,17 @@ namespace Autodesk.Revit.DB
                 family = existing;
                 return true;
             }
-            family = BuildFamily(famName, filename, builder, detached: false).Item1;
+            family = BuildFamily(famName, builder, detached: false).Item1;
             return true;
         }
         static object Value(Parameter p) => p.StorageType == StorageType.String ? (object)p.AsString() : p.StorageType == StorageType.Double ? p.AsDouble()
             : p.StorageType == StorageType.Integer ? (object)p.AsInteger() : p.AsElementId();
 
-        Tuple<Family, List<FamilySymbol>> BuildFamily(string famName, string path, Action<Family> builder, bool detached)
+        Tuple<Family, List<FamilySymbol>> BuildFamily(string famName, Action<Family> builder, bool detached)
         {
             var fam = AddFamily(famName, BuiltInCategory.OST_GenericModel);
-            fam.filePath = path;
             if (builder != null) builder(fam); else AddSymbol(fam, famName);
-            var symbols = fam.symbolIds.Select(GetElement).OfType<FamilySymbol>().ToList();
+            var symbols = fam.Symbols().ToList();
             if (detached)
             {
                 foreach (var s in symbols) elements.Remove(s.Id.Value);
@@ -171,19 +164,14 @@ namespace Autodesk.Revit.DB
 
         // ---- failures ----
         /// <summary>Records a failure for the open transaction; its Commit passes it to the failures preprocessor.</summary>
-        public void PostFailure(string description, FailureSeverity severity, ICollection<ElementId> failingElementIds = null)
-        {
-            var m = new FailureMessageAccessor(description, severity, failingElementIds);
-            if (openTransaction == null) { LastFailures.Add(m); return; }
-            pendingFailures.Add(m);
-        }
-        /// <summary>Failures processed by the last Commit (and posted outside transactions), for the host to print.</summary>
+        public void PostFailure(string description, FailureSeverity severity, ICollection<ElementId> failingElementIds) =>
+            pendingFailures.Add(new FailureMessageAccessor(description, severity, failingElementIds));
+        /// <summary>Failures processed by the last Commit, for the host to print.</summary>
         public List<FailureMessageAccessor> LastFailures { get; } = new List<FailureMessageAccessor>();
 
         /// <summary>Throws like the host when the model is changed outside an open transaction; posts an error when another user owns the element.</summary>
         internal void EnsureModifiable(Element e)
         {
-            if (!IsValidObject) throw new Exceptions.InvalidOperationException("The document is closed.");
             if (IsLinked) throw new Exceptions.InvalidOperationException("The document is a linked document and cannot be modified.");
             if (openTransaction == null)
                 throw new Exceptions.ModificationOutsideTransactionException("Attempting to modify the document outside of an open transaction.");
@@ -272,18 +260,13 @@ namespace Autodesk.Revit.DB
             AddElement(i, uniqueId);
             AddStandardParameters(i);
             if (level != null) i.AddParameter("Level", StorageType.ElementId, level.Id, builtIn: BuiltInParameter.FAMILY_LEVEL_PARAM, readOnly: true, group: GroupTypeId.Constraints);
-            foreach (var t in symbol.instanceParameters)
-            {
-                var p = t.CopyFor(i);
-                int k = i.parameters.FindIndex(x => x.Definition.Name == p.Definition.Name);
-                if (k >= 0) i.parameters[k] = p; else i.parameters.Add(p);
-            }
+            foreach (var t in symbol.instanceParameters) Element.Upsert(i.parameters, t.CopyFor(i));
             return i;
         }
         public RevitLinkInstance AddLink(Document linkDocument, Transform transform, string name = null, string uniqueId = null)
         {
             linkDocument.IsLinked = true;
-            var l = new RevitLinkInstance { name = name ?? linkDocument.Title, linkDocument = linkDocument, transform = (transform ?? Transform.Identity).Copy(),
+            var l = new RevitLinkInstance { name = name ?? linkDocument.Title, linkDocument = linkDocument, transform = transform.Copy(),
                 category = Settings.Categories.get_Item(BuiltInCategory.OST_RvtLinks) };
             return AddElement(l, uniqueId);
         }
@@ -338,7 +321,8 @@ namespace Autodesk.Revit.DB
         }
         void Capture(object o) => fields.Add(new KeyValuePair<object, object[]>(o, FieldsOf(o.GetType()).Select(f => CopyValue(f.GetValue(o))).ToArray()));
 
-        internal void Restore()
+        /// <summary>Puts the captured state back; returns RolledBack, the status of the transaction or group that restores it.</summary>
+        internal TransactionStatus Restore()
         {
             foreach (var e in doc.elements.Values) if (!elements.ContainsKey(e.Id.Value)) e.deleted = true;
             doc.elements = new SortedDictionary<long, Element>(elements);
@@ -349,6 +333,7 @@ namespace Autodesk.Revit.DB
                 for (int i = 0; i < fs.Count; i++) fs[i].SetValue(kv.Key, CopyValue(kv.Value[i]));
             }
             if (activeView != null && !activeView.deleted) doc.ActiveView = activeView;
+            return TransactionStatus.RolledBack;
         }
 
         static readonly Dictionary<Type, List<System.Reflection.FieldInfo>> fieldCache = new Dictionary<Type, List<System.Reflection.FieldInfo>>();
@@ -365,7 +350,8 @@ namespace Autodesk.Revit.DB
                 return list;
             }
         }
-        static object CopyValue(object v)
+        /// <summary>A copy of a List, HashSet or Dictionary value (entity maps too); any other value itself.</summary>
+        internal static object CopyValue(object v)
         {
             if (v == null) return null;
             var t = v.GetType();
@@ -385,7 +371,6 @@ namespace Autodesk.Revit.DB
     public class DocumentSet : IEnumerable<Document>, IEnumerable
     {
         readonly List<Document> items = new List<Document>();
-        public DocumentSet() { }
         public bool Insert(Document doc) { if (doc == null || items.Contains(doc)) return false; items.Add(doc); return true; }
         public IEnumerator<Document> GetEnumerator() => items.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -398,11 +383,10 @@ namespace Autodesk.Revit.DB
             Id = id; Name = name; IsOpen = isOpen; IsEditable = isEditable; Owner = owner ?? string.Empty;
         }
         public WorksetId Id { get; }
-        public string Name { get; set; }
-        /// <summary>Construction API: settable.</summary>
-        public bool IsOpen { get; set; }
-        public bool IsEditable { get; set; }
-        public string Owner { get; set; }
+        public string Name { get; }
+        public bool IsOpen { get; }
+        public bool IsEditable { get; }
+        public string Owner { get; }
         public override string ToString() => Name;
     }
 
@@ -449,7 +433,6 @@ namespace Autodesk.Revit.Creation
             if (referenceDirection == null) throw new Exceptions.ArgumentNullException("referenceDirection");
             if (symbol == null) throw new Exceptions.ArgumentNullException("symbol");
             doc.EnsureModifiable(null);
-            if (!symbol.IsActive) throw new Exceptions.ArgumentException("The symbol is not active.");
             var pf = face as PlanarFace ?? throw new Exceptions.ArgumentException("Only planar faces are supported.");
             XYZ n = pf.FaceNormal;
             XYZ p = location - n * (location - pf.Origin).DotProduct(n);

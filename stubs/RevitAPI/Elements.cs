@@ -32,7 +32,7 @@ namespace Autodesk.Revit.DB
         public Category Category => category;
         public ElementId LevelId => levelId;
         public WorksetId WorksetId => worksetId;
-        public bool IsValidObject => Document != null && !deleted && Document.IsValidObject;
+        public bool IsValidObject => Document != null && !deleted;
         public virtual Location Location => null;
         public ParameterSet Parameters => new ParameterSet(parameters);
         public ElementId GetTypeId() => typeId;
@@ -51,14 +51,7 @@ namespace Autodesk.Revit.DB
         public BoundingBoxXYZ get_BoundingBox(View view)
         {
             var objects = BuildGeometry();
-            if (objects == null) return null;
-            var boxes = objects.Select(GeometryObject.WorldBox).Where(b => b != null).ToList();
-            if (boxes.Count == 0) return null;
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z)),
-                Max = new XYZ(boxes.Max(b => b.Max.X), boxes.Max(b => b.Max.Y), boxes.Max(b => b.Max.Z)),
-            };
+            return objects == null ? null : BoundingBoxXYZ.Around(objects.SelectMany(o => o.WorldPoints()));
         }
         internal virtual List<GeometryObject> BuildGeometry() => null;
 
@@ -82,9 +75,13 @@ namespace Autodesk.Revit.DB
             BuiltInParameter builtIn = BuiltInParameter.INVALID, bool readOnly = false,
             ForgeTypeId spec = null, ForgeTypeId unit = null, ForgeTypeId group = null, bool visible = true)
         {
-            var p = new Parameter(this, name, storageType, value, sharedGuid ?? Guid.Empty, builtIn, readOnly, spec, unit, group, visible);
-            int i = parameters.FindIndex(x => x.Definition.Name == name);
-            if (i >= 0) parameters[i] = p; else parameters.Add(p);
+            return Upsert(parameters, new Parameter(this, name, storageType, value, sharedGuid ?? Guid.Empty, builtIn, readOnly, spec, unit, group, visible));
+        }
+        /// <summary>Replaces the parameter of the same name in the list, or adds it.</summary>
+        internal static Parameter Upsert(List<Parameter> list, Parameter p)
+        {
+            int i = list.FindIndex(x => x.Definition.Name == p.Definition.Name);
+            if (i >= 0) list[i] = p; else list.Add(p);
             return p;
         }
         /// <summary>Sets the IFC GUID built-in parameter ("IfcGUID", string).</summary>
@@ -100,13 +97,9 @@ namespace Autodesk.Revit.DB
 
     public class Category
     {
-        internal Category(Document doc, BuiltInCategory bic, string name)
-        {
-            Id = new ElementId(bic); BuiltInCategory = bic; Name = name;
-        }
+        internal Category(BuiltInCategory bic, string name) { Id = new ElementId(bic); Name = name; }
         public ElementId Id { get; }
         public string Name { get; }
-        public BuiltInCategory BuiltInCategory { get; }
         public static Category GetCategory(Document doc, ElementId id) =>
             Enum.IsDefined(typeof(BuiltInCategory), id.Value) ? doc.Settings.Categories.get_Item((BuiltInCategory)id.Value) : null;
         public override string ToString() => Name;
@@ -114,35 +107,22 @@ namespace Autodesk.Revit.DB
 
     public class Categories
     {
-        readonly Document doc;
         readonly Dictionary<BuiltInCategory, Category> items = new Dictionary<BuiltInCategory, Category>();
-        internal Categories(Document doc) { this.doc = doc; }
+        internal Categories() { }
         /// <summary>The category of the enum value; made on first use with a name read from the enum ("OST_GenericModel" → "Generic Model").</summary>
         public Category get_Item(BuiltInCategory bic)
         {
             if (bic == BuiltInCategory.INVALID) return null;
-            if (!items.TryGetValue(bic, out Category c)) items[bic] = c = new Category(doc, bic, Readable(bic.ToString()));
+            var s = bic.ToString();
+            if (!items.TryGetValue(bic, out Category c)) items[bic] = c = new Category(bic, LabelUtils.Words(s.StartsWith("OST_") ? s.Substring(4) : s));
             return c;
-        }
-        internal static string Readable(string s)
-        {
-            if (s.StartsWith("OST_")) s = s.Substring(4);
-            var sb = new System.Text.StringBuilder();
-            for (int i = 0; i < s.Length; i++)
-            {
-                char c = s[i];
-                if (c == '_') { sb.Append(' '); continue; }
-                if (i > 0 && char.IsUpper(c) && (char.IsLower(s[i - 1]) || (i + 1 < s.Length && char.IsLower(s[i + 1]) && char.IsUpper(s[i - 1])))) sb.Append(' ');
-                sb.Append(c);
-            }
-            return sb.ToString();
         }
     }
 
     public class Settings
     {
-        internal Settings(Document doc) { Categories = new Categories(doc); }
-        public Categories Categories { get; }
+        internal Settings() { }
+        public Categories Categories { get; } = new Categories();
     }
 
     public class ProjectInfo : Element { }
@@ -159,7 +139,7 @@ namespace Autodesk.Revit.DB
             min = new XYZ(Math.Min(boxMin.X, boxMax.X), Math.Min(boxMin.Y, boxMax.Y), Math.Min(boxMin.Z, boxMax.Z));
             max = new XYZ(Math.Max(boxMin.X, boxMax.X), Math.Max(boxMin.Y, boxMax.Y), Math.Max(boxMin.Z, boxMax.Z));
         }
-        internal override List<GeometryObject> BuildGeometry() => min == null ? null : new List<GeometryObject> { Solid.Box(min, max, Transform.Identity, this) };
+        internal override List<GeometryObject> BuildGeometry() => min == null ? null : new List<GeometryObject> { new Solid(min, max, Transform.Identity, this) };
     }
     public class Wall : HostObject { }
     public class Floor : HostObject { }
@@ -184,26 +164,23 @@ namespace Autodesk.Revit.DB
     public class Family : Element
     {
         internal List<ElementId> symbolIds = new List<ElementId>();
-        internal string filePath;
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(symbolIds.Where(i => Document?.GetElement(i) != null));
+        internal IEnumerable<FamilySymbol> Symbols() => symbolIds.Select(Document.GetElement).OfType<FamilySymbol>();
     }
 
     public class FamilySymbol : ElementType
     {
         internal List<Parameter> instanceParameters = new List<Parameter>();
-        internal bool active = true;
         internal XYZ defaultSize;
         public Family Family { get; internal set; }
-        public bool IsActive => active;
+        /// <summary>Symbols are always active here (nothing deactivates one).</summary>
+        public bool IsActive => true;
         /// <summary>Construction API: a parameter every new instance of this symbol gets (copied, same value).</summary>
         public Parameter AddInstanceParameter(string name, StorageType storageType, object value, Guid? sharedGuid = null,
             BuiltInParameter builtIn = BuiltInParameter.INVALID, bool readOnly = false,
             ForgeTypeId spec = null, ForgeTypeId unit = null, ForgeTypeId group = null, bool visible = true)
         {
-            var p = new Parameter(null, name, storageType, value, sharedGuid ?? Guid.Empty, builtIn, readOnly, spec, unit, group, visible);
-            int i = instanceParameters.FindIndex(x => x.Definition.Name == name);
-            if (i >= 0) instanceParameters[i] = p; else instanceParameters.Add(p);
-            return p;
+            return Upsert(instanceParameters, new Parameter(null, name, storageType, value, sharedGuid ?? Guid.Empty, builtIn, readOnly, spec, unit, group, visible));
         }
         public IList<Parameter> InstanceParameterTemplates => instanceParameters.AsReadOnly();
         /// <summary>Construction API: box size (feet; X along hand, Y along facing, Z up) used when instances have no size parameters.</summary>
@@ -216,11 +193,7 @@ namespace Autodesk.Revit.DB
     {
         readonly FamilyInstance owner;
         internal LocationPoint(FamilyInstance owner) { this.owner = owner; }
-        public XYZ Point
-        {
-            get => owner.point;
-            set { owner.Document?.EnsureModifiable(owner); owner.point = value; }
-        }
+        public XYZ Point => owner.point;
         public double Rotation => owner.Rotation;
     }
 
@@ -301,8 +274,8 @@ namespace Autodesk.Revit.DB
             XYZ min, max;
             if (faceBased) { min = new XYZ(-s.X / 2, -s.Z / 2, -s.Y); max = new XYZ(s.X / 2, s.Z / 2, 0); }
             else { min = new XYZ(-s.X / 2, 0, -s.Z / 2); max = new XYZ(s.X / 2, s.Y, s.Z / 2); }
-            var symbolGeometry = new GeometryElement(new List<GeometryObject> { Solid.Box(min, max, Transform.Identity, this) }, false);
-            return new List<GeometryObject> { new GeometryInstance(symbolGeometry, GetTransform(), this) };
+            var symbolGeometry = new GeometryElement(new List<GeometryObject> { new Solid(min, max, Transform.Identity, this) }, false);
+            return new List<GeometryObject> { new GeometryInstance(symbolGeometry, GetTransform()) };
         }
     }
 
@@ -332,30 +305,19 @@ namespace Autodesk.Revit.DB
     {
         internal Document linkDocument;
         internal Transform transform = Transform.Identity;
-        public Document GetLinkDocument() => linkDocument != null && linkDocument.IsValidObject ? linkDocument : null;
+        public Document GetLinkDocument() => linkDocument;
         public Transform GetTransform() => transform.Copy();
     }
 
-    public class ViewOrientation3D
-    {
-        public ViewOrientation3D(XYZ eyePosition, XYZ upDirection, XYZ forwardDirection)
-        {
-            EyePosition = eyePosition; UpDirection = upDirection; ForwardDirection = forwardDirection;
-        }
-        public XYZ EyePosition { get; }
-        public XYZ UpDirection { get; }
-        public XYZ ForwardDirection { get; }
-    }
+    /// <summary>A 3D view's orientation: only handed out by GetOrientation and given back to SetOrientation.</summary>
+    public class ViewOrientation3D { }
 
     public class View : Element
     {
         internal ViewType viewType = ViewType.FloorPlan;
         internal ViewDetailLevel detailLevel = ViewDetailLevel.Medium;
         internal bool isTemplate, temporaryMode;
-        internal ElementId temporaryTemplateId = ElementId.InvalidElementId;
-        internal HashSet<ElementId> hiddenElements = new HashSet<ElementId>();
         internal HashSet<ElementId> temporaryHiddenCategories = new HashSet<ElementId>();
-        internal Dictionary<ElementId, OverrideGraphicSettings> overrides = new Dictionary<ElementId, OverrideGraphicSettings>();
 
         public ViewType ViewType => viewType;
         public bool IsTemplate => isTemplate;
@@ -365,7 +327,7 @@ namespace Autodesk.Revit.DB
             set { Document?.EnsureModifiable(this); detailLevel = value; }
         }
 
-        /// <summary>A copy of this view (settings, hidden elements, overrides) named "NAME Copy N".</summary>
+        /// <summary>A copy of this view (settings, temporarily hidden categories) named "NAME Copy N".</summary>
         public ElementId Duplicate(ViewDuplicateOption option)
         {
             Document.EnsureModifiable(this);
@@ -386,28 +348,24 @@ namespace Autodesk.Revit.DB
         {
             Document.EnsureModifiable(this);
             if (!CanEnableTemporaryViewPropertiesMode()) return false;
-            temporaryMode = true; temporaryTemplateId = templateId ?? ElementId.InvalidElementId;
+            temporaryMode = true;
             return true;
         }
-        public void UnhideElements(ICollection<ElementId> ids) { Document?.EnsureModifiable(this); foreach (var id in ids) hiddenElements.Remove(id); }
+        /// <summary>Nothing hides elements by id here, so there is nothing to unhide.</summary>
+        public void UnhideElements(ICollection<ElementId> ids) { Document?.EnsureModifiable(this); }
         public void HideCategoryTemporary(ElementId categoryId) { Document?.EnsureModifiable(this); temporaryHiddenCategories.Add(categoryId); }
         public bool GetCategoryHidden(ElementId categoryId) => temporaryHiddenCategories.Contains(categoryId);
-        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings settings)
-        {
-            Document?.EnsureModifiable(this);
-            overrides[elementId] = new OverrideGraphicSettings(settings);
-        }
-        /// <summary>Visible in this view: a model element (no type, family or view) not hidden by id or category.</summary>
+        /// <summary>Graphic overrides are not kept (nothing reads them back).</summary>
+        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings settings) { Document?.EnsureModifiable(this); }
+        /// <summary>Visible in this view: a model element (no type, family or view) whose category is not hidden.</summary>
         public bool IsElementVisible(Element e) =>
-            !(e is ElementType) && !(e is Family) && !(e is View) && !hiddenElements.Contains(e.Id) &&
-            (e.Category == null || !GetCategoryHidden(e.Category.Id));
+            !(e is ElementType) && !(e is Family) && !(e is View) && (e.Category == null || !GetCategoryHidden(e.Category.Id));
     }
 
     public class View3D : View
     {
-        internal bool isPerspective, isLocked, sectionBoxActive;
-        internal ViewOrientation3D orientation = new ViewOrientation3D(new XYZ(-100, -100, 100), new XYZ(1, 1, 2).Normalize(), new XYZ(1, 1, -1).Normalize());
-        internal BoundingBoxXYZ sectionBox;
+        internal bool isPerspective, isLocked;
+        internal ViewOrientation3D orientation = new ViewOrientation3D();
         public View3D() { viewType = ViewType.ThreeD; }
         public bool IsPerspective => isPerspective;
         public bool IsLocked => isLocked;
@@ -418,12 +376,8 @@ namespace Autodesk.Revit.DB
             if (isLocked) throw new Exceptions.InvalidOperationException("The view is locked.");
             orientation = newOrientation;
         }
-        public void SetSectionBox(BoundingBoxXYZ box)
-        {
-            Document?.EnsureModifiable(this);
-            sectionBox = box == null ? null : box.Copy();
-            sectionBoxActive = box != null;
-        }
+        /// <summary>The section box is not kept (nothing reads it back).</summary>
+        public void SetSectionBox(BoundingBoxXYZ box) { Document?.EnsureModifiable(this); }
     }
 
     public class Reference
@@ -433,12 +387,9 @@ namespace Autodesk.Revit.DB
             if (element == null) throw new Exceptions.ArgumentNullException("element");
             ElementId = element.Id;
         }
-        /// <summary>A reference to an element of a linked document through its link instance.</summary>
-        public static Reference CreateLinkReference(RevitLinkInstance link, Element linkedElement) =>
-            new Reference(link) { LinkedElementId = linkedElement.Id };
         public ElementId ElementId { get; }
-        public ElementId LinkedElementId { get; private set; } = ElementId.InvalidElementId;
-        public XYZ GlobalPoint { get; internal set; }
+        /// <summary>For a reference through a link instance (ElementId): the element of the linked document.</summary>
+        public ElementId LinkedElementId { get; internal set; } = ElementId.InvalidElementId;
         public override string ToString() => LinkedElementId == ElementId.InvalidElementId ? ElementId.ToString() : ElementId + "/" + LinkedElementId;
     }
 

@@ -3,7 +3,7 @@ using System;
 
 namespace Autodesk.Revit.DB
 {
-    public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+    public class ElementId : IEquatable<ElementId>
     {
         public ElementId(long id) { Value = id; }
         public ElementId(BuiltInCategory category) { Value = (long)category; }
@@ -12,7 +12,6 @@ namespace Autodesk.Revit.DB
         public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
         public override int GetHashCode() => Value.GetHashCode();
-        public int CompareTo(ElementId other) => other is null ? 1 : Value.CompareTo(other.Value);
         public override string ToString() => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
@@ -51,19 +50,15 @@ namespace Autodesk.Revit.DB
 
     public enum StorageType { None = 0, Integer = 1, Double = 2, String = 3, ElementId = 4 }
 
-    public enum ViewType
-    {
-        Undefined = 0, FloorPlan = 1, Elevation = 3, ThreeD = 4, Schedule = 5, ProjectBrowser = 7, Report = 8,
-        SystemBrowser = 12, Internal = 214
-    }
-    public enum ViewDetailLevel { Undefined = 0, Medium = 2, Fine = 3 }
+    public enum ViewType { FloorPlan = 1, ThreeD = 4, Schedule = 5, ProjectBrowser = 7, SystemBrowser = 12, Internal = 214 }
+    public enum ViewDetailLevel { Medium = 2, Fine = 3 }
     public enum ViewDuplicateOption { Duplicate = 0 }
     public enum CheckoutStatus { OwnedByCurrentUser = 0, OwnedByOtherUser = 1, NotOwned = 2 }
-    public enum FamilySource { Family, Project }
-    public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3, Pending = 4, Error = 5 }
+    public enum FamilySource { Family }
+    public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3 }
     public enum FailureSeverity { None = 0, Warning = 1, Error = 2 }
     public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1 }
-    public enum BooleanOperationsType { Union = 0, Difference = 1, Intersect = 2 }
+    public enum BooleanOperationsType { Intersect = 2 }
 
     public class WorksetId : IEquatable<WorksetId>
     {
@@ -78,27 +73,16 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(WorksetId a, WorksetId b) => !(a == b);
     }
 
+    /// <summary>Only passed to OverrideGraphicSettings, which does not keep it.</summary>
     public class Color
     {
-        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
-        public byte Red { get; }
-        public byte Green { get; }
-        public byte Blue { get; }
-        public override bool Equals(object obj) => obj is Color c && c.Red == Red && c.Green == Green && c.Blue == Blue;
-        public override int GetHashCode() => (Red << 16) | (Green << 8) | Blue;
-        public override string ToString() => $"RGB({Red},{Green},{Blue})";
+        public Color(byte red, byte green, byte blue) { }
     }
 
+    /// <summary>View.SetElementOverrides does not keep overrides (nothing reads them back), so the colours are not kept either.</summary>
     public class OverrideGraphicSettings
     {
-        public OverrideGraphicSettings() { }
-        public OverrideGraphicSettings(OverrideGraphicSettings other)
-        {
-            ProjectionLineColor = other.ProjectionLineColor; SurfaceForegroundPatternColor = other.SurfaceForegroundPatternColor;
-        }
-        public Color ProjectionLineColor { get; private set; }
-        public Color SurfaceForegroundPatternColor { get; private set; }
-        public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
-        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) { SurfaceForegroundPatternColor = color; return this; }
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) { return this; }
+        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) { return this; }
     }
 }

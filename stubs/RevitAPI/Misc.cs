@@ -5,8 +5,8 @@ using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Automatic, Manual, ReadOnly }
-    public enum RegenerationOption { Automatic, Manual }
+    public enum TransactionMode { Manual = 1 }
+    public enum RegenerationOption { Manual = 1 }
     public enum JournalingMode { UsingCommandData }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
@@ -18,14 +18,12 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class RegenerationAttribute : Attribute
     {
-        public RegenerationAttribute(RegenerationOption option) { Option = option; }
-        public RegenerationOption Option { get; }
+        public RegenerationAttribute(RegenerationOption option) { }
     }
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class JournalingAttribute : Attribute
     {
-        public JournalingAttribute(JournalingMode mode) { Mode = mode; }
-        public JournalingMode Mode { get; }
+        public JournalingAttribute(JournalingMode mode) { }
     }
 }
 
@@ -66,7 +64,6 @@ namespace Autodesk.Revit.ApplicationServices
     /// <summary>The session: every open document and the journal comments written.</summary>
     public class Application
     {
-        public static Application Current { get; } = new Application();
         public DocumentSet Documents { get; } = new DocumentSet();
         public List<string> JournalComments { get; } = new List<string>();
         public string Username { get; set; } = Environment.UserName;
@@ -78,16 +75,14 @@ namespace Autodesk.Revit.ApplicationServices
             if (string.IsNullOrEmpty(path)) return null;
             try { return familyFiles.TryGetValue(System.IO.Path.GetFullPath(path), out var b) ? b : null; } catch (System.Exception) { return null; }
         }
-        public void WriteJournalComment(string comment, bool timeStamp)
-        {
-            JournalComments.Add(timeStamp ? DateTime.Now.ToString("s") + " " + comment : comment);
-        }
+        /// <summary>Records the comment (without a time stamp: the add-in asks for none).</summary>
+        public void WriteJournalComment(string comment, bool timeStamp) { JournalComments.Add(comment); }
     }
 }
 
 namespace Autodesk.Revit.DB.Events
 {
-    public enum RevitAPIEventStatus { Failed = -1, Succeeded = 0, Cancelled = 1 }
+    public enum RevitAPIEventStatus { Succeeded = 0 }
 }
 
 // Architecture and Analysis: one type each, so that src's `using` of these namespaces compiles.

@@ -25,15 +25,8 @@ namespace Autodesk.Revit.DB
     public static class UnitTypeId
     {
         public static ForgeTypeId General { get; } = new ForgeTypeId("autodesk.unit.unit:general-1.0.1");
-        public static ForgeTypeId Feet { get; } = new ForgeTypeId("autodesk.unit.unit:feet-1.0.1");
-        public static ForgeTypeId Inches { get; } = new ForgeTypeId("autodesk.unit.unit:inches-1.0.1");
-        public static ForgeTypeId Meters { get; } = new ForgeTypeId("autodesk.unit.unit:meters-1.0.1");
-        public static ForgeTypeId Centimeters { get; } = new ForgeTypeId("autodesk.unit.unit:centimeters-1.0.1");
         public static ForgeTypeId Millimeters { get; } = new ForgeTypeId("autodesk.unit.unit:millimeters-1.0.1");
-        public static ForgeTypeId Radians { get; } = new ForgeTypeId("autodesk.unit.unit:radians-1.0.1");
         public static ForgeTypeId Degrees { get; } = new ForgeTypeId("autodesk.unit.unit:degrees-1.0.1");
-        public static ForgeTypeId SquareMeters { get; } = new ForgeTypeId("autodesk.unit.unit:squareMeters-1.0.1");
-        public static ForgeTypeId CubicMeters { get; } = new ForgeTypeId("autodesk.unit.unit:cubicMeters-1.0.1");
     }
 
     public static class SpecTypeId
@@ -60,13 +53,10 @@ namespace Autodesk.Revit.DB
 
     public static class UnitUtils
     {
-        // Internal units: feet, radians, square feet, cubic feet.
+        // Internal units: feet, radians.
         static readonly Dictionary<string, double> perInternal = new Dictionary<string, double>
         {
-            { UnitTypeId.Feet.TypeId, 1.0 }, { UnitTypeId.Inches.TypeId, 12.0 }, { UnitTypeId.Meters.TypeId, 0.3048 },
-            { UnitTypeId.Centimeters.TypeId, 30.48 }, { UnitTypeId.Millimeters.TypeId, 304.8 }, { UnitTypeId.Radians.TypeId, 1.0 },
-            { UnitTypeId.Degrees.TypeId, 180.0 / Math.PI }, { UnitTypeId.General.TypeId, 1.0 },
-            { UnitTypeId.SquareMeters.TypeId, 0.3048 * 0.3048 }, { UnitTypeId.CubicMeters.TypeId, 0.3048 * 0.3048 * 0.3048 },
+            { UnitTypeId.Millimeters.TypeId, 304.8 }, { UnitTypeId.Degrees.TypeId, 180.0 / Math.PI }, { UnitTypeId.General.TypeId, 1.0 },
         };
         static double Factor(ForgeTypeId unit)
         {
@@ -76,38 +66,38 @@ namespace Autodesk.Revit.DB
         }
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value * Factor(unitTypeId);
         public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId) => value / Factor(unitTypeId);
-        public static bool IsUnit(ForgeTypeId id) => !(id is null) && perInternal.ContainsKey(id.TypeId);
     }
 
     public static class LabelUtils
     {
         /// <summary>Readable label from the id's name part, e.g. "...group:identityData-1.0.0" → "Identity Data".</summary>
-        public static string GetLabelFor(ForgeTypeId id)
+        public static string GetLabelForGroup(ForgeTypeId groupTypeId)
         {
-            if (id is null || id.Empty()) return "Other";
-            string s = id.TypeId;
+            if (groupTypeId is null || groupTypeId.Empty()) return "Other";
+            string s = groupTypeId.TypeId;
             int colon = s.LastIndexOf(':'); if (colon >= 0) s = s.Substring(colon + 1);
             int dash = s.LastIndexOf('-'); if (dash > 0) s = s.Substring(0, dash);
             int dot = s.LastIndexOf('.'); if (dot >= 0) s = s.Substring(dot + 1);
+            return Words(s);
+        }
+        /// <summary>Camel case as words: "identityData" → "Identity Data" (first letter raised, a space before each capital after a small letter).</summary>
+        internal static string Words(string s)
+        {
             var sb = new StringBuilder();
             for (int i = 0; i < s.Length; i++)
             {
-                char c = s[i];
-                if (i == 0) sb.Append(char.ToUpperInvariant(c));
-                else if (char.IsUpper(c) && !char.IsUpper(s[i - 1])) sb.Append(' ').Append(c);
-                else if (c == '_') sb.Append(' ');
-                else sb.Append(c);
+                if (i > 0 && char.IsUpper(s[i]) && char.IsLower(s[i - 1])) sb.Append(' ');
+                sb.Append(i == 0 ? char.ToUpperInvariant(s[i]) : s[i]);
             }
             return sb.ToString();
         }
-        public static string GetLabelForGroup(ForgeTypeId groupTypeId) => GetLabelFor(groupTypeId);
     }
 
     public class Definition
     {
         internal Definition(string name, ForgeTypeId dataType, ForgeTypeId groupTypeId)
         {
-            Name = name; dataType_ = dataType ?? new ForgeTypeId(); group_ = groupTypeId ?? GroupTypeId.Other;
+            Name = name; dataType_ = dataType; group_ = groupTypeId ?? GroupTypeId.Other;
         }
         readonly ForgeTypeId dataType_, group_;
         public string Name { get; }
@@ -200,10 +190,9 @@ namespace Autodesk.Revit.DB
                     return ((int)value).ToString(inv);
                 case StorageType.Double:
                     double d = (double)value;
-                    if (unit is null || !UnitUtils.IsUnit(unit)) return Math.Round(d, 6).ToString("0.###", inv);
+                    if (unit is null) return Math.Round(d, 6).ToString("0.###", inv);
                     double shown = UnitUtils.ConvertFromInternalUnits(d, unit);
-                    string sym = unit == UnitTypeId.Millimeters ? " mm" : unit == UnitTypeId.Meters ? " m" : unit == UnitTypeId.Centimeters ? " cm"
-                        : unit == UnitTypeId.Feet ? "'" : unit == UnitTypeId.Inches ? "\"" : unit == UnitTypeId.Degrees ? "°" : "";
+                    string sym = unit == UnitTypeId.Millimeters ? " mm" : unit == UnitTypeId.Degrees ? "°" : "";
                     string fmt = unit == UnitTypeId.Millimeters ? "0.#" : "0.###";
                     return Math.Round(shown, 6).ToString(fmt, inv) + sym;
                 case StorageType.ElementId:

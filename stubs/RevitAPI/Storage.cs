@@ -6,21 +6,20 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-    public enum AccessLevel { Public = 1, Vendor = 2, Application = 3 }
+    public enum AccessLevel { Public = 1 }
     public enum ContainerType { Simple = 0, Map = 2 }
 
     public class Field
     {
-        internal Field(Schema schema, string name, ContainerType container, Type valueType, Type keyType, string documentation)
+        internal Field(Schema schema, string name, ContainerType container, Type valueType, Type keyType)
         {
-            Schema = schema; FieldName = name; ContainerType = container; ValueType = valueType; KeyType = keyType; Documentation = documentation;
+            Schema = schema; FieldName = name; ContainerType = container; ValueType = valueType; KeyType = keyType;
         }
         public Schema Schema { get; }
         public string FieldName { get; }
         public ContainerType ContainerType { get; }
         public Type ValueType { get; }
         public Type KeyType { get; }
-        public string Documentation { get; }
         public override string ToString() => FieldName;
     }
 
@@ -30,15 +29,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         readonly List<Field> fields = new List<Field>();
         internal Schema(SchemaBuilder b)
         {
-            GUID = b.guid; SchemaName = b.name; VendorId = b.vendorId; ReadAccessLevel = b.readAccess; WriteAccessLevel = b.writeAccess; Documentation = b.documentation;
-            foreach (var f in b.fields) fields.Add(new Field(this, f.name, f.container, f.valueType, f.keyType, f.documentation));
+            GUID = b.guid; SchemaName = b.name;
+            foreach (var f in b.fields) fields.Add(new Field(this, f.name, f.container, f.valueType, f.keyType));
         }
         public Guid GUID { get; }
         public string SchemaName { get; }
-        public string VendorId { get; }
-        public AccessLevel ReadAccessLevel { get; }
-        public AccessLevel WriteAccessLevel { get; }
-        public string Documentation { get; }
         public static Schema Lookup(Guid guid) { lock (registry) return registry.TryGetValue(guid, out Schema s) ? s : null; }
         internal static void Register(Schema s)
         {
@@ -55,17 +50,16 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public class FieldBuilder
     {
-        internal string name, documentation = string.Empty; internal ContainerType container; internal Type valueType, keyType;
+        internal string name; internal ContainerType container; internal Type valueType, keyType;
         internal FieldBuilder() { }
-        public FieldBuilder SetDocumentation(string doc) { documentation = doc ?? string.Empty; return this; }
+        /// <summary>Documentation is not kept (nothing reads it back).</summary>
+        public FieldBuilder SetDocumentation(string doc) { return this; }
     }
 
     public class SchemaBuilder
     {
-        static readonly Type[] allowed = { typeof(bool), typeof(byte), typeof(short), typeof(int), typeof(float), typeof(double), typeof(ElementId),
-            typeof(Guid), typeof(string), typeof(XYZ), typeof(UV), typeof(Entity) };
-        internal Guid guid; internal string name, vendorId, documentation = string.Empty;
-        internal AccessLevel readAccess = AccessLevel.Public, writeAccess = AccessLevel.Public;
+        static readonly Type[] allowed = { typeof(bool), typeof(int), typeof(double), typeof(ElementId), typeof(Guid), typeof(string) };
+        internal Guid guid; internal string name;
         internal readonly List<FieldBuilder> fields = new List<FieldBuilder>();
         bool finished;
 
@@ -79,10 +73,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (!ValidName(schemaName)) throw new Exceptions.ArgumentException("The schema name \"" + schemaName + "\" is not valid.");
             name = schemaName; return this;
         }
-        public SchemaBuilder SetVendorId(string vendor) { vendorId = vendor; return this; }
-        public SchemaBuilder SetReadAccessLevel(AccessLevel level) { readAccess = level; return this; }
-        public SchemaBuilder SetWriteAccessLevel(AccessLevel level) { writeAccess = level; return this; }
-        public SchemaBuilder SetDocumentation(string doc) { documentation = doc ?? string.Empty; return this; }
+        // Vendor, access levels and documentation are not kept (nothing reads them back).
+        public SchemaBuilder SetVendorId(string vendor) { return this; }
+        public SchemaBuilder SetReadAccessLevel(AccessLevel level) { return this; }
+        public SchemaBuilder SetWriteAccessLevel(AccessLevel level) { return this; }
+        public SchemaBuilder SetDocumentation(string doc) { return this; }
         public static bool ValidName(string n) => !string.IsNullOrEmpty(n) && (char.IsLetter(n[0]) || n[0] == '_') && n.All(c => char.IsLetterOrDigit(c) || c == '_');
 
         FieldBuilder Add(string fieldName, ContainerType c, Type key, Type value)
@@ -119,15 +114,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal Entity Copy()
         {
             var e = Schema == null ? new Entity() : new Entity(Schema);
-            foreach (var kv in values) e.values[kv.Key] = CopyValue(kv.Value);
+            foreach (var kv in values) e.values[kv.Key] = Snapshot.CopyValue(kv.Value);
             return e;
-        }
-        static object CopyValue(object v)
-        {
-            if (v is Entity en) return en.Copy();
-            if (v == null || !v.GetType().IsGenericType) return v;
-            var g = v.GetType().GetGenericTypeDefinition();
-            return g == typeof(Dictionary<,>) || g == typeof(List<>) ? Activator.CreateInstance(v.GetType(), v) : v;
         }
 
         Field Resolve(Field f)
@@ -151,7 +139,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                     stored = d; break;
                 default:
                     if (value != null && !field.ValueType.IsInstanceOfType(value)) throw new Exceptions.ArgumentException("The value type does not match the field \"" + field.FieldName + "\".");
-                    stored = value is Entity en ? en.Copy() : (object)value; break;
+                    stored = value; break;
             }
             values[field.FieldName] = stored;
         }
@@ -164,11 +152,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             {
                 if (field.ContainerType == ContainerType.Map) v = Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(field.KeyType, field.ValueType));
                 else if (field.ValueType == typeof(string)) v = string.Empty;
-                else if (field.ValueType == typeof(Entity)) v = new Entity();
                 else if (field.ValueType == typeof(ElementId)) v = ElementId.InvalidElementId;
                 else v = field.ValueType.IsValueType ? Activator.CreateInstance(field.ValueType) : null;
             }
-            else v = CopyValue(v);
+            else v = Snapshot.CopyValue(v);
             if (v is FieldType ok) return ok;
             if (v == null) return default(FieldType);
             throw new Exceptions.ArgumentException("The field \"" + field.FieldName + "\" does not hold a " + typeof(FieldType).Name + ".");

@@ -18,7 +18,7 @@ namespace Autodesk.Revit.DB
         readonly string text; readonly FailureSeverity severity; readonly List<ElementId> ids;
         internal FailureMessageAccessor(string text, FailureSeverity severity, ICollection<ElementId> ids)
         {
-            this.text = text ?? string.Empty; this.severity = severity; this.ids = ids?.ToList() ?? new List<ElementId>();
+            this.text = text; this.severity = severity; this.ids = ids.ToList();
         }
         public string GetDescriptionText() => text;
         public FailureSeverity GetSeverity() => severity;
@@ -44,10 +44,10 @@ namespace Autodesk.Revit.DB
     public class FailureHandlingOptions
     {
         internal IFailuresPreprocessor preprocessor;
-        internal bool clearAfterRollback;
         internal FailureHandlingOptions Copy() => (FailureHandlingOptions)MemberwiseClone();
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor failuresPreprocessor) { preprocessor = failuresPreprocessor; return this; }
-        public FailureHandlingOptions SetClearAfterRollback(bool clear) { clearAfterRollback = clear; return this; }
+        /// <summary>A rollback always clears the failures here; the flag is not kept.</summary>
+        public FailureHandlingOptions SetClearAfterRollback(bool clear) { return this; }
     }
 
     public class Transaction : IDisposable
@@ -72,7 +72,6 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Start()
         {
             if (status == TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has already been started.");
-            if (!doc.IsValidObject) throw new Exceptions.InvalidOperationException("The document is closed.");
             if (doc.IsLinked) throw new Exceptions.InvalidOperationException("The document is a linked document: transactions cannot be started in it.");
             if (doc.openTransaction != null) throw new Exceptions.InvalidOperationException("Starting a new transaction is not permitted: another transaction is open in the document.");
             if (string.IsNullOrEmpty(name)) throw new Exceptions.InvalidOperationException("The transaction has no name.");
@@ -101,7 +100,6 @@ namespace Autodesk.Revit.DB
                     return Restore();
             }
             doc.openTransaction = null;
-            snapshot = null;
             return status = TransactionStatus.Committed;
         }
 
@@ -114,10 +112,8 @@ namespace Autodesk.Revit.DB
 
         TransactionStatus Restore()
         {
-            snapshot.Restore();
-            snapshot = null;
             doc.openTransaction = null;
-            return status = TransactionStatus.RolledBack;
+            return status = snapshot.Restore();
         }
 
         public void Dispose()
@@ -126,21 +122,20 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class TransactionGroup : IDisposable
+    public class TransactionGroup
     {
         readonly Document doc;
         string name;
         Snapshot snapshot;
         TransactionStatus status = TransactionStatus.Uninitialized;
-        public TransactionGroup(Document document) : this(document, null) { }
-        public TransactionGroup(Document document, string name) { doc = document ?? throw new Exceptions.ArgumentNullException("document"); this.name = name; }
+        public TransactionGroup(Document document) { doc = document ?? throw new Exceptions.ArgumentNullException("document"); }
         public string GetName() => name;
         public void SetName(string newName) { name = newName; }
         public bool HasStarted() => status == TransactionStatus.Started;
 
-        public TransactionStatus Start(string groupName) { name = groupName; return Start(); }
-        public TransactionStatus Start()
+        public TransactionStatus Start(string groupName)
         {
+            name = groupName;
             if (status == TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction group has already been started.");
             if (doc.openTransaction != null) throw new Exceptions.InvalidOperationException("A transaction group cannot be started while a transaction is open.");
             snapshot = doc.TakeSnapshot();
@@ -153,21 +148,12 @@ namespace Autodesk.Revit.DB
             if (doc.openTransaction != null) throw new Exceptions.InvalidOperationException("A transaction is still open in the group.");
             if (doc.openGroups.LastOrDefault() != this) throw new Exceptions.InvalidOperationException("An inner transaction group is still open.");
         }
-        public TransactionStatus Assimilate() { CheckEnd(); doc.openGroups.Remove(this); snapshot = null; return status = TransactionStatus.Committed; }
+        public TransactionStatus Assimilate() { CheckEnd(); doc.openGroups.Remove(this); return status = TransactionStatus.Committed; }
         public TransactionStatus RollBack()
         {
             CheckEnd();
-            snapshot.Restore();
-            snapshot = null;
             doc.openGroups.Remove(this);
-            return status = TransactionStatus.RolledBack;
-        }
-        public void Dispose()
-        {
-            if (status != TransactionStatus.Started) return;
-            if (doc.openTransaction != null) doc.openTransaction.Dispose();
-            while (doc.openGroups.LastOrDefault() is TransactionGroup g && g != this) g.Dispose();
-            RollBack();
+            return status = snapshot.Restore();
         }
     }
 }

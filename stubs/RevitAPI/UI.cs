@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's API (Autodesk.Revit.UI, .UI.Selection, .UI.Events): plain, in-memory; not the host itself.
 // Construction API: new UIApplication(app) { ActiveUIDocument = new UIDocument(doc) }; uidoc.Selection.SetElementIds(ids) /
 // uidoc.Selection.AddLinkedElement(link, element); new ExternalCommandData(uiapp); new UIControlledApplication()
-// (its RibbonPanels list records what the add-in adds); uiapp.RaiseViewActivated(previous, current).
+// (its RibbonPanels list records what the add-in adds).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,7 +27,6 @@ namespace Autodesk.Revit.UI
     public class ElementSet : IEnumerable<Element>, IEnumerable
     {
         readonly List<Element> items = new List<Element>();
-        public ElementSet() { }
         public bool IsEmpty => items.Count == 0;
         public IEnumerator<Element> GetEnumerator() => items.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -41,19 +40,12 @@ namespace Autodesk.Revit.UI
 
     public class UIApplication
     {
-        public UIApplication(ApplicationServices.Application application) { Application = application ?? ApplicationServices.Application.Current; }
+        public UIApplication(ApplicationServices.Application application) { Application = application; }
         public ApplicationServices.Application Application { get; }
-        UIDocument active;
-        public UIDocument ActiveUIDocument
-        {
-            get => active;
-            set { active = value; if (value != null) value.UIApplication = this; }
-        }
+        public UIDocument ActiveUIDocument { get; set; }
         public IntPtr MainWindowHandle { get; set; } = IntPtr.Zero;
+        /// <summary>Views are not activated here, so it is not raised.</summary>
         public event EventHandler<Events.ViewActivatedEventArgs> ViewActivated;
-        /// <summary>Host side: fire ViewActivated.</summary>
-        public void RaiseViewActivated(View previous, View current, DB.Events.RevitAPIEventStatus status = DB.Events.RevitAPIEventStatus.Succeeded) =>
-            ViewActivated?.Invoke(this, new Events.ViewActivatedEventArgs(current?.Document ?? previous?.Document, previous, current, status));
     }
 
     public class UIDocument
@@ -63,30 +55,15 @@ namespace Autodesk.Revit.UI
             Document = document ?? throw new Exceptions.ArgumentNullException("document");
             Selection = new Selection.Selection(document);
         }
-        internal UIApplication UIApplication { get; set; }
         public Document Document { get; }
         public Selection.Selection Selection { get; }
-        /// <summary>Setting it activates the view (ViewActivated fires through the UIApplication).</summary>
-        public View ActiveView
-        {
-            get => Document.ActiveView;
-            set
-            {
-                if (value == null || value.Document != Document || !value.IsValidObject) throw new Exceptions.ArgumentException("The view is not a valid view of the document.");
-                if (value.IsTemplate) throw new Exceptions.ArgumentException("A view template cannot be activated.");
-                var previous = Document.ActiveView;
-                Document.ActiveView = value;
-                if (previous != value) UIApplication?.RaiseViewActivated(previous, value);
-            }
-        }
+        public View ActiveView => Document.ActiveView;
         /// <summary>Ids passed to every ShowElements call, in order.</summary>
         public List<IList<ElementId>> ShownElementHistory { get; } = new List<IList<ElementId>>();
-        public void ShowElements(ElementId elementId) => ShowElements(new List<ElementId> { elementId });
-        public void ShowElements(ICollection<ElementId> elementIds)
+        public void ShowElements(ElementId elementId)
         {
-            if (elementIds == null || elementIds.Count == 0) throw new Exceptions.ArgumentException("No elements to show.");
-            if (elementIds.Any(id => Document.GetElement(id) == null)) throw new Exceptions.ArgumentException("An element to show is not in the document.");
-            ShownElementHistory.Add(elementIds.ToList());
+            if (Document.GetElement(elementId) == null) throw new Exceptions.ArgumentException("An element to show is not in the document.");
+            ShownElementHistory.Add(new List<ElementId> { elementId });
         }
     }
 
@@ -161,7 +138,7 @@ namespace Autodesk.Revit.UI
         readonly List<RibbonItem> items = new List<RibbonItem>();
         internal PulldownButton(PulldownButtonData data) : base(data) { }
         public override RibbonItemType ItemType => RibbonItemType.PulldownButton;
-        public virtual PushButton AddPushButton(PushButtonData buttonData)
+        public PushButton AddPushButton(PushButtonData buttonData)
         {
             if (items.OfType<PushButton>().Any(b => b.Name == buttonData.Name)) throw new Exceptions.ArgumentException("A button named \"" + buttonData.Name + "\" already exists.");
             var b = new PushButton(buttonData); items.Add(b); return b;
@@ -190,20 +167,14 @@ namespace Autodesk.Revit.UI
         {
             if (data == null) throw new Exceptions.ArgumentNullException("itemData");
             if (GetItems().Any(i => i.Name == data.Name)) throw new Exceptions.ArgumentException("An item named \"" + data.Name + "\" already exists in the panel.");
-            switch (data)
-            {
-                case PushButtonData p: return new PushButton(p);
-                case SplitButtonData s: return new SplitButton(s);
-                case PulldownButtonData d: return new PulldownButton(d);
-                default: throw new Exceptions.ArgumentException("Unsupported ribbon item data.");
-            }
+            return data is SplitButtonData s ? new SplitButton(s) : (RibbonItem)new PushButton((PushButtonData)data);
         }
+        /// <summary>A split button or a push button.</summary>
         public RibbonItem AddItem(RibbonItemData itemData) { var i = Make(itemData); entries.Add(i); return i; }
-        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2, RibbonItemData item3) => Stack(item1, item2, item3);
-        IList<RibbonItem> Stack(params RibbonItemData[] datas)
+        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2, RibbonItemData item3)
         {
             var made = new List<RibbonItem>();
-            foreach (var d in datas) { var i = Make(d); i.IsStacked = true; made.Add(i); entries.Add(i); }
+            foreach (var d in new[] { item1, item2, item3 }) { var i = Make(d); i.IsStacked = true; made.Add(i); entries.Add(i); }
             return made;
         }
         public void AddSeparator() => entries.Add(new RibbonSeparator());
@@ -211,17 +182,17 @@ namespace Autodesk.Revit.UI
 
     public class UIControlledApplication
     {
-        public UIControlledApplication() : this(ApplicationServices.Application.Current) { }
-        public UIControlledApplication(ApplicationServices.Application application) { ControlledApplication = application; }
-        public ApplicationServices.Application ControlledApplication { get; }
+        public UIControlledApplication() { }
+        /// <summary>The application is not kept: nothing reads it back.</summary>
+        public UIControlledApplication(ApplicationServices.Application application) { }
         /// <summary>Panels created by the add-in, in order.</summary>
         public List<RibbonPanel> RibbonPanels { get; } = new List<RibbonPanel>();
-        public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel("Add-Ins", panelName);
-        public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
+        /// <summary>A panel on the "Add-Ins" tab.</summary>
+        public RibbonPanel CreateRibbonPanel(string panelName)
         {
             if (string.IsNullOrEmpty(panelName)) throw new Exceptions.ArgumentException("The panel name is empty.");
-            if (RibbonPanels.Any(p => p.Name == panelName && p.TabName == tabName)) throw new Exceptions.ArgumentException("A panel named \"" + panelName + "\" already exists.");
-            var p = new RibbonPanel(panelName, tabName);
+            if (RibbonPanels.Any(p => p.Name == panelName)) throw new Exceptions.ArgumentException("A panel named \"" + panelName + "\" already exists.");
+            var p = new RibbonPanel(panelName, "Add-Ins");
             RibbonPanels.Add(p);
             return p;
         }
@@ -243,12 +214,7 @@ namespace Autodesk.Revit.UI.Events
 {
     public class ViewActivatedEventArgs : EventArgs
     {
-        public ViewActivatedEventArgs(Document document, View previousActiveView, View currentActiveView, DB.Events.RevitAPIEventStatus status)
-        {
-            Document = document; PreviousActiveView = previousActiveView; CurrentActiveView = currentActiveView; Status = status;
-        }
-        public Document Document { get; }
-        public View PreviousActiveView { get; }
+        public ViewActivatedEventArgs(View currentActiveView, DB.Events.RevitAPIEventStatus status) { CurrentActiveView = currentActiveView; Status = status; }
         public View CurrentActiveView { get; }
         public DB.Events.RevitAPIEventStatus Status { get; }
     }
@@ -256,7 +222,7 @@ namespace Autodesk.Revit.UI.Events
 
 namespace Autodesk.Revit.UI.Selection
 {
-    public enum ObjectType { Nothing = 0, Element = 1, Face = 4, LinkedElement = 5 }
+    public enum ObjectType { Element = 1, LinkedElement = 5 }
 
     public interface ISelectionFilter
     {
@@ -301,18 +267,18 @@ namespace Autodesk.Revit.UI.Selection
                 foreach (var l in linked)
                 {
                     if (!l.Item1.IsValidObject || !l.Item2.IsValidObject) continue;
-                    var r = Reference.CreateLinkReference(l.Item1, l.Item2);
+                    var r = new Reference(l.Item1) { LinkedElementId = l.Item2.Id };
                     var bb = l.Item2.get_BoundingBox(null);
-                    r.GlobalPoint = bb == null ? l.Item1.GetTransform().Origin : l.Item1.GetTransform().OfPoint((bb.Min + bb.Max) / 2);
-                    if (selectionFilter == null || (selectionFilter.AllowElement(l.Item1) && selectionFilter.AllowReference(r, r.GlobalPoint))) result.Add(r);
+                    var point = bb == null ? l.Item1.GetTransform().Origin : l.Item1.GetTransform().OfPoint((bb.Min + bb.Max) / 2);
+                    if (selectionFilter.AllowElement(l.Item1) && selectionFilter.AllowReference(r, point)) result.Add(r);
                 }
             }
             else
             {
-                var candidates = (pPreSelected ?? new List<Reference>()).Where(r => r.LinkedElementId == ElementId.InvalidElementId).Select(r => r.ElementId)
+                var candidates = pPreSelected.Where(r => r.LinkedElementId == ElementId.InvalidElementId).Select(r => r.ElementId)
                     .Concat(GetElementIds()).Distinct().Select(doc.GetElement).Where(e => e != null);
                 foreach (var e in candidates)
-                    if (selectionFilter == null || selectionFilter.AllowElement(e)) result.Add(new Reference(e));
+                    if (selectionFilter.AllowElement(e)) result.Add(new Reference(e));
             }
             if (result.Count == 0) throw new Exceptions.OperationCanceledException();
             return result;
