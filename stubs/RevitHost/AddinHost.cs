@@ -14,10 +14,8 @@ namespace RevitHost
     /// <summary>One &lt;AddIn&gt; entry of a manifest.</summary>
     public sealed class AddinEntry
     {
-        public string ManifestPath { get; set; }
         public string Type { get; set; }
         public string Name { get; set; }
-        public string Text { get; set; }
         /// <summary>As written in the manifest.</summary>
         public string Assembly { get; set; }
         /// <summary>Resolved: absolute, relative to the manifest's folder.</summary>
@@ -61,7 +59,7 @@ namespace RevitHost
                 var asm = V("Assembly") ?? "";
                 list.Add(new AddinEntry
                 {
-                    ManifestPath = Path.GetFullPath(manifestPath), Type = a.Attribute("Type")?.Value ?? "", Name = V("Name"), Text = V("Text"),
+                    Type = a.Attribute("Type")?.Value ?? "", Name = V("Name"),
                     Assembly = asm, AssemblyPath = asm.Length == 0 ? "" : Path.GetFullPath(Path.IsPathRooted(asm) ? asm : Path.Combine(dir, asm)),
                     FullClassName = V("FullClassName"), AddInId = V("AddInId"), VendorId = V("VendorId"),
                 });
@@ -78,8 +76,6 @@ namespace RevitHost
         public Assembly LoadAssembly(string path)
         {
             if (!File.Exists(path)) { Log.WriteLine("add-in assembly not found: " + path); return null; }
-            var known = assemblies.FirstOrDefault(a => string.Equals(SafeLocation(a), path, StringComparison.OrdinalIgnoreCase));
-            if (known != null) return known;
             probeDirs.Add(Path.GetDirectoryName(path));
             try
             {
@@ -102,11 +98,10 @@ namespace RevitHost
             var loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name);
             if (loaded != null) return loaded;
             foreach (var dir in probeDirs.ToList())
-                foreach (var ext in new[] { ".dll", ".exe" })
-                {
-                    var p = Path.Combine(dir, name + ext);
-                    if (File.Exists(p)) { try { return Assembly.LoadFrom(p); } catch (Exception) { } }
-                }
+            {
+                var p = Path.Combine(dir, name + ".dll");
+                if (File.Exists(p)) { try { return Assembly.LoadFrom(p); } catch (Exception) { } }
+            }
             return null;
         }
 
@@ -174,30 +169,12 @@ namespace RevitHost
             return null;
         }
 
-        public IEnumerable<string> CommandNames()
-        {
-            foreach (var a in assemblies)
-            {
-                Type[] types;
-                try { types = a.GetTypes(); }
-                catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
-                foreach (var t in types.Where(t => typeof(IExternalCommand).IsAssignableFrom(t) && !t.IsAbstract).OrderBy(t => t.FullName))
-                    yield return t.FullName;
-            }
-        }
-
         /// <summary>Creates the command and calls Execute; prints "Result: X", the message and what the command left behind.</summary>
         public Result? RunCommand(string fullName, UIApplication uiApp)
         {
             Log.WriteLine("Command " + fullName);
             var type = FindCommandType(fullName);
-            if (type == null)
-            {
-                Log.WriteLine("  command class not found: " + fullName);
-                var known = CommandNames().ToList();
-                if (known.Count > 0) Log.WriteLine("  external commands in the add-in: " + string.Join(", ", known));
-                return null;
-            }
+            if (type == null) { Log.WriteLine("  command class not found: " + fullName); return null; }
             var ta = type.GetCustomAttributes(typeof(TransactionAttribute), false).OfType<TransactionAttribute>().FirstOrDefault();
             Log.WriteLine("  transaction mode: " + (ta == null ? "(no Transaction attribute: the host would refuse this command)" : ta.Mode.ToString()));
             IExternalCommand command;
@@ -211,11 +188,10 @@ namespace RevitHost
             var app = uiApp.Application;
             int journalBefore = app.JournalComments.Count;
             string message = string.Empty;
-            var elements = new ElementSet();
             Result? result = null;
             try
             {
-                result = command.Execute(new ExternalCommandData(uiApp), ref message, elements);
+                result = command.Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
                 Log.WriteLine("  Result: " + result);
             }
             catch (Exception ex)
@@ -224,7 +200,6 @@ namespace RevitHost
                 WriteException(Log, ex, "    ");
             }
             Log.WriteLine("  message: " + (message == null ? "(null)" : "\"" + message + "\""));
-            if (!elements.IsEmpty) Log.WriteLine("  elements: " + string.Join(", ", elements.Select(e => "#" + e.Id + " \"" + e.Name + "\"")));
             foreach (var c in app.JournalComments.Skip(journalBefore)) Log.WriteLine("  journal: " + c.Replace("\n", "\n           "));
             var uidoc = uiApp.ActiveUIDocument;
             if (uidoc != null)
@@ -291,7 +266,5 @@ namespace RevitHost
             var stack = (innermost.StackTrace ?? "").Split('\n').Select(s => s.TrimEnd()).Where(s => s.Length > 0).Take(12).ToList();
             foreach (var s in stack) w.WriteLine(indent + "  " + s.Trim());
         }
-
-        static string SafeLocation(Assembly a) { try { return a.Location; } catch (Exception) { return ""; } }
     }
 }

@@ -29,8 +29,6 @@ namespace RevitHost
             timer.Start();
         }
 
-        public int Answered { get; private set; }
-
         void Tick()
         {
             List<Form> forms;
@@ -52,7 +50,6 @@ namespace RevitHost
                     log.WriteLine("  [dialog] typed \"" + openFile + "\"");
                 }
                 log.WriteLine("  [dialog] answered \"" + f.Text + "\" with " + (accept != null ? "\"" + accept.Text + "\"" : "close"));
-                Answered++;
                 try
                 {
                     if (accept != null) accept.PerformClick(); else f.Close();
@@ -63,20 +60,15 @@ namespace RevitHost
             foreach (var gone in seen.Keys.Where(k => k.IsDisposed).ToList()) seen.Remove(gone);
         }
 
-        /// <summary>The message text: the dialog's labels, or its private text field (Mono's message box draws its text itself).</summary>
+        /// <summary>The message text: the dialog's labels, or the private msgbox_text field of Mono's message box (it draws its text itself).</summary>
         static string Body(Form f)
         {
             var texts = new List<string>();
             void Walk(Control c) { foreach (Control x in c.Controls) { if (x is Label && !string.IsNullOrEmpty(x.Text)) texts.Add(x.Text); Walk(x); } }
             try { Walk(f); } catch (Exception) { }
-            if (texts.Count == 0)
-            {
-                for (var t = f.GetType(); t != null && t != typeof(Form); t = t.BaseType)
-                    foreach (var fi in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                        if (fi.FieldType == typeof(string) && fi.Name.IndexOf("text", StringComparison.OrdinalIgnoreCase) >= 0
-                            && fi.GetValue(f) is string s && s.Length > 0 && s != f.Text)
-                            texts.Add(s);
-            }
+            if (texts.Count == 0 && f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) is string text
+                && text.Length > 0 && text != f.Text)
+                texts.Add(text);
             return texts.Count == 0 ? "" : ": " + string.Join(" / ", texts.Select(s => s.Replace("\r", "").Replace("\n", "\\n")));
         }
 

@@ -51,13 +51,13 @@ namespace RevitHost
                     if (!fi.UpOrientation.IsAlmostEqualTo(XYZ.BasisZ, 1e-9)) line += " up=" + V(fi.UpOrientation);
                     if (fi.IsFaceBased) line += " face-based";
                     if (fi.Mirrored) line += " mirrored";
-                    line += " host=" + Ref(doc, fi.Host);
+                    line += " host=" + Ref(fi.Host);
                     break;
                 case HostObject h:
                     if (h.BoxMin != null) line += " box " + Mm(h.BoxMin) + ".." + Mm(h.BoxMax);
                     break;
                 case Level l:
-                    line += " elevation=" + N(ModelLoader.FeetToMm(l.Elevation)) + " mm";
+                    line += " elevation=" + N(l.Elevation * ModelLoader.MmPerFoot, 1) + " mm";
                     break;
                 case RevitLinkInstance li:
                     var ld = li.GetLinkDocument();
@@ -77,7 +77,7 @@ namespace RevitHost
                     line += " symbols=[" + string.Join(", ", f.GetFamilySymbolIds().Select(doc.GetElement).Where(x => x != null).Select(x => "\"" + x.Name + "\"")) + "]";
                     break;
             }
-            if (e.LevelId != ElementId.InvalidElementId && !(e is Level)) line += " level=" + Ref(doc, doc.GetElement(e.LevelId));
+            if (e.LevelId != ElementId.InvalidElementId && !(e is Level)) line += " level=" + Ref(doc.GetElement(e.LevelId));
             if (doc.IsWorkshared && e.WorksetId != WorksetId.InvalidWorksetId)
                 line += " workset=\"" + (doc.GetWorksetTable().GetWorkset(e.WorksetId)?.Name ?? e.WorksetId.ToString()) + "\"";
             if (!string.IsNullOrEmpty(e.Owner)) line += " owner=" + e.Owner;
@@ -119,12 +119,13 @@ namespace RevitHost
             return v.ToString();
         }
 
-        static string Ref(Document doc, Element e) => e == null ? "-" : "#" + e.Id + " \"" + e.Name + "\"";
+        static string Ref(Element e) => e == null ? "-" : "#" + e.Id + " \"" + e.Name + "\"";
         static string B(bool b) => b ? "yes" : "no";
-        static string N(double d) => Math.Round(d, 1).ToString("0.#", Inv);
-        /// <summary>A point in feet shown in mm.</summary>
-        public static string Mm(XYZ p) => p == null ? "-" : "(" + N(ModelLoader.FeetToMm(p.X)) + ", " + N(ModelLoader.FeetToMm(p.Y)) + ", " + N(ModelLoader.FeetToMm(p.Z)) + ")";
-        static string V(XYZ v) => v == null ? "-" : "(" + R(v.X) + ", " + R(v.Y) + ", " + R(v.Z) + ")";
-        static string R(double d) { var r = Math.Round(d, 4); return (r == 0 ? 0 : r).ToString("0.####", Inv); }
+        /// <summary>A point in feet shown in mm (one decimal).</summary>
+        static string Mm(XYZ p) => V(p, ModelLoader.MmPerFoot, 1);
+        /// <summary>A vector (four decimals), its coordinates multiplied by scale.</summary>
+        static string V(XYZ v, double scale = 1, int decimals = 4) =>
+            v == null ? "-" : "(" + N(v.X * scale, decimals) + ", " + N(v.Y * scale, decimals) + ", " + N(v.Z * scale, decimals) + ")";
+        static string N(double d, int decimals) { var r = Math.Round(d, decimals); return (r == 0 ? 0 : r).ToString("0." + new string('#', decimals), Inv); }
     }
 }
