@@ -9,11 +9,10 @@
 //   Family f   = doc.AddFamily("POV", BuiltInCategory.OST_GenericModel);
 //   FamilySymbol s = doc.AddSymbol(f, "POV 100x100");                        // s.AddParameter (type), s.AddInstanceParameter (copied to instances)
 //   FamilyInstance i = doc.AddFamilyInstance(s, point, rotationRadians, host: w, level: lv);
-//   i.AddParameter("Width_", StorageType.Double, 0.328, sharedGuid: g); i.SetIfcGuid("2xY..."); i.SetOrientation(hand, facing); i.SetMirrored(true);
+//   i.AddParameter("Width_", StorageType.Double, 0.328, sharedGuid: g); i.SetIfcGuid("2xY..."); i.SetMirrored(true);
 //   RevitLinkInstance link = doc.AddLink(linkDoc, transform, "Link.rvt");
 //   View3D v = doc.AddView3D("{3D}"); View p = doc.AddView("Level 1", ViewType.FloorPlan); doc.ActiveView = v;
 //   Workset ws = doc.AddWorkset("Shared", isOpen: true, isEditable: true); element.SetWorkset(ws.Id); element.Owner = "bob";
-//   doc.Application.RegisterFamilyFile(path, fam => ...)   // what LoadFamily(path) loads
 //   doc.PostFailure(text, FailureSeverity.Warning|Error, ids)  // a failure the open transaction's Commit processes
 using System;
 using System.Collections;
@@ -112,52 +111,27 @@ namespace Autodesk.Revit.DB
         public WorksetTable GetWorksetTable() => new WorksetTable(this);
 
         /// <summary>
-        /// Loads the family file registered with Application.RegisterFamilyFile (or an existing file: one symbol named like the file).
-        /// A family of that name already present is reloaded only when the options agree (OnFamilyFound); then false.
+        /// Loads an existing family file as a family with one symbol named like the file. A family of that name already
+        /// present is kept (and given that symbol when it lacks it) only when the options agree (OnFamilyFound); else false.
         /// </summary>
         public bool LoadFamily(string filename, IFamilyLoadOptions familyLoadOptions, out Family family)
         {
             family = null;
             EnsureModifiable(null);
-            var builder = Application.FindFamilyFile(filename);
-            if (builder == null && !System.IO.File.Exists(filename)) return false;
+            if (!System.IO.File.Exists(filename)) return false;
             string famName = System.IO.Path.GetFileNameWithoutExtension(filename);
             var existing = Elements.OfType<Family>().FirstOrDefault(f => f.Name == famName);
-            if (existing != null)
+            if (existing == null)
             {
-                bool inUse = Elements.OfType<FamilyInstance>().Any(i => i.Symbol?.Family == existing);
-                bool overwrite = false;
-                if (familyLoadOptions == null || !familyLoadOptions.OnFamilyFound(inUse, out overwrite)) return false;
-                var fresh = BuildFamily(famName, builder, detached: true);
-                foreach (var s in fresh.Item2)
-                {
-                    var old = existing.Symbols().FirstOrDefault(x => x.Name == s.Name);
-                    if (old == null) { s.Family = existing; AddElement(s); existing.symbolIds.Add(s.Id); continue; }
-                    foreach (var p in s.parameters)
-                        if (overwrite || old.LookupParameter(p.Definition.Name) == null) old.AddParameter(p.Definition.Name, p.StorageType, Value(p), p.IsShared ? p.GUID : (Guid?)null, ((InternalDefinition)p.Definition).BuiltInParameter, p.IsReadOnly, p.Definition.GetDataType(), null, p.Definition.GetGroupTypeId());
-                    old.instanceParameters = s.instanceParameters;
-                    old.defaultSize = s.defaultSize;
-                }
-                family = existing;
+                family = AddFamily(famName, BuiltInCategory.OST_GenericModel);
+                AddSymbol(family, famName);
                 return true;
             }
-            family = BuildFamily(famName, builder, detached: false).Item1;
+            bool inUse = Elements.OfType<FamilyInstance>().Any(i => i.Symbol?.Family == existing);
+            if (familyLoadOptions == null || !familyLoadOptions.OnFamilyFound(inUse, out bool overwrite)) return false;
+            if (!existing.Symbols().Any(x => x.Name == famName)) AddSymbol(existing, famName);
+            family = existing;
             return true;
-        }
-        static object Value(Parameter p) => p.StorageType == StorageType.String ? (object)p.AsString() : p.StorageType == StorageType.Double ? p.AsDouble()
-            : p.StorageType == StorageType.Integer ? (object)p.AsInteger() : p.AsElementId();
-
-        Tuple<Family, List<FamilySymbol>> BuildFamily(string famName, Action<Family> builder, bool detached)
-        {
-            var fam = AddFamily(famName, BuiltInCategory.OST_GenericModel);
-            if (builder != null) builder(fam); else AddSymbol(fam, famName);
-            var symbols = fam.Symbols().ToList();
-            if (detached)
-            {
-                foreach (var s in symbols) elements.Remove(s.Id.Value);
-                elements.Remove(fam.Id.Value);
-            }
-            return Tuple.Create(fam, symbols);
         }
 
         public override string ToString() => Title;
@@ -185,13 +159,13 @@ namespace Autodesk.Revit.DB
 
         // ---- construction API ----
         /// <summary>Registers an element (new id from 100000 up, unique id computed from title and id).</summary>
-        public T AddElement<T>(T element, string uniqueId = null) where T : Element
+        public T AddElement<T>(T element) where T : Element
         {
             long id = nextId++;
             element.Id = new ElementId(id);
             element.Document = this;
             element.deleted = false;
-            element.UniqueId = uniqueId ?? MakeUniqueId(id);
+            element.UniqueId = MakeUniqueId(id);
             if (element.worksetId == WorksetId.InvalidWorksetId && IsWorkshared && activeWorksetId != WorksetId.InvalidWorksetId)
                 element.worksetId = activeWorksetId;
             elements[id] = element;
@@ -205,21 +179,21 @@ namespace Autodesk.Revit.DB
                 return g.ToString() + "-" + id.ToString("x8");
             }
         }
-        public Level AddLevel(string name, double elevationFeet, string uniqueId = null)
+        public Level AddLevel(string name, double elevationFeet)
         {
             var l = new Level { name = name, elevation = elevationFeet, category = Settings.Categories.get_Item(BuiltInCategory.OST_Levels) };
-            AddElement(l, uniqueId);
+            AddElement(l);
             l.AddParameter("Elevation", StorageType.Double, elevationFeet, builtIn: BuiltInParameter.INVALID, readOnly: false, group: GroupTypeId.Constraints);
             return l;
         }
         /// <summary>A box-shaped host element; Wall/Floor/Ceiling/RoofBase for those categories, else HostObject.</summary>
-        public HostObject AddHost(BuiltInCategory category, string name, XYZ min, XYZ max, Level level = null, string uniqueId = null)
+        public HostObject AddHost(BuiltInCategory category, string name, XYZ min, XYZ max, Level level = null)
         {
             HostObject h = category == BuiltInCategory.OST_Walls ? new Wall() : category == BuiltInCategory.OST_Floors ? new Floor()
                 : category == BuiltInCategory.OST_Ceilings ? new Ceiling() : category == BuiltInCategory.OST_Roofs ? (HostObject)new RoofBase() : new HostObject();
             h.name = name ?? string.Empty; h.category = Settings.Categories.get_Item(category); h.SetBox(min, max);
             h.levelId = level?.Id ?? ElementId.InvalidElementId;
-            AddElement(h, uniqueId);
+            AddElement(h);
             AddStandardParameters(h);
             return h;
         }
@@ -228,59 +202,59 @@ namespace Autodesk.Revit.DB
             e.AddParameter("Comments", StorageType.String, string.Empty, builtIn: BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS, group: GroupTypeId.IdentityData);
             e.AddParameter("Mark", StorageType.String, string.Empty, builtIn: BuiltInParameter.ALL_MODEL_MARK, group: GroupTypeId.IdentityData);
         }
-        public Family AddFamily(string name, BuiltInCategory category, string uniqueId = null)
+        public Family AddFamily(string name, BuiltInCategory category)
         {
             var f = new Family { name = name ?? string.Empty, category = Settings.Categories.get_Item(category) };
-            return AddElement(f, uniqueId);
+            return AddElement(f);
         }
-        public FamilySymbol AddSymbol(Family family, string name, string uniqueId = null)
+        public FamilySymbol AddSymbol(Family family, string name)
         {
             var s = new FamilySymbol { name = name ?? string.Empty, Family = family, category = family.category };
-            AddElement(s, uniqueId);
+            AddElement(s);
             family.symbolIds.Add(s.Id);
             s.AddParameter("Type Name", StorageType.String, s.name, builtIn: BuiltInParameter.ALL_MODEL_TYPE_NAME, readOnly: true, group: GroupTypeId.IdentityData);
             return s;
         }
         /// <summary>An instance at the point, rotated about Z by rotation (radians): hand = (cos, sin, 0), facing = (-sin, cos, 0).</summary>
         public FamilyInstance AddFamilyInstance(FamilySymbol symbol, XYZ point, double rotation = 0, Element host = null, Level level = null,
-            string name = null, string uniqueId = null)
+            string name = null)
         {
-            var i = NewInstance(symbol, point, level, uniqueId);
+            var i = NewInstance(symbol, point, level);
             if (name != null) i.name = name;
             i.hand = new XYZ(Math.Cos(rotation), Math.Sin(rotation), 0);
             i.facing = new XYZ(-Math.Sin(rotation), Math.Cos(rotation), 0);
             i.hostId = host?.Id ?? ElementId.InvalidElementId;
             return i;
         }
-        internal FamilyInstance NewInstance(FamilySymbol symbol, XYZ point, Level level, string uniqueId)
+        internal FamilyInstance NewInstance(FamilySymbol symbol, XYZ point, Level level)
         {
             if (symbol == null) throw new Exceptions.ArgumentNullException("symbol");
             var i = new FamilyInstance { name = symbol.Name, category = symbol.category, typeId = symbol.Id, point = point ?? XYZ.Zero };
             i.levelId = level?.Id ?? ElementId.InvalidElementId;
-            AddElement(i, uniqueId);
+            AddElement(i);
             AddStandardParameters(i);
             if (level != null) i.AddParameter("Level", StorageType.ElementId, level.Id, builtIn: BuiltInParameter.FAMILY_LEVEL_PARAM, readOnly: true, group: GroupTypeId.Constraints);
             foreach (var t in symbol.instanceParameters) Element.Upsert(i.parameters, t.CopyFor(i));
             return i;
         }
-        public RevitLinkInstance AddLink(Document linkDocument, Transform transform, string name = null, string uniqueId = null)
+        public RevitLinkInstance AddLink(Document linkDocument, Transform transform, string name = null)
         {
             linkDocument.IsLinked = true;
             var l = new RevitLinkInstance { name = name ?? linkDocument.Title, linkDocument = linkDocument, transform = transform.Copy(),
                 category = Settings.Categories.get_Item(BuiltInCategory.OST_RvtLinks) };
-            return AddElement(l, uniqueId);
+            return AddElement(l);
         }
-        public View3D AddView3D(string name, bool isPerspective = false, bool isTemplate = false, bool isLocked = false, string uniqueId = null)
+        public View3D AddView3D(string name, bool isPerspective = false, bool isTemplate = false, bool isLocked = false)
         {
             var v = new View3D { name = name ?? string.Empty, isPerspective = isPerspective, isTemplate = isTemplate, isLocked = isLocked,
                 category = Settings.Categories.get_Item(BuiltInCategory.OST_Views) };
-            return AddElement(v, uniqueId);
+            return AddElement(v);
         }
-        public View AddView(string name, ViewType viewType, bool isTemplate = false, string uniqueId = null)
+        public View AddView(string name, ViewType viewType, bool isTemplate = false)
         {
-            if (viewType == ViewType.ThreeD) return AddView3D(name, false, isTemplate, false, uniqueId);
+            if (viewType == ViewType.ThreeD) return AddView3D(name, false, isTemplate, false);
             var v = new View { name = name ?? string.Empty, viewType = viewType, isTemplate = isTemplate, category = Settings.Categories.get_Item(BuiltInCategory.OST_Views) };
-            return AddElement(v, uniqueId);
+            return AddElement(v);
         }
         /// <summary>A user workset (ids from 1); the first one added becomes the active workset.</summary>
         public Workset AddWorkset(string name, bool isOpen = true, bool isEditable = true, string owner = null)
@@ -290,7 +264,6 @@ namespace Autodesk.Revit.DB
             if (activeWorksetId == WorksetId.InvalidWorksetId) activeWorksetId = w.Id;
             return w;
         }
-        public void SetActiveWorkset(WorksetId id) { activeWorksetId = id; }
         public IList<Workset> Worksets => worksets.AsReadOnly();
 
         // ---- snapshots for transactions ----
@@ -442,7 +415,7 @@ namespace Autodesk.Revit.Creation
             Element host = face.Owner;
             if (host != null && host.Document != doc) throw new Exceptions.ArgumentException("The face does not belong to an element of this document.");
             var level = host?.LevelId != null && host.Document == doc ? doc.GetElement(host.LevelId) as Level : null;
-            var inst = doc.NewInstance(symbol, p, level, null);
+            var inst = doc.NewInstance(symbol, p, level);
             inst.faceBased = true; inst.up = n; inst.hand = hand; inst.facing = n.CrossProduct(hand).Normalize();
             if (host == null || !host.IsValidObject)
                 doc.PostFailure("Can't place \"" + symbol.Name + "\": its host face no longer exists in the document.", FailureSeverity.Error, new[] { inst.Id });

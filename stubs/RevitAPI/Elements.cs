@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's API (Autodesk.Revit.DB elements): plain, in-memory; not the host itself.
 // Construction API (no transaction needed): Element.AddParameter / SetIfcGuid / SetOwner / SetWorkset,
-// FamilySymbol.AddInstanceParameter, FamilyInstance.SetOrientation / SetMirrored / SetSize;
+// FamilySymbol.AddInstanceParameter, FamilyInstance.SetMirrored;
 // elements themselves are made through Document.Add* (see Document.cs).
 using System;
 using System.Collections.Generic;
@@ -91,7 +91,6 @@ namespace Autodesk.Revit.DB
         public string Owner { get => owner; set => owner = value; }
         public void SetWorkset(WorksetId id) { worksetId = id ?? WorksetId.InvalidWorksetId; }
         public void SetLevel(Level level) { levelId = level?.Id ?? ElementId.InvalidElementId; }
-        public void SetCategory(BuiltInCategory bic) { category = Document?.Settings.Categories.get_Item(bic); }
         public override string ToString() => GetType().Name + " " + Id + " \"" + Name + "\"";
     }
 
@@ -171,7 +170,6 @@ namespace Autodesk.Revit.DB
     public class FamilySymbol : ElementType
     {
         internal List<Parameter> instanceParameters = new List<Parameter>();
-        internal XYZ defaultSize;
         public Family Family { get; internal set; }
         /// <summary>Symbols are always active here (nothing deactivates one).</summary>
         public bool IsActive => true;
@@ -183,8 +181,6 @@ namespace Autodesk.Revit.DB
             return Upsert(instanceParameters, new Parameter(null, name, storageType, value, sharedGuid ?? Guid.Empty, builtIn, readOnly, spec, unit, group, visible));
         }
         public IList<Parameter> InstanceParameterTemplates => instanceParameters.AsReadOnly();
-        /// <summary>Construction API: box size (feet; X along hand, Y along facing, Z up) used when instances have no size parameters.</summary>
-        public void SetDefaultSize(XYZ size) { defaultSize = size; }
     }
 
     public abstract class Location { }
@@ -200,7 +196,7 @@ namespace Autodesk.Revit.DB
     /// <summary>
     /// A placed symbol: point, orientation (hand = local X, facing = local Y, up = local Z), host, mirrored flag.
     /// Its geometry is a box in that frame sized from its size parameters (width/length/height/radius/diameter,
-    /// by name, instance first then symbol), else SetSize / the symbol's default size, else 0.5 ft per side.
+    /// by name, instance first then symbol), else 0.5 ft per side.
     /// Non-face-based: X and Z centred, Y from 0 to length. Face-based (up = face normal): X, Y centred, Z from -depth to 0.
     /// </summary>
     public class FamilyInstance : Element
@@ -208,7 +204,6 @@ namespace Autodesk.Revit.DB
         internal XYZ point = XYZ.Zero, hand = XYZ.BasisX, facing = XYZ.BasisY, up = XYZ.BasisZ;
         internal bool mirrored, faceBased;
         internal ElementId hostId = ElementId.InvalidElementId;
-        internal XYZ size;
         readonly LocationPoint location;
         public FamilyInstance() { location = new LocationPoint(this); }
 
@@ -230,16 +225,8 @@ namespace Autodesk.Revit.DB
         }
 
         // ---- construction API ----
-        public void SetOrientation(XYZ handOrientation, XYZ facingOrientation)
-        {
-            hand = handOrientation.Normalize(); facing = facingOrientation.Normalize();
-            var z = hand.CrossProduct(facing);
-            up = z.GetLength() < 1e-9 ? XYZ.BasisZ : (mirrored ? z.Negate() : z).Normalize();
-        }
         /// <summary>Mirrors the instance: the flag changes and the hand orientation flips (facing and up stay).</summary>
         public void SetMirrored(bool isMirrored) { if (isMirrored != mirrored) hand = hand.Negate(); mirrored = isMirrored; }
-        /// <summary>Box size in feet (X along hand, Y along facing, Z up); overrides size parameters.</summary>
-        public void SetSize(XYZ sizeFeet) { size = sizeFeet; }
 
         double SizeFromParameters(params string[] keys)
         {
@@ -259,13 +246,11 @@ namespace Autodesk.Revit.DB
         /// <summary>Local box size (feet): X width, Y length, Z height.</summary>
         public XYZ GetBoxSize()
         {
-            if (size != null) return size;
             double w = SizeFromParameters("width", "diameter", "radius");
             double l = SizeFromParameters("length", "depth", "thickness");
             double h = SizeFromParameters("height", "diameter", "radius");
-            var d = Symbol?.defaultSize;
             const double small = 0.5;
-            return new XYZ(w > 0 ? w : d?.X ?? small, l > 0 ? l : d?.Y ?? small, h > 0 ? h : d?.Z ?? small);
+            return new XYZ(w > 0 ? w : small, l > 0 ? l : small, h > 0 ? h : small);
         }
 
         internal override List<GeometryObject> BuildGeometry()

@@ -67,14 +67,6 @@ namespace Autodesk.Revit.ApplicationServices
         public DocumentSet Documents { get; } = new DocumentSet();
         public List<string> JournalComments { get; } = new List<string>();
         public string Username { get; set; } = Environment.UserName;
-        readonly Dictionary<string, Action<Family>> familyFiles = new Dictionary<string, Action<Family>>(StringComparer.OrdinalIgnoreCase);
-        /// <summary>Construction API: what Document.LoadFamily(path) loads; build adds symbols (Document.AddSymbol) to the new family.</summary>
-        public void RegisterFamilyFile(string path, Action<Family> build) { familyFiles[System.IO.Path.GetFullPath(path)] = build ?? (f => f.Document.AddSymbol(f, f.Name)); }
-        internal Action<Family> FindFamilyFile(string path)
-        {
-            if (string.IsNullOrEmpty(path)) return null;
-            try { return familyFiles.TryGetValue(System.IO.Path.GetFullPath(path), out var b) ? b : null; } catch (System.Exception) { return null; }
-        }
         /// <summary>Records the comment (without a time stamp: the add-in asks for none).</summary>
         public void WriteJournalComment(string comment, bool timeStamp) { JournalComments.Add(comment); }
     }

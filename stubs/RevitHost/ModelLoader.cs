@@ -101,7 +101,7 @@ namespace RevitHost
     {
         public const double MmPerFoot = 304.8;
 
-        /// <summary>Opens the model file into a new Application (not Application.Current).</summary>
+        /// <summary>Opens the model file into a new Application.</summary>
         public static LoadedModel Load(string path)
         {
             if (path == null) throw new ArgumentNullException(nameof(path));
