@@ -833,13 +833,11 @@ namespace RevitPOVPlugIn
         /// </summary>
         public bool writeDataToPOVs(DataTable _dTable)
         {
-            bool result = false;
+            bool result = true;
             try
             {
                 if (m_POVTransaction.HasStarted() && m_POVTransaction.GetName() == CPovSettings.POVCreateTransactionName)
                 {
-                    // result starts false and &= keeps it false, so this branch never makes the
-                    // method report success.
                     result &= deleteDummy();
                     if (m_voidInsList.Count > 0)
                     {
@@ -1648,9 +1646,9 @@ namespace RevitPOVPlugIn
                 {
                     BWOTrace.WriteLine("Get Element UId :" + povGuid);
                     Element elem = ActiveDoc.GetElement(povGuid);
-                    // GetElement returns null for an unknown UniqueId, and this line needs elem to
-                    // be non-null.
-                    if (elem.Id != ElementId.InvalidElementId)
+                    // GetElement returns null for a UniqueId that is not in the open document, such
+                    // as a linked provision's.
+                    if (elem != null && elem.Id != ElementId.InvalidElementId)
                     {
                         if (CommonUtil.permissionToEdit(Doc, elem.UniqueId))
                         {
@@ -2275,6 +2273,7 @@ namespace RevitPOVPlugIn
                     if (m_dummyPOVInstList.Count > 0)
                     {
                         Doc.Delete(m_dummyPOVInstList);
+                        m_dummyPOVInstList.Clear();
                         result = true;
                     }
                     else
@@ -2846,9 +2845,8 @@ namespace RevitPOVPlugIn
                 foreach (Document doc in Doc.Application.Documents)
                 {
                     string linkName = _dRow[(int)PovTableColumns.DocName].ToString();
-                    // Contains tolerates titles stored with or without the file extension. The
-                    // last matching document wins.
-                    if (linkName.Contains(doc.Title)) // sometimes it is 'TemplateName.rvt' ..sometimes 'TemplateName'
+                    // The stored name is the title with or without the file extension.
+                    if (linkName == doc.Title || System.IO.Path.GetFileNameWithoutExtension(linkName) == doc.Title) // sometimes it is 'TemplateName.rvt' ..sometimes 'TemplateName'
                     {
                         povElem = doc.GetElement(povguid);
                     }

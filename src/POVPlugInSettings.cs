@@ -88,6 +88,9 @@ namespace RevitPOVPlugIn
             catch (Exception)
             {
                 WinForms.MessageBox.Show(Resources.POVPlugin_021, Resources.POVPlugin_009);
+                // Without a readable default file the current settings hold just the mandatory columns.
+                m_xmlDbCurrent = new SettingsXMLDB();
+                AddDefaultColumns();
             }
         }
 
@@ -447,10 +450,16 @@ namespace RevitPOVPlugIn
                     m_xmlDbCurrent.Version = CPovSettings.PFVAssemblyVersion;
                     m_xmlDbCurrent.Format = CPovSettings.PFVSettingsFormatVersion;
                     // A project override goes to its own file. The language is still written to
-                    // the default file, since readLanguage only reads the default.
+                    // the default file, since readLanguage only reads the default; a default that is
+                    // still the same object as current is read again first, so it keeps its own
+                    // columns and statuses.
                     if (settings.IsProjectOverride)
                     {
                         m_xmlDbCurrent.saveToFile(settings.settingsConfProjectBrowsePath);
+                        if (m_xmlDbDefault == m_xmlDbCurrent)
+                        {
+                            m_xmlDbDefault = m_xmlDbDefault.fromXmlFile<SettingsXMLDB>(m_xmlDbFilePathDefault);
+                        }
                         writeLanguage(settings.selectedLanguage.Text2);
                     }
                     else

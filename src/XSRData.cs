@@ -838,8 +838,8 @@ namespace RevitPOVPlugIn
                                     // is static, so all XSRData instances share one window key.
                                     if (WindowManager.Instance.ShowWindow(previewWindow, previewWindowVM, m_VmId, true) == true)
                                     {
-                                        _dRow[XsrTableColumns.Status.ToString()]    = status;
-                                        _dRow[XsrTableColumns.Comments.ToString()]  = comments;
+                                        _dRow[XsrTableColumns.Status.ToString()]    = previewWindowVM.SelectedStatus?.Description ?? status;
+                                        _dRow[XsrTableColumns.Comments.ToString()]  = previewWindowVM.Comment;
                                     }
                                 }
                                 else
@@ -907,13 +907,11 @@ namespace RevitPOVPlugIn
                 foreach (Document doc in Doc.Application.Documents)
                 {
                     string docName = _dRow[XsrTableColumns.DocName.ToString()].ToString();
-                    // Documents are matched by a substring of the stored name. When several
-                    // documents match, the last one wins.
-                    if (docName.Contains(doc.Title))
+                    // Documents are matched by their whole title.
+                    if (docName == doc.Title)
                     {
-                        // GetElement with a string looks the element up by its unique id, so this
-                        // works only when POVUID holds such an id.
-                        elem = doc.GetElement(povUId);
+                        // POVUID holds the IFC GUID, so the element is found by its id in POVID.
+                        elem = doc.GetElement(ElemId.Create(Convert.ToInt64(_dRow[XsrTableColumns.POVID.ToString()])));
                     }
                 }
             }

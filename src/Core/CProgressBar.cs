@@ -88,9 +88,9 @@ namespace RevitPOVPlugIn.Core
                 return true;
 
             m_currentValue++;
-            // Steps are counted from the absolute value. Example: stepSize 3 completes a step at
-            // values 3, 6 and 9.
-            m_numStepsDone = m_currentValue / m_stepSize;
+            // Steps are counted from the start value. Example: start 0 and stepSize 3 complete a
+            // step at values 3, 6 and 9.
+            m_numStepsDone = (m_currentValue - m_startValue) / m_stepSize;
 
             if (m_numStepsDone > m_numStepsShown)
             {

@@ -103,7 +103,7 @@ namespace RevitPOVPlugIn.Core
         /// </summary>
         private bool writeData(DataGridView gridView, System.IO.FileInfo file)
         {
-            ExcelPackage excelPackage = new
+            using ExcelPackage excelPackage = new
                 ExcelPackage(file);
 
             m_workbook = excelPackage.Workbook;

@@ -231,7 +231,7 @@ namespace RevitPOVPlugIn.Core
                 // duplicate.
                 m_tempViews.Add(currentView.Id, view.Id);
             }
-            catch (InvalidOperationException)
+            catch (Autodesk.Revit.Exceptions.InvalidOperationException)
             {
                 return null;
             }

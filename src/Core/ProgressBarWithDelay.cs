@@ -61,8 +61,8 @@ namespace RevitPOVPlugIn.Core
             if (completenessThreshold < 0 || completenessThreshold > 100)
                 throw new ArgumentException("completenessThreshold is invalid.");
 
-            // Drops the current bar and marks the bar as not in progress, so a restart gets fresh
-            // timing and may delay again.
+            // Stops and drops the current bar and marks the bar as not in progress, so a restart
+            // gets fresh timing and may delay again.
             reset();
 
             m_startValue = startValue;
@@ -130,7 +130,10 @@ namespace RevitPOVPlugIn.Core
         protected void reset()
         {
             if (m_progressBar != null)
+            {
+                m_progressBar.stop();
                 m_progressBar = null;
+            }
 
             m_inProgress = false;
         }
@@ -161,9 +164,9 @@ namespace RevitPOVPlugIn.Core
             if (m_owner != null)
                 m_progressBar.setOwner(m_owner);
 
-            // A bar created late covers only the remaining work. Example: range 0..100 with the
-            // bar appearing at 30 gives a bar over 0..70.
-            m_progressBar.start(m_startValue, m_endValue - m_currentValue, 1,
+            // A bar created late covers only the remaining work. Example: range 10..100 with the
+            // bar appearing at 30 gives a bar over 10..80.
+            m_progressBar.start(m_startValue, m_startValue + m_endValue - m_currentValue, 1,
                 m_headerText, m_progressText, m_allowCancel);
         }
 

@@ -74,7 +74,8 @@ internal class XMLReport : Report
                 purgedDT.TableName = "POVData";
 
                 // Save file to the disk.
-                purgedDT.WriteXml(path);
+                purgedDT.WriteXml(path, XmlWriteMode.WriteSchema);
+                return true;
             }
             return false;
         }
@@ -122,7 +123,7 @@ internal class XMLReport : Report
                 if (save)
                 {
                     // Save file to the disk.
-                    dt.WriteXml(path);
+                    dt.WriteXml(path, XmlWriteMode.WriteSchema);
                 }
 
                 return true;

@@ -23,22 +23,22 @@ namespace RevitPOVPlugIn.Data
         private int m_id;
         private Guid m_guidValue;
 
-        [XmlIgnore]
+        [XmlElement]
         public XyzObject PFVLocation { get; set; }
 
-        [XmlIgnore]
+        [XmlElement]
         public XyzObject PFVDirection { get; set; }
 
-        [XmlIgnore]
+        [XmlElement]
         public XyzObject PFVFrontDirection { get; set; }
 
-        [XmlIgnore]
+        [XmlElement]
         public XyzObject VoidLocation { get; set; }
 
-        [XmlIgnore]
+        [XmlElement]
         public XyzObject VoidDirection { get; set; }
 
-        [XmlIgnore]
+        [XmlElement]
         public XyzObject VoidFrontDirection { get; set; }
 
         #region PFV XYZ StorageType.List
@@ -127,6 +127,10 @@ namespace RevitPOVPlugIn.Data
             }
         }
         #endregion
+        /// <summary>
+        /// For the XML serializer, which reads the settings back into a new object.
+        /// </summary>
+        public PFVMInstanceSettings() { }
         public PFVMInstanceSettings(Element elem)
         {
             m_id = (int)elem.Id.Value;

@@ -97,11 +97,21 @@ namespace RevitPOVPlugInUI
 			//Convert the GDI+ Bitmap to a BitmapSource that can
 			//be display in a WPF Control.
 			IntPtr hBitmap = gdiPlusBitmap.GetHbitmap();
-
-			return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-				hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty,
-				System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+			try
+			{
+				return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+					hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty,
+					System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+			}
+			finally
+			{
+				// The bitmap source holds its own copy, so the GDI bitmap is released here.
+				DeleteObject(hBitmap);
+			}
 		}
+
+		[System.Runtime.InteropServices.DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
 
 		void CreateRibbonPOVPanel(UIControlledApplication application)
 		{

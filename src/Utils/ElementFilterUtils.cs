@@ -778,9 +778,9 @@ namespace RevitPOVPlugIn.Utils
 			foreach (var provisions in openings)
 			{
 				Document tmpDocument = provisions.Document;
-				// Models are grouped by ToString, and voids are keyed by ElementId text; voids
-				// from different models that share an id collapse to the first one seen.
-				string key = tmpDocument.ToString();
+				// Models are grouped by title and voids are keyed by UniqueId, so every model is
+				// searched and voids of different models that share an ElementId stay apart.
+				string key = tmpDocument.Title;
 
 				Document tmpDocument1;
 				if (!documnetMap.TryGetValue(key, out tmpDocument1))
@@ -788,7 +788,7 @@ namespace RevitPOVPlugIn.Utils
 					documnetMap.Add(key, tmpDocument);
 				}
 
-				string key1 = provisions.Id.ToString();
+				string key1 = provisions.UniqueId;
 				FamilyInstance famillyInstance;
 				if (!prokisionMap.TryGetValue(key1, out famillyInstance))
 				{
@@ -808,7 +808,7 @@ namespace RevitPOVPlugIn.Utils
 				FamilyInstance famillyInstance1;
 				// Only elements that were in the passed-in list are kept, so voids met in a model
 				// but not offered are skipped.
-				if (prokisionMap.TryGetValue(provision1.Id.ToString(), out famillyInstance1))
+				if (prokisionMap.TryGetValue(provision1.UniqueId, out famillyInstance1))
 				{
 					elementFromList.Add(famillyInstance1);
 				}
@@ -945,11 +945,11 @@ namespace RevitPOVPlugIn.Utils
 					_family = loadFamily(_path, _document);
 				}
 
-				// Throws when the family is neither in the model nor loadable, since loadFamily
+				// No symbol when the family is neither in the model nor loadable, since loadFamily
 				// returns null on failure.
-				ISet<ElementId> idSet = _family.GetFamilySymbolIds();
+				ISet<ElementId> idSet = _family?.GetFamilySymbolIds();
 
-				if (idSet.Count > 0)
+				if (idSet?.Count > 0)
 					symbol = _document.GetElement(idSet.First()) as FamilySymbol;
 
 				return symbol;

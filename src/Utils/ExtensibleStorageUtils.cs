@@ -12,14 +12,14 @@ namespace RevitPOVPlugIn.Utils
     class ExtensibleStorageUtils
     {
         /// <summary>
-        /// Reuses the schema registered under the guid only if its name matches; otherwise builds a
-        /// new one with a single string field. Returns false when no schema or no field of that
-        /// name is available.
+        /// Reuses the schema registered under the guid only if its name matches; builds a new one
+        /// with a single string field only when the guid is free. Returns false when no schema or
+        /// no field of that name is available.
         /// </summary>
         public static bool storeDataInInstance(Autodesk.Revit.DB.FamilyInstance instance, Guid guid, string schemaName, string fileldName, string dataToStore)
         {
             Schema schema = getInstanceSchema(guid, schemaName);
-            if (schema == null)
+            if (schema == null && Schema.Lookup(guid) == null)
             {
                 schema = createSchema(guid, schemaName, fileldName);
             }
@@ -90,8 +90,7 @@ namespace RevitPOVPlugIn.Utils
         }
 
         /// <summary>
-        /// A schema registered under the guid but with another name counts as absent, so callers
-        /// may try to create a schema with a guid already in use.
+        /// A schema registered under the guid but with another name counts as absent.
         /// </summary>
         public static Schema getInstanceSchema(Guid guid, string schemaName)
         {

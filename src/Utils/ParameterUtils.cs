@@ -66,7 +66,7 @@ namespace RevitPOVPlugIn.Utils
                     isParameterExist(_famiIns, CPovProperties.MC_Installation_Elevation_V2) &&
                     isParameterExist(_famiIns, CPovProperties.MC_Installation_Elevation_abs_V2) &&
                     isParameterExist(_famiIns, CPovProperties.MC_Top_Elevation_V2) &&
-                    isParameterExist(_famiIns, CPovProperties.MC_Installation_Elevation_abs_V2))
+                    isParameterExist(_famiIns, CPovProperties.MC_Top_Elevation_abs_V2))
                 {
                     return POVVersion.version2;
                 }
@@ -274,7 +274,10 @@ namespace RevitPOVPlugIn.Utils
                     if (eId != ElementId.InvalidElementId)
                     {
                         Element pElem = _elem.Document.GetElement(eId);
-                        return pElem.Name;
+                        if (pElem != null)
+                            return pElem.Name;
+                        else
+                            return LevelParam.AsValueString();
                     }
                     else
                         return LevelParam.AsValueString();
@@ -304,7 +307,10 @@ namespace RevitPOVPlugIn.Utils
                     if (eId != ElementId.InvalidElementId)
                     {
                         Element pElem = _elem.Document.GetElement(eId);
-                        return pElem.Name;
+                        if (pElem != null)
+                            return pElem.Name;
+                        else
+                            return LevelParam.AsValueString();
                     }
                     else
                         return LevelParam.AsValueString();

@@ -327,9 +327,8 @@ namespace RevitPOVPlugIn.ViewModel
                     // if not in editing mode 
                     if (!propertiesList.IsAddingNew && !propertiesList.IsEditingItem)
                     {
-                        // Removes the current item of the view
-                        int currPosition = propertiesList.CurrentPosition;
-                        propertiesList.RemoveAt(currPosition);
+                        // Removes the item whose button was clicked
+                        propertiesList.Remove(item);
                     }                
                 }
             }

@@ -74,6 +74,7 @@ namespace RevitPOVPlugIn.ViewModel
 
         internal void IncrementProgressCounter()
         {
+            Progress++;
             var progress = Convert.ToSingle(Progress);
             var max = Convert.ToSingle(ProgressMax);
             // Float division keeps the fraction, e.g. 3 of 8 gives 37.5, which Convert.ToInt32

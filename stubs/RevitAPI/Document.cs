@@ -134,8 +134,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public override string ToString() => Title;
-
         // ---- failures ----
         /// <summary>Records a failure for the open transaction; its Commit passes it to the failures preprocessor.</summary>
         public void PostFailure(string description, FailureSeverity severity, ICollection<ElementId> failingElementIds) =>

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using OfficeOpenXml;
@@ -21,7 +22,7 @@ namespace RevitPOVPlugIn.Tests
 	/// </summary>
 	public class VoidsReportTests : IDisposable
 	{
-		private readonly LoadedModel m_model = ModelLoader.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Models", "sample.xml"));
+		private LoadedModel m_model = ModelLoader.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Models", "sample.xml"));
 		private POVReportForm m_form;
 
 		public void Dispose()
@@ -54,14 +55,17 @@ namespace RevitPOVPlugIn.Tests
 			return POVData.m_dataTable.Rows.Find(Instance(provision, document).UniqueId);
 		}
 
-		/// <summary>Reads, shows the grid, selects the provisions' rows and presses the action.</summary>
+		/// <summary>
+		/// Reads, shows the grid, selects the provisions' rows (a linked one as "name@document") and
+		/// presses the action.
+		/// </summary>
 		private List<string> Press(string action, params string[] provisions)
 		{
 			m_form = m_form ?? new POVReportForm(Read());
 			m_form.Show();
 			m_form.Grid.ClearSelection();
 			foreach (DataGridViewRow row in m_form.Grid.Rows)
-				row.Selected = provisions.Any(p => ((DataRowView)row.DataBoundItem).Row == Row(p));
+				row.Selected = provisions.Any(p => ((DataRowView)row.DataBoundItem).Row == Row(p.Split('@')[0], p.Split('@').Skip(1).FirstOrDefault()));
 			Button button = m_form.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == action);
 			return Support.AnswerDialogs(button.PerformClick);
 		}
@@ -101,6 +105,33 @@ namespace RevitPOVPlugIn.Tests
 			Assert.Equal(string.Empty, Row("POV-2")[(int)PovTableColumns.POV_ErrorOrWarnings].ToString());
 		}
 
+		/// <summary>
+		/// VOID-1 has lost its pairing, and a void of the linked model comes first among those
+		/// offered: the overlap search still looks in every model.
+		/// </summary>
+		[Fact]
+		public void ReadingPairsAVoidByOverlapWhenVoidsOfSeveralModelsAreOffered()
+		{
+			XDocument model = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Models", "sample.xml"));
+			model.Root.Elements("Document").Single(d => (string)d.Attribute("title") == "MEP").Add(
+				XElement.Parse("<Family name='Void' category='GenericModel'><Symbol name='Void'/></Family>"),
+				XElement.Parse("<Instance name='VOID-MEP' symbol='Void' location='0,0,0'><Entity schema='" + CPovSettings.POVUIDSchemaGuid
+					+ "' field='" + CPovSettings.POVUIDSchemaName + "' ref='MEP Level 0'/></Instance>"));
+			string path = Path.Combine(Path.GetTempPath(), "linked-void-" + Guid.NewGuid() + ".xml");
+			model.Save(path);
+			m_model = ModelLoader.Load(path);
+			File.Delete(path);
+			using (var t = new Transaction(Doc, "unpair"))
+			{
+				t.Start();
+				ExtensibleStorageUtils.storeDataInInstance(Instance("VOID-1"), CPovSettings.POVUIDSchemaGuid, CPovSettings.POVUIDSchemaName, CPovSettings.POVUIDSchemaName, "lost");
+				ExtensibleStorageUtils.storeDataInInstance(Instance("POV-1"), CPovSettings.VoidUIDSchemaGuid, CPovSettings.VoidUIDSchemaName, CPovSettings.VoidUIDSchemaName, "");
+				t.Commit();
+			}
+			Read();
+			Assert.Equal(Instance("VOID-1").Id.Value, Row("POV-1")[(int)PovTableColumns.VoidID]);
+		}
+
 		[Fact]
 		public void ProvisionInAClosedWorksetIsDroppedUnlessAsked()
 		{
@@ -136,6 +167,9 @@ namespace RevitPOVPlugIn.Tests
 			Move(Instance("VOID-1"), new XYZ(-1000, 0, 0));
 			Press(Resources.POVPlugin_103, "POV-1");
 			Assert.Equal(1500, Mm(((LocationPoint)Instance("POV-1").Location).Point).X, 1);
+
+			// A linked provision is not in the open document: nothing is updated and nothing fails.
+			Assert.Empty(Press(Resources.POVPlugin_103, "POV-MEP-1@MEP"));
 		}
 
 		[Fact]
@@ -177,6 +211,9 @@ namespace RevitPOVPlugIn.Tests
 			}
 			DataTable xml = new XMLReport().Open(Path.Combine(folder, "report.xml"));
 			Assert.Equal(3, xml.Rows.Count);
+			Assert.Equal(visible, xml.Columns.Cast<DataColumn>().Take(visible.Count).Select(c => c.Caption));
+			Assert.True(new XMLReport().Save(POVData.m_dataTable.Copy(), Path.Combine(folder, "table.xml")));
+			Assert.Equal(3, new XMLReport().Open(Path.Combine(folder, "table.xml")).Rows.Count);
 			Directory.Delete(folder, true);
 		}
 
