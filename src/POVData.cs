@@ -117,18 +117,15 @@ namespace RevitPOVPlugIn
                 // stored as their text form.
                 if (apara.StorageType == ((int)StorageType.String))
                 {
-                    var col = new DataColumn(apara.Name, typeof(string));
-                    dTable.Columns.Add(col);
+                    dTable.Columns.Add(new DataColumn(apara.Name, typeof(string)));
                 }
                 else if (apara.StorageType == ((int)StorageType.Double))
                 {
-                    var col = new DataColumn(apara.Name, typeof(string));
-                    dTable.Columns.Add(col);
+                    dTable.Columns.Add(new DataColumn(apara.Name, typeof(string)));
                 }
                 else
                 {
-                    var col = new DataColumn(apara.Name, typeof(string));
-                    dTable.Columns.Add(col);
+                    dTable.Columns.Add(new DataColumn(apara.Name, typeof(string)));
                 }
             }
 
@@ -984,8 +981,7 @@ namespace RevitPOVPlugIn
             if (Doc.IsWorkshared)
             {
                 WorksetTable wTable = Doc.GetWorksetTable();
-                WorksetId wsId = wTable.GetActiveWorksetId();
-                Workset ws = wTable.GetWorkset(wsId);
+                Workset ws = wTable.GetWorkset(wTable.GetActiveWorksetId());
                 // Cancel leaves the group started but creates nothing.
                 if (!ws.IsEditable)
                 {
@@ -2154,8 +2150,7 @@ namespace RevitPOVPlugIn
 
         private void CreateVoidFromPreviewDialog(DataRow dataRow)
         {
-            List<DataRow> rows = new List<DataRow>() { dataRow };
-            createVoids(rows);
+            createVoids(new List<DataRow>() { dataRow });
         }
 
         /// <summary>
@@ -2191,13 +2186,11 @@ namespace RevitPOVPlugIn
         {
             SolidOptions solidOption = new SolidOptions(ElementId.InvalidElementId, ElementId.InvalidElementId);
 
-            Solid solid = GeometryCreationUtilities.CreateExtrusionGeometry(
+            return GeometryCreationUtilities.CreateExtrusionGeometry(
                 createProfile(povElement, thickness_mm),
                 povElement.direction,
                 povElement.length_ft,
                 solidOption);
-
-            return solid;
         }
 
         public DirectShape createDummyDirectShape(
@@ -2383,8 +2376,7 @@ namespace RevitPOVPlugIn
                 }
                 else
                 {
-                    ElementId hostElemId = ElemId.Create(HostElementID);
-                    hostElem = Doc.GetElement(hostElemId);
+                    hostElem = Doc.GetElement(ElemId.Create(HostElementID));
                 }
 
                 bool bHostEditable = false;
@@ -2465,8 +2457,7 @@ namespace RevitPOVPlugIn
                         {
                             // A host that is a family instance is unjoined from the provision or
                             // its dummy, as the comment above explains.
-                            Element dummyPOVElement = getPOVInstanceInCurentDoc(dRow);
-                            unjoinGeometry(hostElem, dummyPOVElement, false);
+                            unjoinGeometry(hostElem, getPOVInstanceInCurentDoc(dRow), false);
 
                         }
                         //**********************************************************************************************************//
@@ -2756,8 +2747,7 @@ namespace RevitPOVPlugIn
             // Take the aPOV from the current document instead of the dummy when possible
             if (Convert.ToInt64(_dRow[(int)PovTableColumns.DummyID]) > 0)
             {
-                var dummyElemId = ElemId.Create(Convert.ToInt64(_dRow[(int)PovTableColumns.DummyID]));
-                Element currDocElem = Doc.GetElement(dummyElemId);
+                Element currDocElem = Doc.GetElement(ElemId.Create(Convert.ToInt64(_dRow[(int)PovTableColumns.DummyID])));
 
                 if (currDocElem != null)
                 {
@@ -2777,8 +2767,7 @@ namespace RevitPOVPlugIn
 
             if (Convert.ToInt64(_dRow[(int)PovTableColumns.DummyID]) == 0)
             {
-                var aElemId = ElemId.Create(Convert.ToInt64(_dRow[(int)PovTableColumns.POVID]));
-                Element currDocElem = Doc.GetElement(aElemId);
+                Element currDocElem = Doc.GetElement(ElemId.Create(Convert.ToInt64(_dRow[(int)PovTableColumns.POVID])));
                 if (currDocElem != null)
                 {
                     povIns = currDocElem;
