@@ -137,7 +137,7 @@ namespace RevitPOVPlugIn
             // Index 36 is the POVUID column in the order added above, so rows are keyed and found
             // by the provision's UniqueId. Adding or reordering a fixed column before it moves the
             // key to another column.
-            keyColumn[0] = dTable.Columns[36];
+            keyColumn[0] = dTable.Columns[(int)PovTableColumns.POVUID];
             dTable.PrimaryKey = keyColumn;
 
             m_dataTable = dTable;
@@ -381,7 +381,7 @@ namespace RevitPOVPlugIn
 
                 // Version 2 and 3 families store elevations in internal feet and are converted to
                 // millimetres here. Version 1 values are stored as read, without conversion.
-                if (POV.version == 2 || POV.version == 3)
+                if (POV.version == (int)POVVersion.version2 || POV.version == (int)POVVersion.version3)
                 {
                     dRow[(int)PovTableColumns.MC_Bottom_Elevation_d] = UnitUtils.feetTomm(ParameterUtils.getParameterAsDouble(PovFamilyInstance, CPovProperties.MC_Bottom_Elevation_V2));  //MC_Bottom_Elevation_d
                     dRow[(int)PovTableColumns.MC_Bottom_Elevation_abs_d] = UnitUtils.feetTomm(ParameterUtils.getParameterAsDouble(PovFamilyInstance, CPovProperties.MC_Bottom_Elevation_abs_V2)); //MC_Bottom_Elevation_abs_d
@@ -390,7 +390,7 @@ namespace RevitPOVPlugIn
                     dRow[(int)PovTableColumns.MC_Top_Elevation_d] = UnitUtils.feetTomm(ParameterUtils.getParameterAsDouble(PovFamilyInstance, CPovProperties.MC_Top_Elevation_V2));   //MC_Top_Elevation_d
                     dRow[(int)PovTableColumns.MC_Top_Elevation_abs_d] = UnitUtils.feetTomm(ParameterUtils.getParameterAsDouble(PovFamilyInstance, CPovProperties.MC_Top_Elevation_abs_V2));     //MC_Top_Elevation_abs_d
                 }
-                else if (POV.version == 1)
+                else if (POV.version == (int)POVVersion.version1)
                 {
                     dRow[(int)PovTableColumns.MC_Bottom_Elevation_d] = ParameterUtils.getParameterAsDouble(PovFamilyInstance, CPovProperties.MC_Bottom_Elevation_V1);  //MC_Bottom_Elevation_d
                     dRow[(int)PovTableColumns.MC_Bottom_Elevation_abs_d] = ParameterUtils.getParameterAsDouble(PovFamilyInstance, CPovProperties.MC_Bottom_Elevation_abs_V1); //MC_Bottom_Elevation_abs_d
@@ -499,7 +499,7 @@ namespace RevitPOVPlugIn
                 {
                     PFVFamilySettings settings = new PFVFamilySettings(PovFamilyInstance.Symbol.Family);
                     // Version 3 sleeve families are not listed as provisions of their own.
-                    bool isPipeCollar = (POV.version == 3 && settings.FamilyType == PFVFamilyType.Sleeve);
+                    bool isPipeCollar = (POV.version == (int)POVJointsVersions.PipeCollar && settings.FamilyType == PFVFamilyType.Sleeve);
 
                     if (!isPipeCollar)
                     {
