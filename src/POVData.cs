@@ -1200,39 +1200,39 @@ namespace RevitPOVPlugIn
 
                 DataRow aVoidDataRow = m_dataTable.Rows.Find(dRow[(int)PovTableColumns.POVUID]);
 
-                string voidGuid = aVoidDataRow[(int)PovTableColumns.POVUID].ToString();
-                FamilyInstance aVoidIns = null;
+                string povGuid = aVoidDataRow[(int)PovTableColumns.POVUID].ToString();
+                FamilyInstance aPOVIns = null;
                 
-                if (!string.IsNullOrEmpty(voidGuid))
+                if (!string.IsNullOrEmpty(povGuid))
                 {
-                    BWOTrace.WriteLine("Get Element Uid :" + voidGuid);
-                    Element elem = doc.GetElement(voidGuid);
+                    BWOTrace.WriteLine("Get Element Uid :" + povGuid);
+                    Element elem = doc.GetElement(povGuid);
 
                     if (elem != null)
                     {
                         if (CommonUtil.permissionToEdit(Doc, elem.UniqueId))
                         {
-                            aVoidIns = elem as FamilyInstance;
+                            aPOVIns = elem as FamilyInstance;
                         }
                     }
                 }
                 
-                if (aVoidIns != null) // if void instance is valid then only delete void instance
+                if (aPOVIns != null) // if provision instance is valid then only delete provision instance
                 {
-                    if (aVoidIns.Document.Title != Doc.Title)
+                    if (aPOVIns.Document.Title != Doc.Title)
                     {
                         return false;
                     }
 
-                    if (aVoidIns != null)
+                    if (aPOVIns != null)
                     {
-                        BWOTrace.WriteLine("Delete Element Uid :" + voidGuid);
+                        BWOTrace.WriteLine("Delete Element Uid :" + povGuid);
                         using (Transaction subTrans = new Transaction(Doc, CPovSettings.POVUpdateTransactionName))
                         {
                             subTrans.Start();
-                            if (aVoidIns != null)
+                            if (aPOVIns != null)
                             {
-                                Doc.Delete(aVoidIns.Id);
+                                Doc.Delete(aPOVIns.Id);
                             }
                             subTrans.Commit();
                         }
@@ -1600,42 +1600,41 @@ namespace RevitPOVPlugIn
         }
 
         /// <summary>
-        /// In this method the names are swapped: aPOVIns is the element found by the row's VoidUID,
-        /// looked up in the document named by VoidDocName, and aVoidIns is the element found by
-        /// POVUID in the open document. The second element is moved, resized and rotated to match
-        /// the first.
+        /// aVoidIns is the element found by the row's VoidUID, looked up in the document named by
+        /// VoidDocName, and aPOVIns is the element found by POVUID in the open document. The second
+        /// element is moved, resized and rotated to match the first.
         /// </summary>
         public bool updateSelectedPFV(DataRow dRow)
         {
             try
             {
                 Document ActiveDoc = Doc;
-                Document povDoc = Doc;
+                Document voidDoc = Doc;
 
                 DataRow aVoidDataRow = m_dataTable.Rows.Find(dRow[(int)PovTableColumns.POVUID]);
 
                 string voidGuid = aVoidDataRow[(int)PovTableColumns.VoidUID].ToString();
                 string povGuid = aVoidDataRow[(int)PovTableColumns.POVUID].ToString();
 
-                FamilyInstance aVoidIns = null;
                 FamilyInstance aPOVIns = null;
+                FamilyInstance aVoidIns = null;
                 if (!string.IsNullOrEmpty(voidGuid))
                 {
-                    if (aVoidDataRow[(int)PovTableColumns.VoidDocName].ToString() != povDoc.Title)
+                    if (aVoidDataRow[(int)PovTableColumns.VoidDocName].ToString() != voidDoc.Title)
                     {
                         foreach (Document doc in Doc.Application.Documents)
                         {
                             if (aVoidDataRow[(int)PovTableColumns.VoidDocName].ToString() == doc.Title)
                             {
-                                povDoc = doc;
+                                voidDoc = doc;
                             }
                         }
                     }
 
-                    Element povElem = povDoc.GetElement(voidGuid);
-                    if (povElem != null)
+                    Element voidElem = voidDoc.GetElement(voidGuid);
+                    if (voidElem != null)
                     {
-                        aPOVIns = povElem as FamilyInstance;
+                        aVoidIns = voidElem as FamilyInstance;
                     }
                 }
                 if (!string.IsNullOrEmpty(povGuid))
@@ -1648,7 +1647,7 @@ namespace RevitPOVPlugIn
                     {
                         if (CommonUtil.permissionToEdit(Doc, elem.UniqueId))
                         {
-                            aVoidIns = elem as FamilyInstance;
+                            aPOVIns = elem as FamilyInstance;
                         }
                     }
                 }
@@ -1658,19 +1657,19 @@ namespace RevitPOVPlugIn
                     // Here "locked" means the status equals that one resource text, not the
                     // configured lock list used elsewhere.
                     bool bIsStatusLocked = aVoidDataRow[(int)PovTableColumns.Status].ToString() == Resources.POVPlugin_106;
-                    if (aVoidIns != null && bIsStatusLocked)
+                    if (aPOVIns != null && bIsStatusLocked)
                     {
                         BWOTrace.WriteLine("delete Element ");
-                        if (aVoidIns.Document.Title != Doc.Title)
+                        if (aPOVIns.Document.Title != Doc.Title)
                         {
                             return false;
                         }
                         using (Transaction subTrans = new Transaction(Doc, CPovSettings.POVUpdateTransactionName))
                         {
                             subTrans.Start();
-                            if (aVoidIns != null)
+                            if (aPOVIns != null)
                             {
-                                Doc.Delete(aVoidIns.Id);
+                                Doc.Delete(aPOVIns.Id);
                             }
                             subTrans.Commit();
                         }
@@ -1681,43 +1680,43 @@ namespace RevitPOVPlugIn
                 else
                 {
                     BWOTrace.WriteLine("update Element");
-                    if ((aPOVIns != null) && (aVoidIns != null))
+                    if ((aVoidIns != null) && (aPOVIns != null))
                     {
-                        if (aVoidIns.Document.Title != Doc.Title)
+                        if (aPOVIns.Document.Title != Doc.Title)
                         {
                             return false;
                         }
 
-                        Transform linkedTransForm1;
-                        if (!LinkedTransform.TryGetValue(aVoidIns.Document.Title, out linkedTransForm1))
+                        Transform povTransForm;
+                        if (!LinkedTransform.TryGetValue(aPOVIns.Document.Title, out povTransForm))
                         {
-                            linkedTransForm1 = Transform.Identity;
+                            povTransForm = Transform.Identity;
                         }
 
-                        Transform linkedTransForm2;
-                        if (!LinkedTransform.TryGetValue(aPOVIns.Document.Title, out linkedTransForm2))
+                        Transform voidTransForm;
+                        if (!LinkedTransform.TryGetValue(aVoidIns.Document.Title, out voidTransForm))
                         {
-                            linkedTransForm2 = Transform.Identity;
+                            voidTransForm = Transform.Identity;
                         }
 
-                        POVElement pov = new POVElement(aVoidIns, linkedTransForm1);
-                        VoidElement aVoid = new VoidElement(aPOVIns, linkedTransForm2);
+                        POVElement pov = new POVElement(aPOVIns, povTransForm);
+                        VoidElement aVoid = new VoidElement(aVoidIns, voidTransForm);
 
-                        if (!BuildersPairingObjectUtiles.checkPairedIsInSameLocation(aPOVIns, aVoidIns, aVoid, pov))
+                        if (!BuildersPairingObjectUtiles.checkPairedIsInSameLocation(aVoidIns, aPOVIns, aVoid, pov))
                         {
                             BWOTrace.WriteLine("update Element location (rotate)");
 
-                            LocationPoint aLocShowpoint = aPOVIns.Location as LocationPoint;
+                            LocationPoint aLocShowpoint = aVoidIns.Location as LocationPoint;
                             // The target point is converted into host coordinates with the link
                             // transform of its document.
-                            XYZ point = linkedTransForm2.OfPoint(aLocShowpoint.Point);
-                            moveInstance(aVoidIns, point);
-                            pov = new POVElement(aVoidIns, linkedTransForm1);
-                            SaveInstanceSettings(aVoidIns, pov, null);
+                            XYZ point = voidTransForm.OfPoint(aLocShowpoint.Point);
+                            moveInstance(aPOVIns, point);
+                            pov = new POVElement(aPOVIns, povTransForm);
+                            SaveInstanceSettings(aPOVIns, pov, null);
                             m_dataTable.Rows.Find(dRow[(int)PovTableColumns.POVUID])[(int)PovTableColumns.POV_ErrorOrWarnings] = "";
                         }
 
-                        if (!BuildersPairingObjectUtiles.checkPairedIsSameSize(aPOVIns,pov, aVoid))
+                        if (!BuildersPairingObjectUtiles.checkPairedIsSameSize(aVoidIns,pov, aVoid))
                         {
                             BWOTrace.WriteLine("update Element size");
                             using (Transaction subTrans = new Transaction(Doc, CPovSettings.POVUpdateTransactionName))
@@ -1725,7 +1724,7 @@ namespace RevitPOVPlugIn
                                 subTrans.Start();
                                 Doc.Regenerate();
                                 
-                                ParameterUtils.addParamterValues(aVoidIns, aPOVIns);
+                                ParameterUtils.addParamterValues(aPOVIns, aVoidIns);
 
                                 Doc.Regenerate();
                                 subTrans.Commit();
@@ -1735,18 +1734,18 @@ namespace RevitPOVPlugIn
                         
                         
 
-                        if (!BuildersPairingObjectUtiles.checkPairedIsInSameOrientation(aPOVIns, aVoidIns, aVoid, pov))
+                        if (!BuildersPairingObjectUtiles.checkPairedIsInSameOrientation(aVoidIns, aPOVIns, aVoid, pov))
                         {
                             // Only pipe-collar versions are rotated, but the settings are saved
                             // and the warning is cleared for every version.
                             if (pov.version == (int)POVJointsVersions.PipeCollar)
                             {
                                 BWOTrace.WriteLine("update Element direction (rotate)");
-                                rotatePFVInstance(aVoidIns, aVoid.direction, aVoid.faceDirection);
+                                rotatePFVInstance(aPOVIns, aVoid.direction, aVoid.faceDirection);
                             }
 
-                            pov = new POVElement(aVoidIns, linkedTransForm1);
-                            SaveInstanceSettings(aVoidIns, pov, null);
+                            pov = new POVElement(aPOVIns, povTransForm);
+                            SaveInstanceSettings(aPOVIns, pov, null);
                             m_dataTable.Rows.Find(dRow[(int)PovTableColumns.POVUID])[(int)PovTableColumns.POV_ErrorOrWarnings] = "";
                         }
                     }
@@ -2083,20 +2082,20 @@ namespace RevitPOVPlugIn
             long hostID = Convert.ToInt64(row[(int)PovTableColumns.HostElementID]);
             if (hostID > 0)
             {
-                Document ActiveDoc = Doc;
+                Document hostDoc = Doc;
                 if (row[(int)PovTableColumns.VoidDocName].ToString() != Doc.Title)
                 {
                     foreach (Document doc in Doc.Application.Documents)
                     {
                         if (row[(int)PovTableColumns.VoidDocName].ToString() == doc.Title)
                         {
-                            ActiveDoc = doc;
+                            hostDoc = doc;
                             break;
                         }
                     }
                 }
 
-                hostElem = ActiveDoc.GetElement(ElemId.Create(hostID));
+                hostElem = hostDoc.GetElement(ElemId.Create(hostID));
                 if (hostElem != null)
                 {
                     return true;
@@ -2652,20 +2651,20 @@ namespace RevitPOVPlugIn
         private bool rotateVoidInstance(FamilyInstance instance, XYZ direction, XYZ faceDirection)
         {
             // Changed to POV direction only
-            VoidElement aPFV = new VoidElement(instance, Transform.Identity);
+            VoidElement aVoid = new VoidElement(instance, Transform.Identity);
             using (Transaction aCollarTrans = new Transaction(Doc, CPovSettings.POVCreateTransactionName))
             {
-                XYZ negatedDirection = aPFV.direction.Negate();
+                XYZ negatedDirection = aVoid.direction.Negate();
 
-                Line axis = Line.CreateUnbound(aPFV.location_ft, aPFV.direction);
+                Line axis = Line.CreateUnbound(aVoid.location_ft, aVoid.direction);
                 // Rotation is about the void's own direction through its location, bringing its
                 // facing onto faceDirection. When the void is parallel or antiparallel to the
                 // target direction within 0.002 rad, a quarter turn is added.
-                double angle = faceDirection.AngleOnPlaneTo(instance.FacingOrientation, aPFV.direction);
-                double anAngDirDif = Math.Abs(aPFV.direction.AngleTo(direction));
+                double angle = faceDirection.AngleOnPlaneTo(instance.FacingOrientation, aVoid.direction);
+                double anAngDirDif = Math.Abs(aVoid.direction.AngleTo(direction));
                 if (anAngDirDif < 0.002) // 0.00286479 for 0.16 degrees
                 {
-                    angle = faceDirection.AngleOnPlaneTo(instance.FacingOrientation, aPFV.direction) + (Math.PI / 2);
+                    angle = faceDirection.AngleOnPlaneTo(instance.FacingOrientation, aVoid.direction) + (Math.PI / 2);
                 }
                 else if (Math.Abs(anAngDirDif - Math.PI) < 0.002) // 0.00286479 for 0.16 degrees
                 {
