@@ -1119,7 +1119,7 @@ namespace RevitPOVPlugIn
                     }
 
                     bool bIsStatusLocked = POVPlugInSettings.Default.isStatusLocked(aVoidDataRow[(int)PovTableColumns.Status].ToString());
-                    if (aVoidIns != null && bIsStatusLocked == false)
+                    if (aVoidIns != null && !bIsStatusLocked)
                     {
                         BWOTrace.WriteLine("Delete Element Uid :" + voidGuid);
                         using (Transaction subTrans = new Transaction(Doc, CPovSettings.POVUpdateTransactionName))
@@ -1325,7 +1325,7 @@ namespace RevitPOVPlugIn
                 if (string.IsNullOrEmpty(aVoidDataRow[(int)PovTableColumns.POVID].ToString()))
                 {
                     bool bIsStatusLocked = POVPlugInSettings.Default.isStatusLocked(aVoidDataRow[(int)PovTableColumns.Status].ToString());
-                    if (aVoidIns != null && bIsStatusLocked == false) // if void instance is valid then only check for status locked
+                    if (aVoidIns != null && !bIsStatusLocked) // if void instance is valid then only check for status locked
                     {
                         if (aVoidIns.Document.Title != Doc.Title)
                         {
@@ -1387,7 +1387,7 @@ namespace RevitPOVPlugIn
                             {
                                 return false;
                             }
-                            if ((aVoidIns == null))
+                            if (aVoidIns == null)
                             {
                                 return false;
                             }
@@ -2392,7 +2392,7 @@ namespace RevitPOVPlugIn
                 }
 
                 BWOTrace.WriteLine("Host Editable :" + bHostEditable.ToString());
-                if (hostElem != null && bHostEditable == true)
+                if (hostElem != null && bHostEditable)
                 {
                     string linkName = Convert.ToString(dRow[(int)PovTableColumns.DocName]);
                     POVElement aPOV = new POVElement(POVElement.getPOVFamilyInstance(dRow, Doc), getTransform(linkName));
