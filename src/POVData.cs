@@ -985,10 +985,10 @@ namespace RevitPOVPlugIn
                 // Cancel leaves the group started but creates nothing.
                 if (!ws.IsEditable)
                 {
-                    var wpfCheck = MessageBox.Show(Resources.POVPlugin_137,
+                    var dialogResult = MessageBox.Show(Resources.POVPlugin_137,
                         Resources.POVPlugin_009, MessageBoxButtons.OKCancel);
 
-                    if (wpfCheck == DialogResult.Cancel)
+                    if (dialogResult == DialogResult.Cancel)
                     {
                         return false;
                     }
@@ -1000,22 +1000,22 @@ namespace RevitPOVPlugIn
                 // Rows that failed or were skipped count as not created. For example, 5 rows with
                 // 3 created report 3 and 2.
                 var notCreatVoid = _dRowList.Count - creatVoid;
-                string StringCheck = "";
+                string resultMessage = "";
 
                 if (creatVoid > 0 && notCreatVoid > 0)
                 {
-                    StringCheck = String.Format("{0} : {1} , {2} : {3}", Resources.POVPlugin_036, creatVoid, Resources.POVPlugin_037, notCreatVoid);
+                    resultMessage = String.Format("{0} : {1} , {2} : {3}", Resources.POVPlugin_036, creatVoid, Resources.POVPlugin_037, notCreatVoid);
                 }
                 else if (creatVoid > 0 && notCreatVoid == 0)
                 {
-                    StringCheck = String.Format("{0} : {1}", Resources.POVPlugin_036, creatVoid);
+                    resultMessage = String.Format("{0} : {1}", Resources.POVPlugin_036, creatVoid);
                 }
                 else
                 {
-                    StringCheck = String.Format("{0} : {1}", Resources.POVPlugin_037, notCreatVoid);
+                    resultMessage = String.Format("{0} : {1}", Resources.POVPlugin_037, notCreatVoid);
                 }
 
-                MessageBox.Show(StringCheck, Resources.POVPlugin_009, MessageBoxButtons.OK, MessageBoxIcon.None);
+                MessageBox.Show(resultMessage, Resources.POVPlugin_009, MessageBoxButtons.OK, MessageBoxIcon.None);
                 // Returns true even when no void was created; the counts go only to the message
                 // box.
                 return true;
