@@ -191,17 +191,13 @@ namespace RevitPOVPlugIn.Utils
 					dY = 2 * UnitUtils.mmTofeet(Convert.ToDouble(dRow[9]));
 
 				}
-				bool isSame = CommonUtil.getPovBox(newInsPt, dZ, dX, dY, bv2, faceDirection, out boundBox);
-
-				return isSame;
+				return CommonUtil.getPovBox(newInsPt, dZ, dX, dY, bv2, faceDirection, out boundBox);
 			}
 		}
 		//
 		public static bool getPovBox(POVElement povElement, out Outline boundBox)
 		{
-			bool isSame = CommonUtil.getPovBox(povElement.location_ft, povElement.length_ft, povElement.width_ft, povElement.height_ft, povElement.direction, povElement.faceDirection, out boundBox);
-
-			return isSame;
+			return CommonUtil.getPovBox(povElement.location_ft, povElement.length_ft, povElement.width_ft, povElement.height_ft, povElement.direction, povElement.faceDirection, out boundBox);
 		}
 		//
 		static List<BuiltInCategory> getAllHostBuiltInCategories()
@@ -253,9 +249,7 @@ namespace RevitPOVPlugIn.Utils
 				{
 					if (!catchHost)
 					{
-						IList<FamilyInstance> elementInstance = getVoidElements_(elementList.ToList());
-
-						return elementInstance.ToList<Element>();
+						return getVoidElements_(elementList.ToList()).ToList<Element>();
 					}
 					else if (elementList.Count == 1)
 					{
@@ -464,9 +458,7 @@ namespace RevitPOVPlugIn.Utils
 
 				var elements2 = elements1.Select(element => element as FamilyInstance);
 
-				IList<FamilyInstance> voidList = elements2.ToList();
-
-				return voidList;
+				return elements2.ToList();
 			}
 		}
 		//
@@ -738,9 +730,7 @@ namespace RevitPOVPlugIn.Utils
 		{
 			using (var m = new MTraceFunc(BWOTrace.TraceId, MBase.GetCurrentMethod()))
 			{
-				FamilyInstance val = provisions?.OfType<FamilyInstance>().FirstOrDefault(e => BuildersPairingObjectUtiles.checkPairedIsMatched(e, opening));
-
-				return val;
+				return provisions?.OfType<FamilyInstance>().FirstOrDefault(e => BuildersPairingObjectUtiles.checkPairedIsMatched(e, opening));
 			}
 		}
 		//
@@ -754,9 +744,7 @@ namespace RevitPOVPlugIn.Utils
 
 			using (var m = new MTraceFunc(BWOTrace.TraceId, MBase.GetCurrentMethod()))
 			{
-				FamilyInstance val = elementFromList?.OfType<FamilyInstance>().FirstOrDefault(e => BuildersPairingObjectUtiles.checkPairedIsMatched_(provision, e, pfvElem));
-				
-				return val;
+				return elementFromList?.OfType<FamilyInstance>().FirstOrDefault(e => BuildersPairingObjectUtiles.checkPairedIsMatched_(provision, e, pfvElem));
 			}
 		}
 		//
@@ -1422,8 +1410,7 @@ namespace RevitPOVPlugIn.Utils
 				List<Element> elemList = elements.ToList();
 				if (elemList.Count == 1)
 				{
-					Family family = elemList[0] as Family;
-					return family;
+					return elemList[0] as Family;
 				}
 				
 				return null;
@@ -1434,7 +1421,7 @@ namespace RevitPOVPlugIn.Utils
 		{
 			using (var m = new MTraceFunc(BWOTrace.TraceId, MBase.GetCurrentMethod()))
 			{
-				bool val = false;
+				bool intersects = false;
 
 				// Host geometry is read with Identity, and the transform argument is not applied
 				// here.
@@ -1466,12 +1453,12 @@ namespace RevitPOVPlugIn.Utils
 					// An intersection with no faces is treated as no overlap.
 					if (intersectSolid != null && !intersectSolid.Faces.IsEmpty)
 					{
-						val |= true;
+						intersects = true;
 						volume += intersectSolid.Volume;
 					}
 				}
 
-				return val;
+				return intersects;
 			}
 		}
 		//
