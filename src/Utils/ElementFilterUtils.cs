@@ -178,17 +178,17 @@ namespace RevitPOVPlugIn.Utils
 				double dX = 0;
 				double dY = 0;
 				// Column 10 gives the depth along the direction.
-				double dZ = UnitUtils.mmTofeet(Convert.ToDouble(dRow[10]));
+				double dZ = UnitUtils.mmTofeet(Convert.ToDouble(dRow[(int)PovTableColumns.Length]));
 
-				if (Convert.ToInt32(dRow[12]) == 1) // is rectangular
+				if (Convert.ToInt32(dRow[(int)PovTableColumns.IsRectangular]) == 1) // is rectangular
 				{
-					dX = UnitUtils.mmTofeet(Convert.ToDouble(dRow[8]));  // width
-					dY = UnitUtils.mmTofeet(Convert.ToDouble(dRow[11])); // height
+					dX = UnitUtils.mmTofeet(Convert.ToDouble(dRow[(int)PovTableColumns.Width]));  // width
+					dY = UnitUtils.mmTofeet(Convert.ToDouble(dRow[(int)PovTableColumns.Height])); // height
 				}
-				else if (Convert.ToInt32(dRow[12]) == 0) // cylindroid
+				else if (Convert.ToInt32(dRow[(int)PovTableColumns.IsRectangular]) == 0) // cylindroid
 				{
-					dX = 2 * UnitUtils.mmTofeet(Convert.ToDouble(dRow[9]));
-					dY = 2 * UnitUtils.mmTofeet(Convert.ToDouble(dRow[9]));
+					dX = 2 * UnitUtils.mmTofeet(Convert.ToDouble(dRow[(int)PovTableColumns.Radius]));
+					dY = 2 * UnitUtils.mmTofeet(Convert.ToDouble(dRow[(int)PovTableColumns.Radius]));
 
 				}
 				return CommonUtil.getPovBox(newInsPt, dZ, dX, dY, bv2, faceDirection, out boundBox);

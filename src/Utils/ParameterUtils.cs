@@ -84,16 +84,16 @@ namespace RevitPOVPlugIn.Utils
         public static FamilySymbol addParamterValues(FamilySymbol _famiSy, System.Data.DataRow _dRow)
         {
 
-            setParameter(_famiSy, CPovProperties.LengthParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[10])));
-            setParameter(_famiSy, CPovProperties.AdditionalLengthParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[45])));
-            setParameter(_famiSy, CPovProperties.IsRectangularParamName_Tp, Convert.ToInt32(_dRow[12]));
+            setParameter(_famiSy, CPovProperties.LengthParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Length])));
+            setParameter(_famiSy, CPovProperties.AdditionalLengthParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.POV_AdditionalLength])));
+            setParameter(_famiSy, CPovProperties.IsRectangularParamName_Tp, Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]));
             // Only versions 1 and 2 write orientation values; any other value of column 27 leaves
             // orientation untouched.
-            if (Convert.ToInt32(_dRow[27]) == 1)
+            if (Convert.ToInt32(_dRow[(int)PovTableColumns.POV_Version]) == (int)POVVersion.version1)
             {
-                setParameter(_famiSy, CPovProperties.VRotationParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[17])));
+                setParameter(_famiSy, CPovProperties.VRotationParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.VRotation])));
             }
-            else if (Convert.ToInt32(_dRow[27]) == 2)
+            else if (Convert.ToInt32(_dRow[(int)PovTableColumns.POV_Version]) == (int)POVVersion.version2)
             {
 
                 XYZ normal = CommonUtil.getNormal(_dRow);
@@ -101,19 +101,19 @@ namespace RevitPOVPlugIn.Utils
                 setParameter(_famiSy, CPovProperties.NormalXParamName_Tp, normal.X);
                 setParameter(_famiSy, CPovProperties.NormalYParamName_Tp, normal.Y);
                 setParameter(_famiSy, CPovProperties.NormalZParamName_Tp, normal.Z);
-                setParameter(_famiSy, CPovProperties.DirectionParamName_Tp, Convert.ToDouble(_dRow[26]));
+                setParameter(_famiSy, CPovProperties.DirectionParamName_Tp, Convert.ToDouble(_dRow[(int)PovTableColumns.POV_Front_Dir]));
             }
 
             // A flag of 1 writes width and height and a flag of 0 writes the radius; any other
             // value writes neither.
-            if (Convert.ToInt32(_dRow[12]) == 1)
+            if (Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]) == 1)
             {
-                setParameter(_famiSy, CPovProperties.WidthParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[8])));
-                setParameter(_famiSy, CPovProperties.HeightParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[11])));
+                setParameter(_famiSy, CPovProperties.WidthParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Width])));
+                setParameter(_famiSy, CPovProperties.HeightParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Height])));
             }
-            else if (Convert.ToInt32(_dRow[12]) == 0)
+            else if (Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]) == 0)
             {
-                setParameter(_famiSy, CPovProperties.RadiusParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[9])));
+                setParameter(_famiSy, CPovProperties.RadiusParamName_Tp, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Radius])));
             }
 
 
@@ -154,32 +154,32 @@ namespace RevitPOVPlugIn.Utils
         public static FamilyInstance addParamterValues2(FamilyInstance _famiIns, System.Data.DataRow _dRow)
         {
 
-            setParameter(_famiIns, CPovProperties.LengthParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[10])));
-            setParameter(_famiIns, CPovProperties.AdditionalLengthParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[45])));
-            setParameter(_famiIns, CPovProperties.IsRectangularParamName_Ins, Convert.ToInt32(_dRow[12]));
+            setParameter(_famiIns, CPovProperties.LengthParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Length])));
+            setParameter(_famiIns, CPovProperties.AdditionalLengthParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.POV_AdditionalLength])));
+            setParameter(_famiIns, CPovProperties.IsRectangularParamName_Ins, Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]));
           
-            if (Convert.ToInt32(_dRow[27]) == 1)
+            if (Convert.ToInt32(_dRow[(int)PovTableColumns.POV_Version]) == (int)POVVersion.version1)
             {
-                setParameter(_famiIns, CPovProperties.VRotationParamName_Ins, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[17])));
+                setParameter(_famiIns, CPovProperties.VRotationParamName_Ins, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.VRotation])));
 
             }
-            else if (Convert.ToInt32(_dRow[27]) == 2)
+            else if (Convert.ToInt32(_dRow[(int)PovTableColumns.POV_Version]) == (int)POVVersion.version2)
             {
                 XYZ normal = CommonUtil.getNormal(_dRow);
                 setParameter(_famiIns, CPovProperties.NormalXParamName_Ins, normal.X);
                 setParameter(_famiIns, CPovProperties.NormalYParamName_Ins, normal.Y);
                 setParameter(_famiIns, CPovProperties.NormalZParamName_Ins, normal.Z);
-                setParameter(_famiIns, CPovProperties.DirectionParamName_Ins, Convert.ToDouble(_dRow[26]));
+                setParameter(_famiIns, CPovProperties.DirectionParamName_Ins, Convert.ToDouble(_dRow[(int)PovTableColumns.POV_Front_Dir]));
             }
 
-            if (Convert.ToInt32(_dRow[12]) == 1)
+            if (Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]) == 1)
             {
-                setParameter(_famiIns, CPovProperties.WidthParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[8])));
-                setParameter(_famiIns, CPovProperties.HeightParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[11])));
+                setParameter(_famiIns, CPovProperties.WidthParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Width])));
+                setParameter(_famiIns, CPovProperties.HeightParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Height])));
             }
-            else if (Convert.ToInt32(_dRow[12]) == 0)
+            else if (Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]) == 0)
             {
-                setParameter(_famiIns, CPovProperties.RadiusParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[9])));
+                setParameter(_famiIns, CPovProperties.RadiusParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Radius])));
             }
 
             // Marks the instance as carrying its own sizes.
@@ -194,41 +194,41 @@ namespace RevitPOVPlugIn.Utils
         /// </summary>
         public static FamilyInstance addParamterValues(FamilyInstance _famiIns, System.Data.DataRow _dRow)
         {
-            double bottomInstallationElevation = UnitUtils.mmTofeet(Convert.ToDouble(_dRow[40]));
-            setParameter(_famiIns, CPovProperties.MC_Bottom_Elevation_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[38])));
-            double BottomInstallationElevationAbs = UnitUtils.mmTofeet(Convert.ToDouble(_dRow[41]));
+            double bottomInstallationElevation = UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Installation_Elevation_d]));
+            setParameter(_famiIns, CPovProperties.MC_Bottom_Elevation_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Bottom_Elevation_d])));
+            double BottomInstallationElevationAbs = UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Installation_Elevation_abs_d]));
 
-            setParameter(_famiIns, CPovProperties.MC_Bottom_Elevation_abs_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[39])));
+            setParameter(_famiIns, CPovProperties.MC_Bottom_Elevation_abs_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Bottom_Elevation_abs_d])));
 
             setParameter(_famiIns, CPovProperties.MC_Installation_Elevation_V2, bottomInstallationElevation);
             setParameter(_famiIns, CPovProperties.MC_Installation_Elevation_abs_V2, BottomInstallationElevationAbs);
-            setParameter(_famiIns, CPovProperties.MC_Top_Elevation_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[42])));
-            setParameter(_famiIns, CPovProperties.MC_Top_Elevation_abs_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[43])));
+            setParameter(_famiIns, CPovProperties.MC_Top_Elevation_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Top_Elevation_d])));
+            setParameter(_famiIns, CPovProperties.MC_Top_Elevation_abs_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Top_Elevation_abs_d])));
 
-            setParameter(_famiIns, CPovProperties.LengthParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[10])));
-            setParameter(_famiIns, CPovProperties.IsRectangularParamName, Convert.ToInt32(_dRow[12]));
-            if (Convert.ToInt32(_dRow[27]) == 1)
+            setParameter(_famiIns, CPovProperties.LengthParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Length])));
+            setParameter(_famiIns, CPovProperties.IsRectangularParamName, Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]));
+            if (Convert.ToInt32(_dRow[(int)PovTableColumns.POV_Version]) == (int)POVVersion.version1)
             {
-                setParameter(_famiIns, CPovProperties.VRotationParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[17])));
+                setParameter(_famiIns, CPovProperties.VRotationParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.VRotation])));
 
             }
-            else if (Convert.ToInt32(_dRow[27]) == 2)
+            else if (Convert.ToInt32(_dRow[(int)PovTableColumns.POV_Version]) == (int)POVVersion.version2)
             {
                 XYZ normal = CommonUtil.getNormal(_dRow);
                 setParameter(_famiIns, CPovProperties.NormalXParamName, normal.X);
                 setParameter(_famiIns, CPovProperties.NormalYParamName, normal.Y);
                 setParameter(_famiIns, CPovProperties.NormalZParamName, normal.Z);
-                setParameter(_famiIns, CPovProperties.DirectionParamName, Convert.ToDouble(_dRow[26]));
+                setParameter(_famiIns, CPovProperties.DirectionParamName, Convert.ToDouble(_dRow[(int)PovTableColumns.POV_Front_Dir]));
             }
 
-            if (Convert.ToInt32(_dRow[12]) == 1)
+            if (Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]) == 1)
             {
-                setParameter(_famiIns, CPovProperties.WidthParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[8])));
-                setParameter(_famiIns, CPovProperties.HeightParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[11])));
+                setParameter(_famiIns, CPovProperties.WidthParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Width])));
+                setParameter(_famiIns, CPovProperties.HeightParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Height])));
             }
-            else if (Convert.ToInt32(_dRow[12]) == 0)
+            else if (Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]) == 0)
             {
-                setParameter(_famiIns, CPovProperties.RadiusParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[9])));
+                setParameter(_famiIns, CPovProperties.RadiusParamName, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Radius])));
             }
             return _famiIns;
         }
@@ -240,12 +240,12 @@ namespace RevitPOVPlugIn.Utils
         public static FamilyInstance setMinParamterValuesToSize(FamilyInstance _famiIns, System.Data.DataRow _dRow)
         {
             
-            if (Convert.ToInt32(_dRow[12]) == 1)
+            if (Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]) == 1)
             {
                 setParameter(_famiIns, CPovProperties.WidthParamName, UnitUtils.mmTofeet(1));
                 setParameter(_famiIns, CPovProperties.HeightParamName, UnitUtils.mmTofeet(1));
             }
-            else if (Convert.ToInt32(_dRow[12]) == 0)
+            else if (Convert.ToInt32(_dRow[(int)PovTableColumns.IsRectangular]) == 0)
             {
                 setParameter(_famiIns, CPovProperties.RadiusParamName, UnitUtils.mmTofeet(1));
             }
@@ -386,12 +386,12 @@ namespace RevitPOVPlugIn.Utils
         public static string getParameterAsString(this FamilyInstance _familyIns, ParameterDef _pram, out bool isExist)
         {
             Parameter param;
-            if (_pram.Id == 3)//3 shared
+            if (_pram.Id == (long)EnumParamterType.bySharedGuid)//3 shared
             {
                 Guid guid = new Guid(_pram.UId);
                 param=_familyIns.get_Parameter(guid);
             }
-            else if (_pram.Id == 1)//1 builtIn
+            else if (_pram.Id == (long)EnumParamterType.byBuiltIn)//1 builtIn
             {
                 // Enum.Parse throws when UId is not a BuiltInParameter name.
                 BuiltInParameter bp = (BuiltInParameter)Enum.Parse(typeof(BuiltInParameter), _pram.UId, true);
@@ -443,12 +443,12 @@ namespace RevitPOVPlugIn.Utils
         public static double getParameterAsDouble(this FamilyInstance _familyIns, ParameterDef _pram)
         {
             Parameter param;
-            if (_pram.Id == 3)
+            if (_pram.Id == (long)EnumParamterType.bySharedGuid)
             {
                 Guid guid = new Guid(_pram.UId);
                 param = _familyIns.get_Parameter(guid);
             }
-            else if (_pram.Id == 1)
+            else if (_pram.Id == (long)EnumParamterType.byBuiltIn)
             {
                 BuiltInParameter bp = (BuiltInParameter)Enum.Parse(typeof(BuiltInParameter), _pram.UId, true);
                 param = _familyIns.get_Parameter(bp);
@@ -571,12 +571,12 @@ namespace RevitPOVPlugIn.Utils
         public static Parameter getParameter(this FamilyInstance _familyIns, ParameterDef _pram)
         {
             Parameter param;
-            if (_pram.Id == 3)
+            if (_pram.Id == (long)EnumParamterType.bySharedGuid)
             {
                 Guid guid = new Guid(_pram.UId);
                 param = _familyIns.get_Parameter(guid);
             }
-            else if (_pram.Id == 1)
+            else if (_pram.Id == (long)EnumParamterType.byBuiltIn)
             {
                 BuiltInParameter bp = (BuiltInParameter)Enum.Parse(typeof(BuiltInParameter), _pram.UId, true);
                 param = _familyIns.get_Parameter(bp);
