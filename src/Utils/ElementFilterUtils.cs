@@ -168,10 +168,10 @@ namespace RevitPOVPlugIn.Utils
 		{
 			using (var m = new MTraceFunc(BWOTrace.TraceId, MBase.GetCurrentMethod()))
 			{
-				XYZ bv2 = null;
+				XYZ direction = null;
 				XYZ faceDirection = null;
 
-				bv2 = CommonUtil.calculatePOVDirection(dRow, activeDoc);
+				direction = CommonUtil.calculatePOVDirection(dRow, activeDoc);
 				faceDirection = CommonUtil.calculatePOVFaceDirection(dRow, activeDoc);
 				XYZ newInsPt = CommonUtil.getLocation(dRow);            // location does not depend rotation.
 
@@ -191,7 +191,7 @@ namespace RevitPOVPlugIn.Utils
 					dY = 2 * UnitUtils.mmTofeet(Convert.ToDouble(dRow[(int)PovTableColumns.Radius]));
 
 				}
-				return CommonUtil.getPovBox(newInsPt, dZ, dX, dY, bv2, faceDirection, out boundBox);
+				return CommonUtil.getPovBox(newInsPt, dZ, dX, dY, direction, faceDirection, out boundBox);
 			}
 		}
 		//
@@ -249,7 +249,7 @@ namespace RevitPOVPlugIn.Utils
 				{
 					if (!catchHost)
 					{
-						return getVoidElements_(elementList.ToList()).ToList<Element>();
+						return getVoidInstances(elementList.ToList()).ToList<Element>();
 					}
 					else if (elementList.Count == 1)
 					{
@@ -282,10 +282,10 @@ namespace RevitPOVPlugIn.Utils
 
 					filteredElementCollector = new FilteredElementCollector(_document);
 					filteredElementCollector.WherePasses(symbolFilter);
-					IList<Element> elerims = filteredElementCollector.ToElements();
+					IList<Element> instances = filteredElementCollector.ToElements();
 
 					List<Element> result = new List<Element>();
-					foreach (Element el in elerims)
+					foreach (Element el in instances)
 					{
 						if (el.GetTypeId() != ElementId.InvalidElementId)
 							result.Add(el);
@@ -375,9 +375,9 @@ namespace RevitPOVPlugIn.Utils
 		{
 			using (var m = new MTraceFunc(BWOTrace.TraceId, MBase.GetCurrentMethod()))
 			{
-				DocumentSet linkements = getLinkDocuments(document);
+				DocumentSet linkDocuments = getLinkDocuments(document);
 
-				foreach (Document tmpDocument in linkements)
+				foreach (Document tmpDocument in linkDocuments)
 				{
 					getAllInstanceParamters(tmpDocument, partTypeID, instanceParameterList);
 				}
@@ -434,11 +434,11 @@ namespace RevitPOVPlugIn.Utils
 			using (var m = new MTraceFunc(BWOTrace.TraceId, MBase.GetCurrentMethod()))
 			{
 				Autodesk.Revit.DB.ExtensibleStorage.Schema schema = ExtensibleStorageUtils.getInstanceSchema(CPovSettings.POVUIDSchemaGuid, CPovSettings.POVUIDSchemaName);
-				var elements1 = elements.Where(element => element is FamilyInstance && ExtensibleStorageUtils.readDataFromInstanceAsString(element as FamilyInstance, CPovSettings.POVUIDSchemaGuid, CPovSettings.POVUIDSchemaName, CPovSettings.POVUIDSchemaName) != "");
+				var voidElements = elements.Where(element => element is FamilyInstance && ExtensibleStorageUtils.readDataFromInstanceAsString(element as FamilyInstance, CPovSettings.POVUIDSchemaGuid, CPovSettings.POVUIDSchemaName, CPovSettings.POVUIDSchemaName) != "");
 
-				var elements2 = elements1.Select(element => element as FamilyInstance);
+				var voidInstances = voidElements.Select(element => element as FamilyInstance);
 				
-				IList<FamilyInstance> voidList = elements2.ToList();
+				IList<FamilyInstance> voidList = voidInstances.ToList();
 
 				foreach (FamilyInstance element in voidList)
 				{
@@ -449,16 +449,16 @@ namespace RevitPOVPlugIn.Utils
 			}
 		}
 		//
-		static IList<FamilyInstance> getVoidElements_(List<Element> elements)
+		static IList<FamilyInstance> getVoidInstances(List<Element> elements)
 		{
 			using (var m = new MTraceFunc(BWOTrace.TraceId, MBase.GetCurrentMethod()))
 			{
 				Autodesk.Revit.DB.ExtensibleStorage.Schema schema = ExtensibleStorageUtils.getInstanceSchema(CPovSettings.POVUIDSchemaGuid, CPovSettings.POVUIDSchemaName);
-				var elements1 = elements.Where(element => element is FamilyInstance && ExtensibleStorageUtils.readDataFromInstanceAsString(element as FamilyInstance, CPovSettings.POVUIDSchemaGuid, CPovSettings.POVUIDSchemaName, CPovSettings.POVUIDSchemaName) != "");
+				var voidElements = elements.Where(element => element is FamilyInstance && ExtensibleStorageUtils.readDataFromInstanceAsString(element as FamilyInstance, CPovSettings.POVUIDSchemaGuid, CPovSettings.POVUIDSchemaName, CPovSettings.POVUIDSchemaName) != "");
 
-				var elements2 = elements1.Select(element => element as FamilyInstance);
+				var voidInstances = voidElements.Select(element => element as FamilyInstance);
 
-				return elements2.ToList();
+				return voidInstances.ToList();
 			}
 		}
 		//
@@ -467,7 +467,7 @@ namespace RevitPOVPlugIn.Utils
 			if (element == null)
 				return false;
 
-			FamilyInstance val = null;
+			FamilyInstance existing = null;
 			string povUID = ExtensibleStorageUtils.readDataFromInstanceAsString(element, CPovSettings.POVUIDSchemaGuid, CPovSettings.POVUIDSchemaName, CPovSettings.POVUIDSchemaName);
 
 			string tmpKey = povUID;
@@ -476,7 +476,7 @@ namespace RevitPOVPlugIn.Utils
 				tmpKey = element.UniqueId;
 			}
 
-            if (!voids.TryGetValue(tmpKey, out val)) // do not exist in dictionary
+            if (!voids.TryGetValue(tmpKey, out existing)) // do not exist in dictionary
 			{
                 voids.Add(tmpKey, element);
 
@@ -511,10 +511,10 @@ namespace RevitPOVPlugIn.Utils
 					BoundingBoxIntersectsFilter bbFilter = new BoundingBoxIntersectsFilter(boundBox);
 					filteredElementCollector.WherePasses(bbFilter);
 
-					IList<Element> elerims = filteredElementCollector.ToElements();
+					IList<Element> instances = filteredElementCollector.ToElements();
 					List<Element> result = new List<Element>();
 
-					result.AddRange(elerims.Where(e => e.GetTypeId() != ElementId.InvalidElementId));
+					result.AddRange(instances.Where(e => e.GetTypeId() != ElementId.InvalidElementId));
 
 					return result;
 				}
@@ -761,11 +761,11 @@ namespace RevitPOVPlugIn.Utils
 			pfvElem = new POVElement(provision, transform);
 
 			Dictionary<string, Document> documnetMap = new Dictionary<string, Document>();
-			Dictionary<string, FamilyInstance> prokisionMap = new Dictionary<string, FamilyInstance>();
+			Dictionary<string, FamilyInstance> openingMap = new Dictionary<string, FamilyInstance>();
 
-			foreach (var provisions in openings)
+			foreach (var opening in openings)
 			{
-				Document tmpDocument = provisions.Document;
+				Document tmpDocument = opening.Document;
 				// Models are grouped by title and voids are keyed by UniqueId, so every model is
 				// searched and voids of different models that share an ElementId stay apart.
 				string key = tmpDocument.Title;
@@ -776,29 +776,29 @@ namespace RevitPOVPlugIn.Utils
 					documnetMap.Add(key, tmpDocument);
 				}
 
-				string key1 = provisions.UniqueId;
+				string uniqueId = opening.UniqueId;
 				FamilyInstance famillyInstance;
-				if (!prokisionMap.TryGetValue(key1, out famillyInstance))
+				if (!openingMap.TryGetValue(uniqueId, out famillyInstance))
 				{
-					prokisionMap.Add(key1, provisions);
+					openingMap.Add(uniqueId, opening);
 				}
 			}
 
-			List<Element> prokiions = new List<Element>();
+			List<Element> intersectedElements = new List<Element>();
 
 			foreach (Document document in documnetMap.Values)
 			{
-				prokiions.AddRange(getIntersectedElements(document, pfvElem, transform, false));
+				intersectedElements.AddRange(getIntersectedElements(document, pfvElem, transform, false));
 			}
 
-			foreach (var provision1 in prokiions)
+			foreach (var element in intersectedElements)
 			{
-				FamilyInstance famillyInstance1;
+				FamilyInstance opening;
 				// Only elements that were in the passed-in list are kept, so voids met in a model
 				// but not offered are skipped.
-				if (prokisionMap.TryGetValue(provision1.UniqueId, out famillyInstance1))
+				if (openingMap.TryGetValue(element.UniqueId, out opening))
 				{
-					elementFromList.Add(famillyInstance1);
+					elementFromList.Add(opening);
 				}
 			}
 
@@ -969,7 +969,7 @@ namespace RevitPOVPlugIn.Utils
 		{
 			// Every provision starts as unmatched and is removed once a void is found; only those
 			// still left go on to the all-voids search.
-			List<Element> elementsToRemove = new List<Element>(provisions);
+			List<Element> unpairedProvisions = new List<Element>(provisions);
 			// The copy holds the voids not yet claimed; it shrinks as pairs are found, while the
 			// caller's dictionary is re-keyed.
 			Dictionary<string, FamilyInstance> openings_copy = new Dictionary<string, FamilyInstance>(openings);
@@ -980,7 +980,7 @@ namespace RevitPOVPlugIn.Utils
 			documentSet.Insert(document);
 
             List<Element> intanceElementList = new List<Element>();
-            Dictionary<string, FamilyInstance> pavementElements = new Dictionary<string, FamilyInstance>();
+            Dictionary<string, FamilyInstance> spareVoids = new Dictionary<string, FamilyInstance>();
 
 			// Try to find matching opening to provision.
 			foreach (Element provision in provisions)
@@ -991,7 +991,7 @@ namespace RevitPOVPlugIn.Utils
 				FamilyInstance opening = ElementFilterUtils.SearchOpenings(familyInstance, documentSet, openings_copy, out uId);
 				if (opening != null)
 				{
-					elementsToRemove.Remove(provision);
+					unpairedProvisions.Remove(provision);
 
 					// A hit keyed in the original dictionary is only marked as claimed; otherwise
 					// the provision UniqueId becomes a new key and the void may then be held under
@@ -1038,48 +1038,48 @@ namespace RevitPOVPlugIn.Utils
 							}
 						}
 
-						elementsToRemove.Remove(provision);
+						unpairedProvisions.Remove(provision);
 					}
 				}
 			} // foreach end
 
 			// Try to find matching provisions to opening.
-			if (elementsToRemove.Count > 0)
+			if (unpairedProvisions.Count > 0)
 			{
 				// Voids from every model are gathered afresh, minus the keys already in the
 				// openings dictionary.
-				ElementFilterUtils.getVoidElements(documentSet, pavementElements);
+				ElementFilterUtils.getVoidElements(documentSet, spareVoids);
 				foreach (string key in openings.Keys)
 				{
-					pavementElements.Remove(key);
+					spareVoids.Remove(key);
 				}
 
-				foreach (Element element1 in elementsToRemove)
+				foreach (Element provision in unpairedProvisions)
 				{
-					FamilyInstance famillyInstance = element1 as FamilyInstance;
+					FamilyInstance famillyInstance = provision as FamilyInstance;
 
 					string UId;
-					FamilyInstance matchedOpenings = ElementFilterUtils.SearchOpenings(famillyInstance, documentSet, pavementElements, out UId);
+					FamilyInstance matchedOpenings = ElementFilterUtils.SearchOpenings(famillyInstance, documentSet, spareVoids, out UId);
 					if (matchedOpenings != null)
 					{
 						openings.Add(famillyInstance.UniqueId, matchedOpenings);
 						openings_copy.Remove(UId);
-						pavementElements.Remove(UId);
+						spareVoids.Remove(UId);
 					}
 					else
 					{
-						matchedOpenings = ElementFilterUtils.getMatchedOpening(pavementElements.Select<KeyValuePair<string, FamilyInstance>, FamilyInstance>(d => d.Value).ToList(), famillyInstance);
+						matchedOpenings = ElementFilterUtils.getMatchedOpening(spareVoids.Select<KeyValuePair<string, FamilyInstance>, FamilyInstance>(d => d.Value).ToList(), famillyInstance);
 						if (matchedOpenings != null)
 						{
 							openings_copy.Remove(matchedOpenings.UniqueId);
-							if (pavementElements.ContainsKey(matchedOpenings.UniqueId))
+							if (spareVoids.ContainsKey(matchedOpenings.UniqueId))
 							{
-								pavementElements.Remove(matchedOpenings.UniqueId);
+								spareVoids.Remove(matchedOpenings.UniqueId);
 							}
 							else
 							{
-								string key = pavementElements.FirstOrDefault(e => e.Value.Id == matchedOpenings.Id).Key;
-								pavementElements.Remove(key);
+								string key = spareVoids.FirstOrDefault(e => e.Value.Id == matchedOpenings.Id).Key;
+								spareVoids.Remove(key);
 							}
 
 							openings.Add(famillyInstance.UniqueId, matchedOpenings);
@@ -1088,9 +1088,9 @@ namespace RevitPOVPlugIn.Utils
                         {
                             // Provisions with no void by any route are reported here, once per
                             // ElementId.
-                            if (!ListWhichHasNoPairedOpening.ContainsKey(element1.Id))
+                            if (!ListWhichHasNoPairedOpening.ContainsKey(provision.Id))
                             {
-                                ListWhichHasNoPairedOpening.Add(element1.Id, element1);
+                                ListWhichHasNoPairedOpening.Add(provision.Id, provision);
                             }
                         }
 					}
@@ -1102,22 +1102,22 @@ namespace RevitPOVPlugIn.Utils
 			{
 				// A snapshot is iterated because the loop removes entries from openings_copy.
 				Dictionary<string, FamilyInstance> openingList = new Dictionary<string, FamilyInstance>(openings_copy);
-				foreach (var key in openingList)
+				foreach (var entry in openingList)
 				{
-					FamilyInstance opening = null;
-					FamilyInstance famillyInstance = key.Value;
+					FamilyInstance provision = null;
+					FamilyInstance famillyInstance = entry.Value;
 					// A spare void with a stored provision id that resolves to an element brings
 					// that element into the provisions list.
 					string uID = ExtensibleStorageUtils.readDataFromInstanceAsString(famillyInstance, CPovSettings.POVUIDSchemaGuid, CPovSettings.POVUIDSchemaName, CPovSettings.POVUIDSchemaName);
 					Element element = ElementFilterUtils.getElement(documentSet, uID);
 					if (element != null)
 					{
-						opening = element as FamilyInstance;
+						provision = element as FamilyInstance;
 
-						if (opening != null)
+						if (provision != null)
 						{
-							provisions.Add(opening);
-							openings_copy.Remove(key.Key);
+							provisions.Add(provision);
+							openings_copy.Remove(entry.Key);
 						}
 					}
 				}
@@ -1126,16 +1126,16 @@ namespace RevitPOVPlugIn.Utils
 			// Create virtual provisions to opening.
 			if (openings_copy.Count > 0)
 			{
-				List<Element> provision1 = ElementFilterUtils.getElements(documentSet, partTypeId);
-				Dictionary<ElementId, Element> provisions2 = new Dictionary<ElementId, Element>();
+				List<Element> allProvisions = ElementFilterUtils.getElements(documentSet, partTypeId);
+				Dictionary<ElementId, Element> spareProvisions = new Dictionary<ElementId, Element>();
 				// All provisions in every model, keyed by ElementId so each is listed once; those
 				// already in the provisions list are dropped next, so one provision cannot be
 				// paired twice.
-				foreach (Element provision in provision1)
+				foreach (Element provision in allProvisions)
 				{
-					if (provision != null && !provisions2.ContainsKey(provision.Id))
+					if (provision != null && !spareProvisions.ContainsKey(provision.Id))
 					{
-						provisions2.Add(provision.Id, provision);
+						spareProvisions.Add(provision.Id, provision);
 					}
 				}
 
@@ -1143,27 +1143,27 @@ namespace RevitPOVPlugIn.Utils
 				{
 					if (provision != null)
 					{
-						provisions2.Remove(provision.Id);
+						spareProvisions.Remove(provision.Id);
 					}
 				}
 
 
-				foreach (var oppenion in openings_copy)
+				foreach (var entry in openings_copy)
 				{
-					FamilyInstance famillyInstance = oppenion.Value;
+					FamilyInstance famillyInstance = entry.Value;
 
 					FamilyInstance provision = null;
 					// We hope this function always find match between provision and opening
-					provision = ElementFilterUtils.getMatchedProvitions(provisions2.Values.ToList(), famillyInstance);
+					provision = ElementFilterUtils.getMatchedProvitions(spareProvisions.Values.ToList(), famillyInstance);
 					if (provision != null)
 					{
-						provisions2.Remove(provision.Id);
+						spareProvisions.Remove(provision.Id);
 						provisions.Add(provision);
 						// The void is moved under the provision's UniqueId unless that key is
 						// already taken, in which case it stays under its old key.
 						if (!openings.ContainsKey(provision.UniqueId))
 						{
-							openings.Remove(oppenion.Key);
+							openings.Remove(entry.Key);
 							openings.Add(provision.UniqueId, famillyInstance);
 						}
 					}
@@ -1303,27 +1303,27 @@ namespace RevitPOVPlugIn.Utils
 
 						break;
 					case RangeType.Models:
-						List<string> documents = new List<string>();
+						List<string> modelTitles = new List<string>();
 						foreach (SimpleItemVM item in settings.RangeListItems.SelectedItems)
 						{
 							// Text2 holds the model title, which is matched against the titles of
 							// every open document.
-							documents.Add(item.Text2);
+							modelTitles.Add(item.Text2);
 						}
 
-						if (documents.Count > 0)
+						if (modelTitles.Count > 0)
 						{
-							DocumentSet documents1 = new DocumentSet();
+							DocumentSet selectedDocuments = new DocumentSet();
 							foreach (Document doc in document.Application.Documents)
 							{
-								if (documents.Contains(doc.Title))
+								if (modelTitles.Contains(doc.Title))
 								{
-									documents1.Insert(doc);
+									selectedDocuments.Insert(doc);
 								}
 							}
 
-							elements.AddRange(getElements(documents1, partTypeID));
-							getVoidElements(documents1, elemListVoid);
+							elements.AddRange(getElements(selectedDocuments, partTypeID));
+							getVoidElements(selectedDocuments, elemListVoid);
 							AddPairedOpeningOrProvision(document, partTypeID, elements, elemListVoid, ListWhichHasNoPairedOpening);
 						}
 						break;
