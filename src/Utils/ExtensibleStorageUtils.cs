@@ -30,14 +30,14 @@ namespace RevitPOVPlugIn.Utils
 
             // An instance without data for this schema yields an entity with no schema, so a fresh
             // entity is built in that case before writing.
-            Entity porsEntity = instance.GetEntity(schema);
-            if (porsEntity == null)
+            Entity entity = instance.GetEntity(schema);
+            if (entity == null)
             {
-                porsEntity = new Entity(schema);
+                entity = new Entity(schema);
             }
-            else if (porsEntity.Schema == null)
+            else if (entity.Schema == null)
             {
-                porsEntity = new Entity(schema);
+                entity = new Entity(schema);
             }
 
 
@@ -46,14 +46,14 @@ namespace RevitPOVPlugIn.Utils
             {
                 
 
-                porsEntity.Set(field, dataToStore);
+                entity.Set(field, dataToStore);
                 // SetEntity replaces any earlier entity of this schema on the element, so only the
                 // latest value is kept.
-                instance.SetEntity(porsEntity);
+                instance.SetEntity(entity);
 
                 //Dunmy code for test
-                Entity porsEntityCheck = instance.GetEntity(schema);
-                string valueString = porsEntityCheck.Get<string>(schema.GetField(fileldName));
+                Entity entityCheck = instance.GetEntity(schema);
+                string valueString = entityCheck.Get<string>(schema.GetField(fileldName));
 
                 return true;
             }
@@ -76,15 +76,15 @@ namespace RevitPOVPlugIn.Utils
             {
                 return string.Empty;
             }
-            Entity porsEntity = instance.GetEntity(schema);
+            Entity entity = instance.GetEntity(schema);
             // An element that never stored data returns an entity whose Schema is null, which is
             // why this check comes before Get.
-            if (porsEntity.Schema == null)
+            if (entity.Schema == null)
             {
                 return string.Empty; 
             }
 
-            string valueString = porsEntity.Get<string>(schema.GetField(fileldName));
+            string valueString = entity.Get<string>(schema.GetField(fileldName));
 
             return valueString;
         }
@@ -110,25 +110,25 @@ namespace RevitPOVPlugIn.Utils
         /// </summary>
         static Schema createSchema(Guid guid, string schemaName, string fileldName)
         {
-            SchemaBuilder insulationSchemaBuilder = new SchemaBuilder(guid);
+            SchemaBuilder schemaBuilder = new SchemaBuilder(guid);
 
             // Make read and write free to use
-            insulationSchemaBuilder.SetReadAccessLevel(AccessLevel.Public);
+            schemaBuilder.SetReadAccessLevel(AccessLevel.Public);
 
-            insulationSchemaBuilder.SetWriteAccessLevel(AccessLevel.Public);
+            schemaBuilder.SetWriteAccessLevel(AccessLevel.Public);
 
-            insulationSchemaBuilder.SetVendorId("MAGI");
+            schemaBuilder.SetVendorId("MAGI");
 
-            FieldBuilder fieldBuilder = insulationSchemaBuilder.AddSimpleField(fileldName, typeof(string));
+            FieldBuilder fieldBuilder = schemaBuilder.AddSimpleField(fileldName, typeof(string));
 
             // Add additional information to the field
             fieldBuilder.SetDocumentation("A stored " + fileldName +"of POV value .");
 
             // Add additional information to the schema
-            insulationSchemaBuilder.SetSchemaName(schemaName);
+            schemaBuilder.SetSchemaName(schemaName);
 
             // Create the schema object
-            Schema createdSchema = insulationSchemaBuilder.Finish();
+            Schema createdSchema = schemaBuilder.Finish();
             return createdSchema;
         }
     }

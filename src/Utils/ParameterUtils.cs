@@ -194,14 +194,14 @@ namespace RevitPOVPlugIn.Utils
         /// </summary>
         public static FamilyInstance addParamterValues(FamilyInstance _famiIns, System.Data.DataRow _dRow)
         {
-            double bottomInstallationElevation = UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Installation_Elevation_d]));
+            double installationElevation = UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Installation_Elevation_d]));
             setParameter(_famiIns, CPovProperties.MC_Bottom_Elevation_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Bottom_Elevation_d])));
-            double BottomInstallationElevationAbs = UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Installation_Elevation_abs_d]));
+            double installationElevationAbs = UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Installation_Elevation_abs_d]));
 
             setParameter(_famiIns, CPovProperties.MC_Bottom_Elevation_abs_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Bottom_Elevation_abs_d])));
 
-            setParameter(_famiIns, CPovProperties.MC_Installation_Elevation_V2, bottomInstallationElevation);
-            setParameter(_famiIns, CPovProperties.MC_Installation_Elevation_abs_V2, BottomInstallationElevationAbs);
+            setParameter(_famiIns, CPovProperties.MC_Installation_Elevation_V2, installationElevation);
+            setParameter(_famiIns, CPovProperties.MC_Installation_Elevation_abs_V2, installationElevationAbs);
             setParameter(_famiIns, CPovProperties.MC_Top_Elevation_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Top_Elevation_d])));
             setParameter(_famiIns, CPovProperties.MC_Top_Elevation_abs_V2, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.MC_Top_Elevation_abs_d])));
 
@@ -260,27 +260,27 @@ namespace RevitPOVPlugIn.Utils
         /// </summary>
         public static string getParameterAsString(FamilyInstance _elem, string _name, out bool isExist)
         {
-            Parameter LevelParam = _elem.LookupParameter(_name);
-            if (LevelParam != null)
+            Parameter param = _elem.LookupParameter(_name);
+            if (param != null)
             {
                 isExist = true;
-                if (LevelParam.StorageType == StorageType.String)
+                if (param.StorageType == StorageType.String)
                 {
-                    return LevelParam.AsString();
+                    return param.AsString();
                 }
                 else
                 {
-                    ElementId eId = LevelParam.AsElementId();
+                    ElementId eId = param.AsElementId();
                     if (eId != ElementId.InvalidElementId)
                     {
                         Element pElem = _elem.Document.GetElement(eId);
                         if (pElem != null)
                             return pElem.Name;
                         else
-                            return LevelParam.AsValueString();
+                            return param.AsValueString();
                     }
                     else
-                        return LevelParam.AsValueString();
+                        return param.AsValueString();
                 }
 
             }
@@ -293,27 +293,27 @@ namespace RevitPOVPlugIn.Utils
         }
         public static string getParameterAsString(this FamilyInstance _elem, Guid guid, out bool isExist)
         {
-            Parameter LevelParam = _elem.get_Parameter(guid);
-            if (LevelParam != null)
+            Parameter param = _elem.get_Parameter(guid);
+            if (param != null)
             {
                 isExist = true;
-                if (LevelParam.StorageType == StorageType.String)
+                if (param.StorageType == StorageType.String)
                 {
-                    return LevelParam.AsString();
+                    return param.AsString();
                 }
                 else
                 {
-                    ElementId eId = LevelParam.AsElementId();
+                    ElementId eId = param.AsElementId();
                     if (eId != ElementId.InvalidElementId)
                     {
                         Element pElem = _elem.Document.GetElement(eId);
                         if (pElem != null)
                             return pElem.Name;
                         else
-                            return LevelParam.AsValueString();
+                            return param.AsValueString();
                     }
                     else
-                        return LevelParam.AsValueString();
+                        return param.AsValueString();
                 }
 
             }
@@ -348,27 +348,27 @@ namespace RevitPOVPlugIn.Utils
         {
 
 
-            Parameter LevelParam = _familyIns.get_Parameter(_buildPram);
-            if (LevelParam != null)
+            Parameter param = _familyIns.get_Parameter(_buildPram);
+            if (param != null)
             {
                 isExist = true;
-                if (LevelParam.StorageType == StorageType.String)
+                if (param.StorageType == StorageType.String)
                 {
-                    return LevelParam.AsString();
+                    return param.AsString();
                 }
                 else
                 {
-                    ElementId eId = LevelParam.AsElementId();
+                    ElementId eId = param.AsElementId();
                     if (eId != ElementId.InvalidElementId)
                     {
                         Element pElem = _familyIns.Document.GetElement(eId);
                         if(pElem!=null)
                         return pElem.Name;
                         else
-                        return LevelParam.AsValueString();
+                        return param.AsValueString();
                     }
                     else
-                        return LevelParam.AsValueString();
+                        return param.AsValueString();
                 }
 
             }
