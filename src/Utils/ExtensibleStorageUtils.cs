@@ -84,9 +84,7 @@ namespace RevitPOVPlugIn.Utils
                 return string.Empty; 
             }
 
-            string valueString = entity.Get<string>(schema.GetField(fileldName));
-
-            return valueString;
+            return entity.Get<string>(schema.GetField(fileldName));
         }
 
         /// <summary>
@@ -128,8 +126,7 @@ namespace RevitPOVPlugIn.Utils
             schemaBuilder.SetSchemaName(schemaName);
 
             // Create the schema object
-            Schema createdSchema = schemaBuilder.Finish();
-            return createdSchema;
+            return schemaBuilder.Finish();
         }
     }
 }

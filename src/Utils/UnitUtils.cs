@@ -26,8 +26,7 @@ namespace RevitPOVPlugIn.Utils
         public static XYZ feetTomm(XYZ _feetValue)
         {
             XYZ mmValue= new XYZ(feetTomm(_feetValue.X), feetTomm(_feetValue.Y), feetTomm(_feetValue.Z));
-            XYZ roundedValue = new XYZ(Math.Round(mmValue.X, MidpointRounding.AwayFromZero), Math.Round(mmValue.Y, MidpointRounding.AwayFromZero), Math.Round(mmValue.Z, MidpointRounding.AwayFromZero));
-            return roundedValue;
+            return new XYZ(Math.Round(mmValue.X, MidpointRounding.AwayFromZero), Math.Round(mmValue.Y, MidpointRounding.AwayFromZero), Math.Round(mmValue.Z, MidpointRounding.AwayFromZero));
         }
 
         /// <summary>
