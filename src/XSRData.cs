@@ -94,22 +94,19 @@ namespace RevitPOVPlugIn
                 // Parameters with no name, with Id 0, or whose name is already a column are
                 // skipped. The three branches all add a string column, so mapped values are always
                 // kept as text.
-                if (!string.IsNullOrEmpty(elem.Name) && elem.Id != 0 && !dataTable.Columns.Contains(elem.Name))
+                if (!string.IsNullOrEmpty(elem.Name) && elem.Id != (long)EnumParamterType.byData && !dataTable.Columns.Contains(elem.Name))
                 {
                     if (elem.StorageType == (int)StorageType.String)
                     {
-                        DataColumn column = new DataColumn(elem.Name, typeof(string));
-                        dataTable.Columns.Add(column);
+                        dataTable.Columns.Add(new DataColumn(elem.Name, typeof(string)));
                     }
                     else if (elem.StorageType == (int)StorageType.Double)
                     {
-                        DataColumn column = new DataColumn(elem.Name, typeof(string));
-                        dataTable.Columns.Add(column);
+                        dataTable.Columns.Add(new DataColumn(elem.Name, typeof(string)));
                     }
                     else
                     {
-                        DataColumn column = new DataColumn(elem.Name, typeof(string));
-                        dataTable.Columns.Add(column);
+                        dataTable.Columns.Add(new DataColumn(elem.Name, typeof(string)));
                     }
                 }
             }
@@ -271,7 +268,7 @@ namespace RevitPOVPlugIn
             Dictionary<string, int> xsrMapTableColumnMap = new Dictionary<string, int>();
             foreach (ParameterDef elem in POVPlugInSettings.Default.readParameters())
             {
-                if (mappedXSR.TryGetValue(elem.Name, out int _iVal))
+                if (mappedXSR.TryGetValue(elem.Name, out int xsrColumnIndex))
                 {
                     if (m_dataTable.Columns.Contains(elem.Name) == true)
                     {
@@ -282,7 +279,7 @@ namespace RevitPOVPlugIn
                             // parameters are never filled from the file and never written back.
                             if (elem.Name == XsrTableColumns.Status.ToString() || elem.Name == XsrTableColumns.Owner.ToString())
                             {
-                                xsrMapTableColumnMap.Add(elem.Name, _iVal);
+                                xsrMapTableColumnMap.Add(elem.Name, xsrColumnIndex);
                                 // SelectedMappedParamDef lists exactly the parameters
                                 // writeDataToPOVs may write. It is appended to on every call and
                                 // never cleared.
@@ -290,7 +287,7 @@ namespace RevitPOVPlugIn
                             }
                             else if (elem.StorageType == (int)StorageType.String)
                             {
-                                xsrMapTableColumnMap.Add(elem.Name, _iVal);
+                                xsrMapTableColumnMap.Add(elem.Name, xsrColumnIndex);
                                 SelectedMappedParamDef.Add(elem);
                             }
                         }
@@ -605,7 +602,7 @@ namespace RevitPOVPlugIn
                             {
                                 continue;
                             }
-                            else if (param.Id != 0)
+                            else if (param.Id != (long)EnumParamterType.byData)
                             {
                                 // Id 0 means the entry is not a model parameter, so nothing is
                                 // read for it.
@@ -877,9 +874,8 @@ namespace RevitPOVPlugIn
         /// <returns>true/false state</returns>
         private bool permissionToEdit(ElementId _elemId)
         {
-            // The double negation reduces to Doc.IsWorkshared. Models that are not workshared are
-            // always editable.
-            if ((Doc.IsWorkshared == false) == false) 
+            // Models that are not workshared are always editable.
+            if (Doc.IsWorkshared) 
             {
                 CheckoutStatus chout_status = WorksharingUtils.GetCheckoutStatus(Doc, _elemId);
                 // Elements that are free or held by the current user may be edited. Any other
