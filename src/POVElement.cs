@@ -128,10 +128,10 @@ namespace RevitPOVPlugIn
 		public static FamilyInstance getPOVFamilyInstance(DataRow dRow, Document activeDoc)
 		{
 
-			// Columns 36 and 18 of the report row hold the element unique id and the document
-			// title.
-			string povElementUID = Convert.ToString(dRow[36]);
-			string docName = Convert.ToString(dRow[18]);
+			// Columns POVUID and DocName of the report row hold the element unique id and the
+			// document title.
+			string povElementUID = Convert.ToString(dRow[(int)PovTableColumns.POVUID]);
+			string docName = Convert.ToString(dRow[(int)PovTableColumns.DocName]);
 
 			//find document
 			Document povDoc = null;
@@ -210,7 +210,7 @@ namespace RevitPOVPlugIn
 
 		private XYZ calculatePOVFaceDirection()
 		{
-			XYZ direction2 = null;
+			XYZ povFaceDirection = null;
 			XYZ normal = null;
 
 			normal = this.normal;
@@ -221,9 +221,9 @@ namespace RevitPOVPlugIn
 				if (CommonUtil.isAutomaticPOV(normal, this.handOrientation, this.facingOrientation, this.frontAngle) ||
 				 CommonUtil.isManulVerticalPOV(normal, this.handOrientation, this.facingOrientation, this.frontAngle))
 				{
-					direction2 = CommonUtil.getNormalForPOV(normal, this.frontAngle, this.handOrientation, this.facingOrientation);
-					direction2 = direction2.CrossProduct(normal);
-					return direction2;
+					povFaceDirection = CommonUtil.getNormalForPOV(normal, this.frontAngle, this.handOrientation, this.facingOrientation);
+					povFaceDirection = povFaceDirection.CrossProduct(normal);
+					return povFaceDirection;
 				}
 			}
 			//Smart manual , General model free standing  || BelviLix all version
@@ -231,14 +231,14 @@ namespace RevitPOVPlugIn
 				|| (this.version == (int)POVVersion.GeneralModel || this.version == (int)POVVersion.BelviLix3))
 			{
 				//the same for all
-				direction2 = POVData.getTransform(this.docName).OfVector(this.facingOrientation);
+				povFaceDirection = POVData.getTransform(this.docName).OfVector(this.facingOrientation);
 			}
 			else
 			{
-				direction2 = CommonUtil.getNormalForPOV(normal, this.frontAngle, this.handOrientation, this.facingOrientation);
-				direction2 = direction2.CrossProduct(normal);
+				povFaceDirection = CommonUtil.getNormalForPOV(normal, this.frontAngle, this.handOrientation, this.facingOrientation);
+				povFaceDirection = povFaceDirection.CrossProduct(normal);
 			}
-			return direction2;
+			return povFaceDirection;
 		}
 
 
