@@ -274,8 +274,7 @@ namespace RevitPOVPlugIn
                 foreach (var statusItem in m_xmlDbCurrent.StatusItems){
                     if (!string.IsNullOrEmpty(statusItem.Value))
                     {
-                        SimpleItemVM iitem = new SimpleItemVM(statusItem.Value,statusItem.Lock,(long)index);
-                        items.Add(iitem);
+                        items.Add(new SimpleItemVM(statusItem.Value,statusItem.Lock,index));
                     }
                     index++;
                 }
