@@ -119,48 +119,48 @@ namespace RevitPOVPlugInUI
 
 			// The class names are resolved by Revit at click time, so they must match the command
 			// classes in RevitPOVPlugIn.dll exactly.
-			PushButtonData buttonData2 = new PushButtonData("Settings", RevitPOVPlugIn.Resources.POVPlugin_026, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.POVPlugInChangeLang");
-			PushButtonData buttonData3 = new PushButtonData("About", RevitPOVPlugIn.Resources.POVPlugin_027, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.POVPlugInAbout");
-			PushButtonData buttonData4 = new PushButtonData("Help", RevitPOVPlugIn.Resources.POVPlugin_074, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.POVPlugInHelp");
+			PushButtonData settingsButtonData = new PushButtonData("Settings", RevitPOVPlugIn.Resources.POVPlugin_026, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.POVPlugInChangeLang");
+			PushButtonData aboutButtonData = new PushButtonData("About", RevitPOVPlugIn.Resources.POVPlugin_027, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.POVPlugInAbout");
+			PushButtonData helpButtonData = new PushButtonData("Help", RevitPOVPlugIn.Resources.POVPlugin_074, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.POVPlugInHelp");
 
-			buttonData2.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_028;
-			buttonData3.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_029;
-			buttonData4.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_075;
+			settingsButtonData.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_028;
+			aboutButtonData.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_029;
+			helpButtonData.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_075;
 
 			// Stacked items come back in the order given, so group[0..2] are Settings, About and
 			// Help.
-			var group = voidRibbonPanel.AddStackedItems(buttonData2, buttonData3, buttonData4);
+			var group = voidRibbonPanel.AddStackedItems(settingsButtonData, aboutButtonData, helpButtonData);
 			
-			((PushButton)group[0]).Image = (ImageSource)ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.settings16x16);
-			((PushButton)group[1]).Image = (ImageSource)ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.About16x16);
-			((PushButton)group[2]).Image = (ImageSource)ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.help16x16);
+			((PushButton)group[0]).Image = ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.settings16x16);
+			((PushButton)group[1]).Image = ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.About16x16);
+			((PushButton)group[2]).Image = ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.help16x16);
 			
 			voidRibbonPanel.AddSeparator();
 
-			PushButtonData buttonData1 = new PushButtonData("Void", RevitPOVPlugIn.Resources.POVPlugin_031, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.ExternalCommandPOVPlugin");
-			buttonData1.LargeImage = (ImageSource)ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.voids_report_32);
-			buttonData1.Image = (ImageSource)ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.voids_report_16);
-			buttonData1.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_032;
-			buttonData1.ToolTipImage = (ImageSource)ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.POVTooltip);
-			buttonData1.LongDescription = RevitPOVPlugIn.Resources.POVPlugin_033;
+			PushButtonData voidsButtonData = new PushButtonData("Void", RevitPOVPlugIn.Resources.POVPlugin_031, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.ExternalCommandPOVPlugin");
+			voidsButtonData.LargeImage = ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.voids_report_32);
+			voidsButtonData.Image = ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.voids_report_16);
+			voidsButtonData.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_032;
+			voidsButtonData.ToolTipImage = ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.POVTooltip);
+			voidsButtonData.LongDescription = RevitPOVPlugIn.Resources.POVPlugin_033;
 			
 
-			PushButtonData buttonData2_xsr= new PushButtonData(".xsr", RevitPOVPlugIn.Resources.POVPlugin_080, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.POVPlugInXsr");
-			buttonData2_xsr.LargeImage = (ImageSource)ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.xsr_report_32);
-			buttonData2_xsr.Image = (ImageSource)ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.xsr_report_16);
-			buttonData2_xsr.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_089;
-			buttonData2_xsr.ToolTipImage = (ImageSource)ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.POVTooltip);
-			buttonData2_xsr.LongDescription = RevitPOVPlugIn.Resources.POVPlugin_088;
+			PushButtonData xsrButtonData= new PushButtonData(".xsr", RevitPOVPlugIn.Resources.POVPlugin_080, Path.Combine(m_addInFolderPath, "RevitPOVPlugIn.dll"), "RevitPOVPlugIn.POVPlugInXsr");
+			xsrButtonData.LargeImage = ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.xsr_report_32);
+			xsrButtonData.Image = ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.xsr_report_16);
+			xsrButtonData.ToolTip = RevitPOVPlugIn.Resources.POVPlugin_089;
+			xsrButtonData.ToolTipImage = ConvertToBitmapSource(RevitPOVPlugIn.Properties.ResourcesImages.POVTooltip);
+			xsrButtonData.LongDescription = RevitPOVPlugIn.Resources.POVPlugin_088;
 
 			// Split button and its first push button share the name "Void"; the split button's
 			// items are named within it.
-			SplitButtonData splitButtonData1 = new SplitButtonData("Void", RevitPOVPlugIn.Resources.POVPlugin_031);
-			SplitButton splitButton1 = voidRibbonPanel.AddItem(splitButtonData1) as SplitButton;
+			SplitButtonData splitButtonData = new SplitButtonData("Void", RevitPOVPlugIn.Resources.POVPlugin_031);
+			SplitButton splitButton = voidRibbonPanel.AddItem(splitButtonData) as SplitButton;
 			
 			
 			// The first button added becomes the split button's default action.
-			splitButton1.AddPushButton(buttonData1);
-			splitButton1.AddPushButton(buttonData2_xsr);
+			splitButton.AddPushButton(voidsButtonData);
+			splitButton.AddPushButton(xsrButtonData);
 		}
 
 	}
