@@ -94,14 +94,14 @@ namespace RevitPOVPlugIn.Core
 
             if (m_numStepsDone > m_numStepsShown)
             {
-                string t = m_progressText;
+                string text = m_progressText;
                 if (addStats)
-                    t = string.Format(m_progressText, (" " + m_currentValue.ToString()) + " / " + m_endValue.ToString());
+                    text = string.Format(m_progressText, (" " + m_currentValue.ToString()) + " / " + m_endValue.ToString());
 
                 // Stops early and reports false if the user canceled.
                 while (m_numStepsDone > m_numStepsShown)
                 {
-                    if (!m_progress.step(t))
+                    if (!m_progress.step(text))
                         return false;
 
                     // Counted only after the bar accepted the step, so a cancelled step is not

@@ -142,7 +142,7 @@ namespace RevitPOVPlugIn.Core
 
         public bool step()
         {
-            return step((string)null);
+            return step(null);
         }
 
         private bool isStarted()
