@@ -21,8 +21,7 @@ namespace RevitPOVPlugIn.Core
 
         public override DataTable Open(string path)
         {
-            System.Data.DataTable dataTable = null;
-            return (dataTable);
+            return null;
         }
 
         public override bool Save(DataTable reportTable, string path)
@@ -134,9 +133,9 @@ namespace RevitPOVPlugIn.Core
                 for (int columnIndex = 0; columnIndex < dt.Columns.Count; columnIndex++)
                 {
 
-                    string single = dt.Rows[rowIndex][columnIndex].ToString();
+                    string cellText = dt.Rows[rowIndex][columnIndex].ToString();
                     int row = rowIndex + 2; // first row is the title of the column
-                    setValueOfCell(row, columnIndex + 1, single);// index is one based and not 0 based
+                    setValueOfCell(row, columnIndex + 1, cellText);// index is one based and not 0 based
 
                 }
             }

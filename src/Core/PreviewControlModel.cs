@@ -320,8 +320,7 @@ namespace RevitPOVPlugIn.Core
                 if (null != v3d && !v3d.IsPerspective && !v3d.IsLocked
                   && RevitUtils.CommonUtil.permissionToEdit(m_doc, view.UniqueId))
                 {
-                    SimpleItemVM item = new SimpleItemVM(view.Name, ElemId.GetValue(view.Id));
-                    viewItems.Add(item);
+                    viewItems.Add(new SimpleItemVM(view.Name, ElemId.GetValue(view.Id)));
                 }
             }
             if (viewItems.Count > 0)
