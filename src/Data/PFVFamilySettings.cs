@@ -96,7 +96,7 @@ namespace RevitPOVPlugIn.Data
 
         public static bool IsRecess(FamilyTypes familyType)
         {
-            return ((familyType & FamilyTypes.Mask_Recess) == FamilyTypes.Mask_Recess);
+            return ((familyType & FamilyTypes.Mask_Recess) == FamilyTypes.Flag_Recess);
         }
 
 
@@ -156,11 +156,11 @@ namespace RevitPOVPlugIn.Data
 
             HashSet<string> typeList = new HashSet<string>();
 
-            foreach (string single in typeArray)
+            foreach (string word in typeArray)
             {
-                if (!string.IsNullOrEmpty(single))
+                if (!string.IsNullOrEmpty(word))
                 {
-                    typeList.Add(single);
+                    typeList.Add(word);
                 }
             }
 
@@ -186,7 +186,7 @@ namespace RevitPOVPlugIn.Data
 
             if (typeList.Contains("recess"))
             {
-                familyType |= FamilyTypes.Mask_Recess;
+                familyType |= FamilyTypes.Flag_Recess;
             }
 
             if (typeList.Contains("sleeve"))

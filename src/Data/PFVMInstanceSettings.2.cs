@@ -168,14 +168,14 @@ namespace RevitPOVPlugIn.Data
 
         private double ToDouble(string val)
         {
-            double doubled = 0.0;
+            double result = 0.0;
 
             // A parse failure is ignored and gives 0.0 for that component, not an exception.
             double.TryParse(val, System.Globalization.NumberStyles.Any,
                 System.Globalization.CultureInfo.InvariantCulture,
-                out doubled);
+                out result);
 
-            return doubled;
+            return result;
         }
 
         private string XYZToString(XYZ xyz)
@@ -186,11 +186,10 @@ namespace RevitPOVPlugIn.Data
                         System.Globalization.CultureInfo.InvariantCulture;
                 // Rounded to 4 decimals with invariant culture, e.g. (1234.56789, 0, -2.5) becomes
                 // "1234.5679 0 -2.5"; in mm this keeps 0.1 micron.
-                string valStr = string.Format("{0} {1} {2}",
+                return string.Format("{0} {1} {2}",
                     Math.Round(xyz.X, 4).ToString(culture),
                     Math.Round(xyz.Y, 4).ToString(culture),
                     Math.Round(xyz.Z, 4).ToString(culture));
-                return valStr;
             }
 
             // A null vector is written as the origin.
