@@ -30,8 +30,7 @@ namespace RevitPOVPlugIn.Settings
             XmlSerializer serializer = new XmlSerializer(typeof(T));
             try
             {
-                T parsedObj = serializer.Deserialize(reader) as T;
-                return parsedObj;
+                return serializer.Deserialize(reader) as T;
             }
             catch (System.InvalidOperationException)
             {
@@ -71,8 +70,7 @@ namespace RevitPOVPlugIn.Settings
         {
             if (!string.IsNullOrEmpty(data))
             {
-                TextReader reader = new StringReader(data);
-                return fromReader<T>(reader);
+                return fromReader<T>(new StringReader(data));
             }
             return null;
         }
