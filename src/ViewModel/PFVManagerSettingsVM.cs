@@ -455,27 +455,20 @@ namespace RevitPOVPlugIn.ViewModel
         {
             ObservableCollection<SimpleItemVM> languages = new ObservableCollection<SimpleItemVM>();
             //Text1: user reable language; Text2: language code; Id: position
-            SimpleItemVM item2 = new SimpleItemVM("English", "en", 0);
-            languages.Add(item2);
+            languages.Add(new SimpleItemVM("English", "en", 0));
 
-            SimpleItemVM item3 = new SimpleItemVM("Deutsch", "de", 1);
-            languages.Add(item3);
+            languages.Add(new SimpleItemVM("Deutsch", "de", 1));
 
-            SimpleItemVM item4 = new SimpleItemVM("Français", "fr", 2);
-            languages.Add(item4);
+            languages.Add(new SimpleItemVM("Français", "fr", 2));
 
-            SimpleItemVM item5 = new SimpleItemVM("ру́сский", "ru", 3);
-            languages.Add(item5);
+            languages.Add(new SimpleItemVM("ру́сский", "ru", 3));
 
 
-            SimpleItemVM item6 = new SimpleItemVM("中文", "zh-CN", 4);
-            languages.Add(item6);
+            languages.Add(new SimpleItemVM("中文", "zh-CN", 4));
 
-            SimpleItemVM item7 = new SimpleItemVM("Español", "es", 5);
-            languages.Add(item7);
+            languages.Add(new SimpleItemVM("Español", "es", 5));
 
-            SimpleItemVM item8 = new SimpleItemVM("Italiano", "it", 6);
-            languages.Add(item8);
+            languages.Add(new SimpleItemVM("Italiano", "it", 6));
 
             foreach (SimpleItemVM item in languages)
             {
