@@ -151,8 +151,7 @@ namespace RevitPOVPlugIn.ViewModel
 				// A new list always selects its first item. An empty list gives a null
 				// CurrentItem, which clears the selection.
 				value.MoveCurrentToFirst();
-				var selVal = (SimpleItemVM)value.CurrentItem;
-				SelectedView = selVal;
+				SelectedView = (SimpleItemVM)value.CurrentItem;
 			}
 		}
 
@@ -274,10 +273,10 @@ namespace RevitPOVPlugIn.ViewModel
 				Parameter param = o as Parameter;
 				if (param != null)
 				{
-					var id = param.Definition as InternalDefinition;
-					if (id != null)
+					var internalDef = param.Definition as InternalDefinition;
+					if (internalDef != null)
 					{
-						if (!id.Visible)
+						if (!internalDef.Visible)
 						{
 							continue;
 						}
@@ -322,11 +321,9 @@ namespace RevitPOVPlugIn.ViewModel
 			// readStatus entries, then getPFVStatus entries, and duplicates are kept.
 			var allEntires = new List<SimpleItemVM> { new SimpleItemVM(" ") };
 
-			var work = (POVPlugInSettings.Default.readStatus().Select(status => new SimpleItemVM(status))).ToArray();
-			allEntires.AddRange(work);
+			allEntires.AddRange(POVPlugInSettings.Default.readStatus().Select(status => new SimpleItemVM(status)).ToArray());
 
-			var statnow = (POVPlugInSettings.Default.getPFVStatus().Select(st => new SimpleItemVM(st))).ToArray();
-			allEntires.AddRange(statnow);
+			allEntires.AddRange(POVPlugInSettings.Default.getPFVStatus().Select(st => new SimpleItemVM(st)).ToArray());
 
 			return new ListCollectionView(allEntires);
 
