@@ -42,7 +42,7 @@ namespace RevitPOVPlugIn.ViewModel
                 this.Role = 1;
                 // Any nonzero integer counts as checked, so values other than 0 and 1 still show
                 // as true.
-                this.ValueBool = param.AsInteger()==0? false : true;
+                this.ValueBool = param.AsInteger() != 0;
             }
             else
             {

@@ -58,7 +58,7 @@ namespace RevitPOVPlugIn.ViewModels
 			{
 				// CheckRangeListState runs even when the value is unchanged, so the list is
 				// refreshed anyway.
-				bool data_changed = !(this.Range == value);
+				bool data_changed = this.Range != value;
 				if(data_changed)
 				{
 					SetPropertyValue(() => Range, value);
@@ -77,7 +77,7 @@ namespace RevitPOVPlugIn.ViewModels
 			get { return PropertyValue(() => RangeInt); }
 			set
 			{
-				bool data_changed = !(this.RangeInt == value);
+				bool data_changed = this.RangeInt != value;
 				// Undefined combinations are ignored, for example 3 (Project | View).
 				if(data_changed && Enum.IsDefined(typeof(RangeType), value))
 				{
