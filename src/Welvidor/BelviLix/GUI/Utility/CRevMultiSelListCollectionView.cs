@@ -32,8 +32,7 @@ namespace Welvidor.BelviLix.GUI.Utility
 			{
 				// Counts over the whole underlying list, so items hidden by the filter still count
 				// as selected.
-				IEnumerable<TItem> selItems = ((IEnumerable)InternalList).Cast<TItem>().Where(item => item.IsSelected);
-				return selItems.Count();
+				return InternalList.Cast<TItem>().Where(item => item.IsSelected).Count();
 			}
 		}
 
@@ -53,8 +52,7 @@ namespace Welvidor.BelviLix.GUI.Utility
 			{
 				// Returns a fresh list each call; changing it does not change any item's
 				// selection.
-				IEnumerable<TItem> selItems = ((IEnumerable)InternalList).Cast<TItem>().Where(item => item.IsSelected);
-				return new List<TItem>(selItems);
+				return new List<TItem>(InternalList.Cast<TItem>().Where(item => item.IsSelected));
 			}
 		}
 
@@ -112,11 +110,11 @@ namespace Welvidor.BelviLix.GUI.Utility
 			{
 				foreach(var collitem in this.SourceCollection)
 				{
-					SimpleItemVM m_item = collitem as SimpleItemVM;
+					SimpleItemVM item = collitem as SimpleItemVM;
 					// Stops at the first item that is not a SimpleItemVM, and then the view is not
 					// refreshed.
-					if(m_item==null) return;
-					m_item.ApplyFilter(value);
+					if(item==null) return;
+					item.ApplyFilter(value);
 				}
 				// Refresh must follow ApplyFilter so the view re-reads each item's new visibility.
 				this.Refresh();
