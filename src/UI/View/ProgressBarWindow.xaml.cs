@@ -24,13 +24,12 @@ namespace RevitPOVPlugIn.UI.View
             if (count == max) Hide();
             ProgressBar1.Minimum = 0;
             ProgressBar1.Maximum = max;
-            var val = count;
             var updatePbDelegate = new UpdateProgressBarDelegate(ProgressBar1.SetValue);
             // Background priority queues the value change behind other dispatcher work, so the bar
             // may redraw after this call.
             Dispatcher.Invoke(updatePbDelegate,
                 DispatcherPriority.Background,
-                new object[] {RangeBase.ValueProperty, val});
+                new object[] {RangeBase.ValueProperty, count});
         }
     }
 }

@@ -15,7 +15,7 @@ namespace RevitPOVPlugIn.UI.View
             InitializeComponent();
         }
 
-        private RangeVM Range
+        private RangeVM RangeVm
         {
             get { return (DataContext as RangeSelectionWindowVM)?.RangeVm; }
         }
@@ -23,13 +23,13 @@ namespace RevitPOVPlugIn.UI.View
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             foreach (RadioButton button in RangeButtons.Children)
-                button.IsChecked = Range != null && Range.Range.ToString() == (string)button.Tag;
+                button.IsChecked = RangeVm != null && RangeVm.Range.ToString() == (string)button.Tag;
         }
 
         private void OnRangeChecked(object sender, RoutedEventArgs e)
         {
-            if (Range != null)
-                Range.Range = (RangeType)System.Enum.Parse(typeof(RangeType), (string)((RadioButton)sender).Tag);
+            if (RangeVm != null)
+                RangeVm.Range = (RangeType)System.Enum.Parse(typeof(RangeType), (string)((RadioButton)sender).Tag);
         }
 
         private void OnOk(object sender, RoutedEventArgs e)
