@@ -42,13 +42,13 @@ namespace RevitPOVPlugIn.Utils
 				return false;
 			}
 
-			return checkPairedIsMatched_(provision, opening, pov);
+			return checkPairedIsMatched(provision, opening, pov);
 		}
 
 		/// <summary>
 		/// As checkPairedIsMatched(provision, opening), reusing an already built provision.
 		/// </summary>
-		public static bool checkPairedIsMatched_(FamilyInstance provision, FamilyInstance opening, POVElement pov)
+		public static bool checkPairedIsMatched(FamilyInstance provision, FamilyInstance opening, POVElement pov)
 		{
 			string message = string.Empty;
 			return checkPairedIsMatched(provision, opening, pov, ref message);

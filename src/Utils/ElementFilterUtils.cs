@@ -744,7 +744,7 @@ namespace RevitPOVPlugIn.Utils
 
 			using (var m = new MTraceFunc(BWOTrace.TraceId, MBase.GetCurrentMethod()))
 			{
-				return elementFromList?.OfType<FamilyInstance>().FirstOrDefault(e => BuildersPairingObjectUtiles.checkPairedIsMatched_(provision, e, pfvElem));
+				return elementFromList?.OfType<FamilyInstance>().FirstOrDefault(e => BuildersPairingObjectUtiles.checkPairedIsMatched(provision, e, pfvElem));
 			}
 		}
 		//

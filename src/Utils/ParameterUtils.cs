@@ -151,7 +151,7 @@ namespace RevitPOVPlugIn.Utils
         /// <summary>
         /// Instance only parameters
         /// </summary>
-        public static FamilyInstance addParamterValues2(FamilyInstance _famiIns, System.Data.DataRow _dRow)
+        public static FamilyInstance addInstanceParamterValues(FamilyInstance _famiIns, System.Data.DataRow _dRow)
         {
 
             setParameter(_famiIns, CPovProperties.LengthParam_Ins_GUID, UnitUtils.mmTofeet(Convert.ToDouble(_dRow[(int)PovTableColumns.Length])));
