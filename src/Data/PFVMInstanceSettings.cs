@@ -1,219 +1,201 @@
-using System.IO;
-using System.Xml;
-using System.Xml.Serialization;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.ExtensibleStorage;
+using Welvidor.RevitAPI.ExtStorage;
 
 namespace RevitPOVPlugIn.Data
 {
     /// <summary>
-    /// Stores the default settings for the Revit Family solution
+    /// Per-instance settings under the PFVM schema, holding position and axis data for both the PFV
+    /// and its void as text.
     /// </summary>
-    public class PFVMInstanceSettings
+    public class PFVMInstanceSettings : ElementSettings
     {
-#if (!V2023)
-        private Document m_doc;
-#else
-        [NonSerialized]
-        private Document m_doc;
-#endif
-        private int m_id;
-        private Guid m_guidValue;
+        public PFVMInstanceSettings(Element instance)
+            : base(instance, SchemaFactory.GetSchema(
+                SchemaFactory.SchemaId_PFVMElementSettings,
+                SchemaFactory.schemaNamePFVM))
+        { }
 
-        [XmlElement]
-        public XyzObject PFVLocation { get; set; }
+        /// <summary>
+        /// True only when all three void values are stored; a partly written set counts as missing.
+        /// </summary>
+        public bool IsVoidDataExist
+        {
+            get
+            {
+                return (!string.IsNullOrEmpty(VoidLocation)
+                        && !string.IsNullOrEmpty(VoidDirection)
+                        && !string.IsNullOrEmpty(VoidFrontDirection));
+            }
+        }
 
-        [XmlElement]
-        public XyzObject PFVDirection { get; set; }
+        public bool IsPFVDataExist
+        {
+            get
+            {
+                return (!string.IsNullOrEmpty(PFVLocation)
+                        && !string.IsNullOrEmpty(PFVDirection)
+                        && !string.IsNullOrEmpty(PFVFrontDirection));
+            }
+        }
 
-        [XmlElement]
-        public XyzObject PFVFrontDirection { get; set; }
-
-        [XmlElement]
-        public XyzObject VoidLocation { get; set; }
-
-        [XmlElement]
-        public XyzObject VoidDirection { get; set; }
-
-        [XmlElement]
-        public XyzObject VoidFrontDirection { get; set; }
-
-        #region PFV XYZ StorageType.List
-
-        [XmlIgnore]
+        /// <summary>
+        /// Stored in millimetres and returned in feet, the internal unit of the Revit API, so the
+        /// stored text stays in mm.
+        /// </summary>
         public XYZ PFVXYZLocation
         {
             get
             {
-                return new XYZ(PFVLocation.X, PFVLocation.Y, PFVLocation.Z);
+                return Utils.UnitUtils.mmTofeet(StringToXYZ(PFVLocation));
             }
+
             set
             {
-                PFVLocation = new XyzObject(value);
+                PFVLocation = XYZToString(Utils.UnitUtils.feetTomm(value));
             }
         }
 
-        [XmlIgnore]
+        /// <summary>
+        /// Directions are unitless and are stored without unit conversion.
+        /// </summary>
         public XYZ PFVXYZDirection
         {
-            get
-            {
-                return new XYZ(PFVDirection.X, PFVDirection.Y, PFVDirection.Z);
-            }
-            set
-            {
-                PFVDirection = new XyzObject(value);
-            }
+            get { return StringToXYZ(PFVDirection); }
+            set { PFVDirection = XYZToString(value); }
         }
 
-        [XmlIgnore]
         public XYZ PFVXYZFrontDirection
         {
-            get
-            {
-                return new XYZ(PFVFrontDirection.X, PFVFrontDirection.Y, PFVFrontDirection.Z);
-            }
-            set
-            {
-                PFVFrontDirection = new XyzObject(value);
-            }
+            get { return StringToXYZ(PFVFrontDirection); }
+            set { PFVFrontDirection = XYZToString(value); }
         }
-        #endregion
 
-        #region Void XYZ StorageType.List
-
-        [XmlIgnore]
         public XYZ VoidXYZLocation
         {
             get
             {
-                return new XYZ(VoidLocation.X, VoidLocation.Y, VoidLocation.Z);
+                return Utils.UnitUtils.mmTofeet(StringToXYZ(VoidLocation));
             }
+
             set
             {
-                VoidLocation = new XyzObject(value);
+                VoidLocation = XYZToString(Utils.UnitUtils.feetTomm(value));
             }
         }
 
-        /// <summary>
-        /// Direction of pass-through floor or ceiling
-        /// </summary>
-        [XmlIgnore]
         public XYZ VoidXYZDirection
         {
-            get
-            {
-                return new XYZ(VoidDirection.X, VoidDirection.Y, VoidDirection.Z);
-            }
-            set
-            {
-                VoidDirection = new XyzObject(value);
-            }
+            get { return StringToXYZ(VoidDirection); }
+            set { VoidDirection = XYZToString(value); }
         }
 
-        [XmlIgnore]
         public XYZ VoidXYZFrontDirection
         {
-            get
-            {
-                return new XYZ(VoidFrontDirection.X, VoidFrontDirection.Y, VoidFrontDirection.Z);
-            }
-            set
-            {
-                VoidFrontDirection = new XyzObject(value);
-            }
+            get { return StringToXYZ(VoidFrontDirection); }
+            set { VoidFrontDirection = XYZToString(value); }
         }
-        #endregion
-        /// <summary>
-        /// For the XML serializer, which reads the settings back into a new object.
-        /// </summary>
-        public PFVMInstanceSettings() { }
-        public PFVMInstanceSettings(Element elem)
+
+        private string PFVLocation
         {
-            m_id = (int)elem.Id.Value;
-            m_doc = elem.Document;
-            m_guidValue = CPovSettings.POVInstanceSchemaGuid;
+            get { return GetValue("PFVLocation"); }
+            set { SetValue("PFVLocation", value); }
         }
-        /// <summary>
-        /// Default constructor for the Revit Settings object
-        /// Uses the POVSchemaGuid value to read the settings attached with extensible storage
-        /// </summary>
-        /// <param name="instanceId">ElementId</param>
-        /// <param name="document">Revit Document</param>
-        public PFVMInstanceSettings(ElementId instanceId, Document document)
+
+        private string PFVDirection
         {
-            m_id = (int)instanceId.Value;
-            m_doc = document;
-            m_guidValue = CPovSettings.POVInstanceSchemaGuid;
+            get { return GetValue("PFVDirection"); }
+            set { SetValue("PFVDirection", value); }
         }
 
-        /// <summary>
-        /// constructor for the Revit Settings object
-        /// Uses the xSchema value to read the settings attached with extensible storage
-        /// </summary>
-        /// <param name="instanceId">ElementId</param>
-        /// <param name="document">Revit Document</param>
-        /// <param name="xSchema">Schema Guid</param>
-        public PFVMInstanceSettings(ElementId instanceId, Document document, Guid xSchema)
+        private string PFVFrontDirection
         {
-            m_id = (int)instanceId.Value;
-            m_doc = document;
-            m_guidValue = xSchema;
+            get { return GetValue("PFVFrontDirection"); }
+            set { SetValue("PFVFrontDirection", value); }
         }
 
-        /// <summary>
-        /// Read all the settings parameters from the family instance
-        /// </summary>
-        public bool ReadSettings()
+        private string VoidLocation
         {
-            Element thisElement = m_doc.GetElement(new ElementId(m_id));
-            byte[] settingsbytes = Utils.ExtensibleStorageUtils.readDataFromInstance(thisElement, m_guidValue,
-                CPovSettings.POVInstanceFieldName) as byte[];
-            if (settingsbytes != null)
-            {
-                using (Stream stream = new MemoryStream(settingsbytes))
-                {
-                    var formatter = new XmlSerializer(typeof(PFVMInstanceSettings));
-                    XmlReader reader = XmlReader.Create(stream);
-                    PFVMInstanceSettings clone = (PFVMInstanceSettings)formatter.Deserialize(reader);
+            get { return GetValue("VoidLocation"); }
+            set { SetValue("VoidLocation", value); }
+        }
 
-                    PFVLocation = clone.PFVLocation;
-                    PFVDirection = clone.PFVDirection;
-                    PFVFrontDirection = clone.PFVFrontDirection;
+        private string VoidDirection
+        {
+            get { return GetValue("VoidDirection"); }
+            set { SetValue("VoidDirection", value); }
+        }
 
-                    VoidLocation = clone.VoidLocation;
-                    VoidDirection = clone.VoidDirection;
-                    VoidFrontDirection = clone.VoidFrontDirection;
-                }
-                return true;
-            }
-            return false;
+        private string VoidFrontDirection
+        {
+            get { return GetValue("VoidFrontDirection"); }
+            set { SetValue("VoidFrontDirection", value); }
         }
 
         /// <summary>
-        /// Save all the settings in the extensible Storage
+        /// location strings are stored concatination of 
+        /// X Y Z 
+        ///  '0.01 0.02 0.003'
         /// </summary>
+        /// <param name="xyzText"></param>
         /// <returns></returns>
-        public bool SaveSettings()
+        private XYZ StringToXYZ(string xyzText)
         {
-            byte[] allsettingsinxml = null;
-            using (MemoryStream ms = new MemoryStream())
+            // A missing value reads as the origin, not null, so callers cannot tell "absent" from
+            // "at zero" here; use the IsXxxDataExist checks.
+            XYZ location = XYZ.Zero;
+            if (string.IsNullOrEmpty(xyzText))
             {
-                var formatter = new XmlSerializer(typeof(PFVMInstanceSettings));
-                formatter.Serialize(ms, this);
-                allsettingsinxml = ms.ToArray();
+                return location;
             }
-            Element thisElement = m_doc.GetElement(new ElementId(m_id));
-            return Utils.ExtensibleStorageUtils.storeDataInInstance(thisElement, m_guidValue,
-                CPovSettings.POVInstanceFieldName, allsettingsinxml);
+
+            // Splits on single spaces only, so doubled spaces or tabs change the count and throw.
+            string[] valArray = xyzText.Split(' ');
+            if (valArray.Length != 3)
+            {
+                throw new FormatException(
+                    "component count mismatch. "
+                    + "Expected 3 components but got "
+                    + valArray.Length.ToString());
+            }
+            location = new XYZ(ToDouble(valArray[0]),
+                    ToDouble(valArray[1]),
+                    ToDouble(valArray[2]));
+
+            return location;
         }
 
-        public bool IsSchemaPresent()
+        private double ToDouble(string val)
         {
-            return Utils.ExtensibleStorageUtils.isSchemaPresent(m_doc, m_guidValue, CPovSettings.POVInstanceFieldName);
+            double result = 0.0;
+
+            // A parse failure is ignored and gives 0.0 for that component, not an exception.
+            double.TryParse(val, System.Globalization.NumberStyles.Any,
+                System.Globalization.CultureInfo.InvariantCulture,
+                out result);
+
+            return result;
         }
+
+        private string XYZToString(XYZ xyz)
+        {
+            if (xyz != null)
+            {
+                System.Globalization.CultureInfo culture =
+                        System.Globalization.CultureInfo.InvariantCulture;
+                // Rounded to 4 decimals with invariant culture, e.g. (1234.56789, 0, -2.5) becomes
+                // "1234.5679 0 -2.5"; in mm this keeps 0.1 micron.
+                return string.Format("{0} {1} {2}",
+                    Math.Round(xyz.X, 4).ToString(culture),
+                    Math.Round(xyz.Y, 4).ToString(culture),
+                    Math.Round(xyz.Z, 4).ToString(culture));
+            }
+
+            // A null vector is written as the origin.
+            return "0.0 0.0 0.0";
+        }
+
+
     }
 }
