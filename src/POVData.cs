@@ -843,7 +843,6 @@ namespace RevitPOVPlugIn
                         // before the group is reused for the update.
                         m_POVTransaction.Assimilate();
                         isEdited = true;
-                        result = result && true;
                     }
                 }
                 
@@ -868,8 +867,6 @@ namespace RevitPOVPlugIn
                     {
                         m_POVTransaction.Assimilate();
                     }
-
-                    string transNmae = m_POVTransaction.GetName();
                 }
 
                 // On a false result the whole group is rolled back, undoing anything written in
@@ -906,7 +903,6 @@ namespace RevitPOVPlugIn
                         // Pending void creations are merged into one undo step first, so the group
                         // can be renamed and reused.
                         m_POVTransaction.Assimilate();
-                        result = result && true;
                     }
                 }
 
@@ -944,8 +940,6 @@ namespace RevitPOVPlugIn
                     {
                         m_POVTransaction.Assimilate();
                     }
-
-                    string transNmae = m_POVTransaction.GetName();
                 }
 
                 if (!result)
