@@ -92,7 +92,7 @@ namespace RevitPOVPlugInUI
 		}
 
 		//Convert images to Bitmapsource, because imagesource property of revit's PUshbutton supports bitmapsource format
-		private static System.Windows.Media.Imaging.BitmapSource ConvertToBitmapSource(System.Drawing.Bitmap gdiPlusBitmap)
+		internal static System.Windows.Media.Imaging.BitmapSource ConvertToBitmapSource(System.Drawing.Bitmap gdiPlusBitmap)
 		{
 			//Convert the GDI+ Bitmap to a BitmapSource that can
 			//be display in a WPF Control.

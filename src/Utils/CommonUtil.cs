@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.IO;
 using Autodesk.Revit.DB;
 
 namespace RevitPOVPlugIn.Utils
@@ -19,27 +18,11 @@ namespace RevitPOVPlugIn.Utils
 
 		#region Images
 		/// <summary>
-		/// Copies the bitmap through a PNG stream into a frozen WPF image, so the result no longer
-		/// depends on the GDI bitmap and can be used from any thread.
+		/// The ribbon's conversion, for a type's preview image; a type without a preview gives null.
 		/// </summary>
 		public static System.Windows.Media.Imaging.BitmapSource ConvertToBitmapSource(System.Drawing.Bitmap bitmap)
 		{
-			if (bitmap == null)
-				return null;
-
-			using (MemoryStream stream = new MemoryStream())
-			{
-				bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-				stream.Position = 0;
-
-				System.Windows.Media.Imaging.BitmapImage image = new System.Windows.Media.Imaging.BitmapImage();
-				image.BeginInit();
-				image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-				image.StreamSource = stream;
-				image.EndInit();
-				image.Freeze();
-				return image;
-			}
+			return bitmap == null ? null : RevitPOVPlugInUI.Ribbon.ConvertToBitmapSource(bitmap);
 		}
 		#endregion
 
